@@ -1,0 +1,284 @@
+using Imports.Helpers;
+using Imports.Models;
+using Imports.RestActions;
+using Nito.AsyncEx;
+using Veldalin.Api;
+using Veldalin.Api.Models;
+using Veldalin.Imports.Models;
+using Veldalin.Imports.Models.ErrorMessages;
+using Serilog;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Imports.Utilities;
+
+namespace Imports.Services.Uploaders
+{
+    /// <summary>
+    /// Uploads location rows tree-wise, so that a child is only sent once its parent has a server
+    /// id to hang under.
+    /// </summary>
+    public class LocationUploadService : UploadService<ImportLocationModel>
+    {
+        #region Construction
+
+        public LocationUploadService(IApplicationState applicationState, IToolService toolService, IVeldalinClient veldalinClient, IDispatcher dispatcher)
+          : base(applicationState, toolService, veldalinClient, dispatcher) { }
+
+        #endregion
+
+        #region Public Methods
+
+        /// <summary>
+        /// Same as the overload below, with usage analytics always sent.
+        /// </summary>
+        public Task<SyncResult<ImportLocationModel>> UploadProjectImportAsync(IList<ImportLocationModel> importModels, Project project, ProgressPayload progressPayload)
+        {
+            return UploadProjectImportAsync(importModels, project, progressPayload, true);
+        }
+
+        /// <summary>
+        /// Saves ImportModels to Veldalin using REST API
+        /// </summary>
+        /// <returns>uploadedRows(int) by default and importModelsWithErrors(List of ImportLocationModel) if error occurs</returns>
+        public async Task<SyncResult<ImportLocationModel>> UploadProjectImportAsync(IList<ImportLocationModel> importModels, Project project, ProgressPayload progressPayload, bool includeAnalytics)
+        {
+            try
+            {
+                // Only roots and rows that already carry a ParentId start in the queue. Other rows
+                // wait until their parent is created and its id is copied onto them. Invalid rows
+                // never start.
+                var locationModels = importModels?.ToList()
+                    .Where(location =>
+                        (location.ParentId.HasValue || location.IsRoot) &&
+                        location.IsValid)
+                    .ToList();
+
+                if (locationModels == null || !locationModels.Any())
+                {
+                    Log.Information($@"{nameof(LocationUploadService)}.{nameof(UploadProjectImportAsync)}: there weren't any locations to be processed.");
+
+                    return new SyncResult<ImportLocationModel>();
+                }
+
+                var importModelsWithErrors = new List<ImportLocationModel>();
+                var progressPayloadLock = new AsyncLock();
+                // The queue is seeded with the starting rows and grows as parents succeed.
+                // Consumers finish only after CompleteAdding, which is called once the progress
+                // payload reports Completed.
+                var queue = new AsyncProducerConsumerQueue<ImportLocationModel>(locationModels);
+
+                // Eight consumers run at once, so rows on the same level upload in parallel. Both
+                // the error list and the progress updates are shared between them.
+                await Task.WhenAll(
+                    queue.CreateConsumers(
+                        (importLocationModel) => _UploadLocationsAsync(importLocationModel, importModelsWithErrors, project.Id, queue, progressPayload, progressPayloadLock), 8)
+                ).ConfigureAwait(false);
+
+                Log.Information($"{nameof(LocationUploadService)}.{nameof(UploadProjectImportAsync)}: Number of errors:{importModelsWithErrors.Count}, Number of valid import location models:{importModels.Count}");
+
+                if (includeAnalytics)
+                {
+                    // Counts use every row passed in, including those filtered out above. For
+                    // example, 10 rows with 2 errors report 10 total, 8 succeeded and 2 failed.
+                    _ReportUploadAnalytics("ux.imports.location.project.location.uploaded", importModels.Count,
+                         importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
+                }
+
+                return new SyncResult<ImportLocationModel>(
+                    numberOfRecordsImported: importModels.Count - importModelsWithErrors.Count,
+                    unsavedOrErrorEmbeddedModels: importModelsWithErrors);
+            }
+            catch (Exception ex)
+            {
+                Imports.Helpers.BugsnagHelper.Error(ex);
+                // Any unexpected failure reports nothing imported and returns every input row as
+                // unsaved.
+                return new SyncResult<ImportLocationModel>(0, importModels);
+            }
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        /// <summary>
+        /// Creates one location, then queues its valid children with the new id as ParentId. On
+        /// failure, the row and all of its descendants are marked as errors instead.
+        /// </summary>
+        private async Task _UploadLocationsAsync(ImportLocationModel model, IList<ImportLocationModel> importModelsWithErrors, long projectId,
+            AsyncProducerConsumerQueue<ImportLocationModel> queue, ProgressPayload progressPayload, AsyncLock progressPayloadLock)
+        {
+            try
+            {
+                var createLocationRequest = new LocationCreateBody
+                {
+                    Location = new LocationCreateBodyLocation
+                    {
+                        NodeName = model.Location,
+                        ParentId = model.ParentId
+                    }
+                };
+
+                var locationResponse = await _veldalinClient.Locations
+                    .CreateAsync(projectId, createLocationRequest)
+                    .ConfigureAwait(false);
+
+                var location = locationResponse.ResponseObject;
+
+                // A response without an id counts as failure, so the children are never queued
+                // under a missing parent.
+                if (location?.Id != null)
+                {
+                    model.IsSuccessfulResponse = true;
+
+                    // Children are queued only after the parent has an id, which keeps the
+                    // parent-before-child order. Invalid children are neither queued nor marked.
+                    foreach (var childModel in model.Children)
+                    {
+                        if (!childModel.IsValid)
+                            continue;
+
+                        childModel.ParentId = location.Id;
+                        await queue.EnqueueAsync(childModel);
+                    }
+                }
+                else
+                {
+                    model.IsSuccessfulResponse = false;
+                    var errorMessage = new UploadErrorMessage("Location", Imports.Properties.Resources.UploadErrorMessageProblemCreatingLocation);
+
+                    await _MarkErroredAndProgressAndChildren(model, importModelsWithErrors, errorMessage, queue, progressPayload, progressPayloadLock).ConfigureAwait(false);
+                }
+            }
+            catch (RestException restException)
+            {
+                // A name clash is not treated as an error. The existing location is looked up and
+                // reused, so its children still get uploaded.
+                if (restException.Errors.Any(error => error.Message.ToLower().Contains("has already been taken")))
+                {
+                    var locations = await _veldalinClient.Locations.ListAllAsync(projectId).ConfigureAwait(false);
+                    // The match is on the full path, ignoring case. If no existing location
+                    // matches, the clash falls through to the error path below.
+                    var location = locations.FirstOrDefault(item => string.Equals(item.Name, model.FullLocation, StringComparison.OrdinalIgnoreCase));
+                    
+                    if (location != null)
+                    {
+                        model.IsSuccessfulResponse = true;
+                        // The reused location's id is stored because no create response exists for
+                        // this row.
+                        model.ServerId = location.Id;
+
+                        foreach (var childModel in model.Children)
+                        {
+                            if (!childModel.IsValid)
+                                continue;
+
+                            childModel.ParentId = location.Id;
+                            await queue.EnqueueAsync(childModel).ConfigureAwait(false);
+                        }
+                    }
+                    else
+                    {
+                        // The joined per-error messages are preferred over the exception message
+                        // when there are any.
+                        var errorMessages = restException.Message;
+                        if (restException.Errors.Any())
+                        {
+                            errorMessages = string.Join(", ", restException.Errors.Select(e => e.Message));
+                        }
+
+                        await _HandleLocationExceptionAsync(model, importModelsWithErrors, queue, progressPayload, progressPayloadLock, errorMessages).ConfigureAwait(false);
+                    }
+                }
+                else
+                {
+                    Imports.Helpers.BugsnagHelper.Error(restException);
+
+                    var exceptionString = restException.Message;
+                    if (restException.Errors.Any())
+                    {
+                        exceptionString = string.Join(", ", restException.Errors.Select(e => e.Message));
+                    }
+
+                    await _HandleLocationExceptionAsync(model, importModelsWithErrors, queue, progressPayload, progressPayloadLock, exceptionString).ConfigureAwait(false);
+                }
+            }
+            catch (Exception ex)
+            {
+                Imports.Helpers.BugsnagHelper.Error(ex);
+                await _HandleLocationExceptionAsync(model, importModelsWithErrors, queue, progressPayload, progressPayloadLock, ex.Message).ConfigureAwait(false);
+            }
+
+            // Update Progress Bar
+            if (progressPayload != null)
+            {
+                // The lock keeps concurrent consumers from interleaving the progress increment and
+                // the Completed check.
+                using (await progressPayloadLock.LockAsync())
+                {
+                    // This adds 1 per row, or 0 when TotalProgress is 0.
+                    await _dispatcher.InvokeAsync(() => { progressPayload.CurrentProgress += Math.Min(1, progressPayload.TotalProgress); });
+
+                    if (progressPayload.Completed)
+                    {
+                        queue.CompleteAdding();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Marks the failed row with the server message. Each descendant gets the parent-invalid
+        /// message and its own progress tick. The failed row's own tick is added by the caller
+        /// after its catch.
+        /// </summary>
+        private async Task _HandleLocationExceptionAsync(ImportLocationModel model, IList<ImportLocationModel> importModelsWithErrors,
+            AsyncProducerConsumerQueue<ImportLocationModel> queue, ProgressPayload progressPayload,
+            AsyncLock progressPayloadLock, string errorMessage)
+        {
+            _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, errorMessage), model);
+
+            foreach (var child in model.Children)
+            {
+                await _MarkErroredAndProgressAndChildren(child, importModelsWithErrors, new UploadErrorMessage(string.Empty, Imports.Properties.Resources.ErrorMessageParentLocationInvalid),
+                                                         queue, progressPayload, progressPayloadLock)
+                    .ConfigureAwait(false);
+            }
+        }
+
+        /// <summary>
+        /// Recurses through the whole subtree, so that every row under a failed parent is counted
+        /// as both an error and as progress.
+        /// </summary>
+        private async Task _MarkErroredAndProgressAndChildren(ImportLocationModel model, IList<ImportLocationModel> importModelsWithErrors,
+            UploadErrorMessage uploadErrorMessage, AsyncProducerConsumerQueue<ImportLocationModel> queue, ProgressPayload progressPayload,
+            AsyncLock progressPayloadLock)
+        {
+            _MarkAsError(importModelsWithErrors, uploadErrorMessage, model);
+
+            // Progress
+            if (progressPayload != null)
+            {
+                using (await progressPayloadLock.LockAsync())
+                {
+                    await _dispatcher.InvokeAsync(() => { progressPayload.CurrentProgress += Math.Min(1, progressPayload.TotalProgress); });
+
+                    if (progressPayload.Completed)
+                    {
+                        queue.CompleteAdding();
+                    }
+                }
+            }
+
+            foreach (var childModel in model.Children)
+            {
+                await _MarkErroredAndProgressAndChildren(childModel, importModelsWithErrors, uploadErrorMessage, queue, progressPayload, progressPayloadLock)
+                    .ConfigureAwait(false);
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,12 @@
+namespace Imports.Utilities;
+
+
+using Properties;
+
+public static class ResourceStringHelper
+{
+    /// <summary>
+    /// A null key gives an empty string. An unknown key gives null from ResourceManager.
+    /// </summary>
+    public static string GetString(string resourceString) => resourceString == default ? string.Empty : Resources.ResourceManager.GetString(resourceString);
+}
