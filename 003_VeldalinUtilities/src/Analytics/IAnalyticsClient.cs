@@ -14,7 +14,7 @@ namespace Veldalin.Utilities.Analytics
         /// Both ids are nullable so that a company-only context, or no context at all, can be
         /// passed.
         /// </summary>
-        Task SetCompanyAndProjectAsync(long? companyId, long? projectId);
+        Task SetCompanyAndProjectAsync(long? companyId, long? projectId = null);
 
         /// <summary>
         /// Overloads that take ids pass the context with the event itself, instead of through

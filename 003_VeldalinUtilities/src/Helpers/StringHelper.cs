@@ -50,7 +50,7 @@ namespace Veldalin.Utilities.Helpers
             }
         }
 
-        public static bool ParseToBoolOrDefault(string stringToParse)
+        public static bool ParseToBoolOrDefault(this string stringToParse)
         {
             if (TryParseToBool(stringToParse, out bool result))
             {
@@ -62,7 +62,7 @@ namespace Veldalin.Utilities.Helpers
             }
         }
 
-        public static string ToYesNoString(bool? boolToConvert)
+        public static string ToYesNoString(this bool? boolToConvert)
         {
             if (boolToConvert is null)
             {
