@@ -1,0 +1,46 @@
+// Stand-in for Microsoft.Xaml.Behaviors.Wpf: the behaviors of one element; each behavior added is
+// attached to that element and each one removed is detached.
+using System.Collections.ObjectModel;
+using System.Windows;
+
+namespace Microsoft.Xaml.Behaviors
+{
+    public sealed class BehaviorCollection : Collection<Behavior>
+    {
+        private readonly DependencyObject _owner;
+
+        internal BehaviorCollection(DependencyObject owner)
+        {
+            _owner = owner;
+        }
+
+        protected override void InsertItem(int index, Behavior item)
+        {
+            base.InsertItem(index, item);
+            item.Attach(_owner);
+        }
+
+        protected override void SetItem(int index, Behavior item)
+        {
+            this[index].Detach();
+            base.SetItem(index, item);
+            item.Attach(_owner);
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            this[index].Detach();
+            base.RemoveItem(index);
+        }
+
+        protected override void ClearItems()
+        {
+            foreach (var behavior in this)
+            {
+                behavior.Detach();
+            }
+
+            base.ClearItems();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the Prism library: resolves instances from the application's container.
+namespace Prism.Ioc
+{
+    public interface IContainerProvider
+    {
+        T Resolve<T>();
+    }
+}
