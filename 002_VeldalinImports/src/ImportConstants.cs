@@ -10,7 +10,8 @@ namespace Veldalin.Imports
         {
             Add,
             Update,
-            Select
+            Select,
+            ImportContacts
         }
     }
 }

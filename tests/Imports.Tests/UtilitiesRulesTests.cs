@@ -31,13 +31,14 @@ namespace Imports.Tests
         }
 
         [Fact]
-        public void ConvertDateTime_KeepsAGivenOffsetAndRefusesOtherText()
+        public void ConvertDateTime_PlacesAPlainDateInTheProjectTimeZone()
         {
-            // A date without an offset is placed through the Windows time-zone ids, which
-            // Mono on Linux does not hold; that branch runs on Windows only.
+            DateTimeOffset? winter = DateTimeOffsetHelper.ConvertDateTime("01/15/2024 08:00", "America/New_York");
             DateTimeOffset? withOffset = DateTimeOffsetHelper.ConvertDateTime("01/15/2024 08:00 +02:00", "America/New_York");
 
-            Assert.Equal(new DateTimeOffset(2024, 1, 15, 8, 0, 0, TimeSpan.FromHours(2)), withOffset);
+            Assert.Equal(new DateTimeOffset(2024, 1, 15, 8, 0, 0, TimeSpan.FromHours(-5)), winter);
+            Assert.Equal(TimeSpan.FromHours(2), withOffset.Value.Offset);
+            Assert.Equal("01/15/2024 05:00 -05:00", DateTimeOffsetHelper.ToString(new DateTimeOffset(2024, 1, 15, 10, 0, 0, TimeSpan.Zero), "America/New_York"));
             Assert.Null(DateTimeOffsetHelper.ConvertDateTime("not a date", "America/New_York"));
         }
 

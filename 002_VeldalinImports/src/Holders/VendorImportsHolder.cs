@@ -177,7 +177,7 @@ namespace Veldalin.Imports.Holders
                 }
 
 
-                if (ImportAction == ImportConstants.ImportAction.Create)
+                if (ImportAction == ImportConstants.ImportAction.Add)
                 {
                     if (!string.IsNullOrWhiteSpace(importModel.Id))
                     {

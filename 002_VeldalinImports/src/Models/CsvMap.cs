@@ -78,6 +78,11 @@ namespace Veldalin.Imports.Models
       {
         Map(m => m.WarningString, true).Name("warnings");
       }
+
+      if (errorTypes.HasFlag(ErrorType.UploadError))
+      {
+        Map(m => m.UploadErrorsString, true).Name("upload errors");
+      }
     }
 
     /// <summary>

@@ -29,7 +29,7 @@ namespace Veldalin.Imports.Transporters
             {
                 // Header checking is off in the map because the header row is compared by hand
                 // below, with a specific exception per mismatch.
-                CsvMap<T> configMap = new CsvMap<T>(checkHeaders: false);
+                CsvMap<T> configMap = new CsvMap<T>(isExport: false);
                 csv.Configuration.RegisterClassMap(configMap);
                 // Null lets rows with fewer fields than the map parse instead of throwing.
                 csv.Configuration.MissingFieldFound = null;
@@ -82,7 +82,7 @@ namespace Veldalin.Imports.Transporters
             using (ExcelFormatCsvWriter csv = new ExcelFormatCsvWriter(writer, System.Globalization.CultureInfo.CurrentCulture) { UseExcelLeadingZerosFormat = true, UseExcelNumberFormat = useExcelNumberFormat})
             {
                 // A map with an error type also writes the matching warning or error columns.
-                CsvMap<T> configMap = errorType != null ? new CsvMap<T>(errorType.Value, checkHeaders: true) : new CsvMap<T>(checkHeaders: true);
+                CsvMap<T> configMap = errorType != null ? new CsvMap<T>(errorType.Value, isExport: true) : new CsvMap<T>(isExport: true);
                 
                 csv.Configuration.RegisterClassMap(configMap);
                 // Writing runs on a pool thread; disposing the writers afterwards flushes and

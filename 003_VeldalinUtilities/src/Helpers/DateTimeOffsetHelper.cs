@@ -84,9 +84,14 @@ namespace Veldalin.Utilities.Helpers
         {
             try
             {
-                return TimeZoneInfo.FindSystemTimeZoneById(TZConvert.IanaToWindows(timeZone));
+                // TZConvert finds the zone by its IANA name on Windows and on Mono alike.
+                return TZConvert.GetTimeZoneInfo(timeZone);
             }
             catch (ArgumentNullException)
+            {
+                return null;
+            }
+            catch (TimeZoneNotFoundException)
             {
                 return null;
             }

@@ -10,5 +10,6 @@ namespace Veldalin.Imports.Models.ErrorMessages
     {
         Error = 1,
         Warning = 2,
+        UploadError = 4,
     }
 }
