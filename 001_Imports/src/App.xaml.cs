@@ -24,7 +24,6 @@ using Veldalin.Api.Services;
 using Veldalin.Api.RequestHandlers;
 using Unity;
 using Velopack;
-using Veldalin.Utilities.Std;
 using Prism.Regions;
 
 namespace Imports

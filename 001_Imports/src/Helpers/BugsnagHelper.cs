@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using Bugsnag;
 using Bugsnag.Payload;
-using Imports.Models.Logins;
 using Microsoft.VisualBasic.Devices;
 using Microsoft.Win32;
 using Veldalin.Utilities.Extensions;

@@ -1,5 +1,5 @@
 using Imports.Models;
-using Veldalin.Imports.ImportConstants;
+using static Veldalin.Imports.ImportConstants;
 using System;
 using System.Threading;
 
@@ -63,7 +63,7 @@ namespace Imports.Helpers
             {
                 case ImportType.Users:
                 case ImportType.Vendors:
-                    return importAction == ImportAction.Insert
+                    return importAction == ImportAction.Add
                         ? isProjectLevel ? BaseSupportUrl + "/products/data-imports/user-guide/project-directory/tutorials/import-users-vendors-into-your-project-level-directory-tool-data-imports" : BaseSupportUrl + "/products/data-imports/user-guide/company-directory/tutorials/import-users-vendors-into-your-company-level-directory-tool-data-imports"
                         : isProjectLevel ? BaseSupportUrl + "/products/data-imports/user-guide/project-directory/tutorials/update-users-vendors-in-your-project-level-directory-tool-data-imports" : BaseSupportUrl + "/products/data-imports/user-guide/company-directory/tutorials/update-users-vendors-in-your-company-level-directory-tool-data-imports";
 

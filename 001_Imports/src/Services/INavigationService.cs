@@ -6,5 +6,5 @@ public interface INavigationService
   /// destination is expected to be one of the PageTokens values; navigationParameter is passed on
   /// to that page.
   /// </summary>
-  void Navigate(string destination, object navigationParameter);
+  void Navigate(string destination, object navigationParameter = null);
 }

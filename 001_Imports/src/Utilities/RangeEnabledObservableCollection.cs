@@ -16,14 +16,14 @@ public class RangeEnabledObservableCollection<T> : ObservableCollection<T>
     }
 
     /// <summary>
-    /// Raises one Add notification for the whole batch instead of one per item.
+    /// Raises one Reset notification for the whole batch instead of one Add per item; WPF's
+    /// collection views refuse an Add notification that carries more than one item.
     /// </summary>
     public void AddRange(IEnumerable<T> items)
     {
         // A null or empty sequence raises no events.
         if (items?.Any() != true) return;
 
-        var startingIndex = Count;
         // The items are materialized once so the loop and the event arguments see the same items.
         var itemsAsList = items.ToList();
         // Throws if called from inside a CollectionChanged handler while other handlers are
@@ -37,7 +37,7 @@ public class RangeEnabledObservableCollection<T> : ObservableCollection<T>
 
         OnPropertyChanged(new(nameof(Count)));
         OnPropertyChanged(new(nameof(Items)));
-        OnCollectionChanged(new(NotifyCollectionChangedAction.Add, itemsAsList, startingIndex));
+        OnCollectionChanged(new(NotifyCollectionChangedAction.Reset));
     }
 
     public void RemoveRange(IEnumerable<T> items)

@@ -35,12 +35,12 @@ namespace Imports.ViewModels
         /// <summary>
         /// Gets the collection of companies.
         /// </summary>
-        public System.Collections.ObjectModel.ObservableCollection<Company> Companies { get; set; } = [];
+        public RangeEnabledObservableCollection<Company> Companies { get; set; } = [];
 
         /// <summary>
         /// Gets the collection of projects.
         /// </summary>
-        public System.Collections.ObjectModel.ObservableCollection<Project> Projects { get; set; } = [];
+        public RangeEnabledObservableCollection<Project> Projects { get; set; } = [];
 
         /// <summary>
         /// Initializes a new instance of the <see cref="CompanyProjectPageViewModel"/> class.

@@ -34,22 +34,22 @@ namespace Imports.ViewModels
             //setup commands
             AddProjectUsersCommand = new DelegateCommand(() =>
             {
-                _CreateNavigationParameter(ImportType.Users, true, ImportConstants.ImportAction.New);
+                _CreateNavigationParameter(ImportType.Users, true, ImportConstants.ImportAction.Add);
             });
 
             AddCompanyUsersCommand = new DelegateCommand(() =>
             {
-                _CreateNavigationParameter(ImportType.Users, false, ImportConstants.ImportAction.New);
+                _CreateNavigationParameter(ImportType.Users, false, ImportConstants.ImportAction.Add);
             });
 
             AddProjectVendorsCommand = new DelegateCommand(() =>
             {
-                _CreateNavigationParameter(ImportType.Vendors, true, ImportConstants.ImportAction.New);
+                _CreateNavigationParameter(ImportType.Vendors, true, ImportConstants.ImportAction.Add);
             });
 
             AddCompanyVendorsCommand = new DelegateCommand(() =>
             {
-                _CreateNavigationParameter(ImportType.Vendors, false, ImportConstants.ImportAction.New);
+                _CreateNavigationParameter(ImportType.Vendors, false, ImportConstants.ImportAction.Add);
             });
 
             UpdateCompanyUsersCommand = new DelegateCommand(() =>
@@ -71,11 +71,11 @@ namespace Imports.ViewModels
 
             AddLocationsCommand = new DelegateCommand(() =>
             {
-                _CreateNavigationParameter(ImportType.Locations, true, ImportConstants.ImportAction.New);
+                _CreateNavigationParameter(ImportType.Locations, true, ImportConstants.ImportAction.Add);
             });
             AddScheduleCommand = new DelegateCommand(() =>
             {
-                _CreateScheduleNavigationParameter(ImportConstants.ImportAction.New);
+                _CreateScheduleNavigationParameter(ImportConstants.ImportAction.Add);
             });
             UpdateScheduleCommand = new DelegateCommand(() =>
             {
@@ -83,33 +83,33 @@ namespace Imports.ViewModels
             });
             AddSubmittalsCommand = new DelegateCommand(() =>
             {
-                _CreateNavigationParameter(ImportType.Submittals, true, ImportConstants.ImportAction.New);
+                _CreateNavigationParameter(ImportType.Submittals, true, ImportConstants.ImportAction.Add);
             });
             AddPunchCommand = new DelegateCommand(() =>
             {
-                _CreateNavigationParameter(ImportType.Punch, true, ImportConstants.ImportAction.New);
+                _CreateNavigationParameter(ImportType.Punch, true, ImportConstants.ImportAction.Add);
             });
 
             AddCompanyCostCodesCommand = new DelegateCommand(() =>
             {
-                _CreateNavigationParameter(ImportType.CostCodes, false, ImportConstants.ImportAction.New);
+                _CreateNavigationParameter(ImportType.CostCodes, false, ImportConstants.ImportAction.Add);
             });
 
             AddProjectCostCodesCommand = new DelegateCommand(() =>
             {
-                _CreateNavigationParameter(ImportType.CostCodes, true, ImportConstants.ImportAction.New);
+                _CreateNavigationParameter(ImportType.CostCodes, true, ImportConstants.ImportAction.Add);
             });
             AddContactCommand = new DelegateCommand(() =>
             {
-                _CreateNavigationParameter(ImportType.Contacts, true, ImportConstants.ImportAction.New);
+                _CreateNavigationParameter(ImportType.Contacts, true, ImportConstants.ImportAction.Add);
             });
             AddSelectSegmentCompanyCommand = new DelegateCommand(() =>
             {
-                _CreateNavigationParameter(ImportType.Segments, false, ImportConstants.ImportAction.DeleteBulk);
+                _CreateNavigationParameter(ImportType.Segments, false, ImportConstants.ImportAction.Select);
             });
             AddSelectSegmentProjectCommand = new DelegateCommand(() =>
             {
-                _CreateNavigationParameter(ImportType.Segments, true, ImportConstants.ImportAction.DeleteBulk);
+                _CreateNavigationParameter(ImportType.Segments, true, ImportConstants.ImportAction.Select);
             });
 
 

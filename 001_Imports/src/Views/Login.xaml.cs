@@ -228,7 +228,7 @@ namespace Imports.Views
         private void IsFedrampEnabled()
         {
             _launchDarklyService.SetContext(
-                perUserLogin: _applicationState.CurrentUser?.Login, 
+                userEmail: _applicationState.CurrentUser?.Login, 
                 userId: _applicationState.CurrentUser?.Id ?? 0,
                 companyId: _applicationState.Company?.Id, 
                 projectId: _applicationState.Project?.Id);

@@ -7,7 +7,7 @@ namespace Imports.Models.Converters
 {
     public static class VendorConverter
     {
-        public static CompanyVendorSyncBodyUpdate ConvertToCompanyVendorSyncBodyUpdate(ImportVendorModel importModel)
+        public static CompanyVendorSyncBodyUpdate ConvertToCompanyVendorSyncBodyUpdate(this ImportVendorModel importModel)
         {
             VendorBidding vendorBidding = new VendorBidding()
             {

@@ -87,8 +87,8 @@ namespace Imports.Services.Uploaders
                 }
 
                 return new SyncResult<ImportLocationModel>(
-                    numberOfRecordsImported: importModels.Count - importModelsWithErrors.Count,
-                    unsavedOrErrorEmbeddedModels: importModelsWithErrors);
+                    successfulRowCount: importModels.Count - importModelsWithErrors.Count,
+                    errors: importModelsWithErrors);
             }
             catch (Exception ex)
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using Imports.ApplicationState;
 using Imports.Helpers;
 using Imports.Models;
 using Imports.RestActions;

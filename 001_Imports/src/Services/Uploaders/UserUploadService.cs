@@ -2,7 +2,7 @@ using Veldalin.Api;
 using Veldalin.Api.Models;
 using Veldalin.Imports.Models;
 using Veldalin.Imports.Models.ErrorMessages;
-using Veldalin.Utilities.Extensions.ListExtensions;
+using static Veldalin.Utilities.Extensions.ListExtensions;
 using Serilog;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Veldalin.Api.Models;
 using Veldalin.Imports;
 using Veldalin.Imports.Models;
 using Veldalin.Imports.Models.ErrorMessages;
-using Veldalin.Imports.Models.Exceptions;
 using Veldalin.Imports.Utilities;
 using Veldalin.Utilities.Extensions;
 using Serilog;

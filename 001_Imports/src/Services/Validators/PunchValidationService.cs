@@ -4,8 +4,6 @@ using Veldalin.Imports;
 using Veldalin.Imports.Holders;
 using Veldalin.Imports.Models;
 using Veldalin.Imports.Models.ErrorMessages;
-using Veldalin.Imports.Models.Mappers;
-using Veldalin.Imports.Models.Response;
 
 using System.Collections.Generic;
 using System.Linq;
