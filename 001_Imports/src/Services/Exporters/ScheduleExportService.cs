@@ -29,7 +29,7 @@ namespace Imports.Services.Exporters
             var projectId = _applicationState.Project.Id;
             var tasks = await _veldalinClient.ScheduleTasks.ListAllProjectScheduleTasksAsync(projectId).ConfigureAwait(false);
             var resources = await _veldalinClient.ScheduleResources.ListAllProjectScheduleResourcesAsync(projectId).ConfigureAwait(false);
-            var taskNames = tasks.ToDictionary(task => (long)task.Id, task => task.TaskName);
+            var taskNames = tasks.ToDictionary(task => task.Id, task => task.TaskName);
 
             return tasks.Select(task => ScheduleConverter.ConvertToImportScheduleModel(task, taskNames, _applicationState.ProjectTzName, resources)).ToList();
         }
