@@ -40,6 +40,8 @@ namespace Veldalin.Api
         SpecificationSections SpecificationSections { get; }
         PunchItems PunchItems { get; }
         PunchItemTypes PunchItemTypes { get; }
+        PrimeContracts PrimeContracts { get; }
+        PayApplications PayApplications { get; }
         Analytics Analytics { get; }
     }
 
@@ -87,6 +89,8 @@ namespace Veldalin.Api
             SpecificationSections = new SpecificationSections(store);
             PunchItems = new PunchItems(store);
             PunchItemTypes = new PunchItemTypes(store);
+            PrimeContracts = new PrimeContracts(store);
+            PayApplications = new PayApplications(store);
             Analytics = new Analytics(store);
         }
 
@@ -120,6 +124,8 @@ namespace Veldalin.Api
         public SpecificationSections SpecificationSections { get; }
         public PunchItems PunchItems { get; }
         public PunchItemTypes PunchItemTypes { get; }
+        public PrimeContracts PrimeContracts { get; }
+        public PayApplications PayApplications { get; }
         public Analytics Analytics { get; }
     }
 }

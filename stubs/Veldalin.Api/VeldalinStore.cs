@@ -294,7 +294,13 @@ namespace Veldalin.Api
         {
             lock (_sync)
             {
-                return ToManifest(FindCompany(companyId).Tools);
+                var company = FindCompany(companyId);
+                if (!company.AppConnected)
+                {
+                    throw new VeldalinException("This app is not connected to this company.", HttpStatusCode.Forbidden);
+                }
+
+                return ToManifest(company.Tools);
             }
         }
 
@@ -1383,11 +1389,6 @@ namespace Veldalin.Api
                     throw Invalid($"Position {body.Position} is not a number");
                 }
 
-                if (items.Any(item => item.Position == position))
-                {
-                    throw Invalid("Position has already been taken");
-                }
-
                 var problems = new List<string>();
                 CheckReference(problems, "Trade", body.TradeId, company.Trades.Where(trade => trade.Active).Select(trade => trade.Id));
                 CheckReference(problems, "Punch item type", body.PunchItemTypeId, company.PunchItemTypes.Select(type => type.Id));
@@ -1434,6 +1435,26 @@ namespace Veldalin.Api
                 var created = new PunchItemComment { Id = NextId(), Body = body.Comment.Body };
                 Items(_comments, punchItemId).Add(created);
                 return Clone(created);
+            }
+        }
+
+        #endregion
+
+        #region Contracts
+
+        internal List<PrimeContract> ListPrimeContracts(long projectId)
+        {
+            lock (_sync)
+            {
+                return FindProject(projectId).Project.PrimeContracts.Select(Clone).ToList();
+            }
+        }
+
+        internal List<PayApplication> ListPayApplications(long projectId)
+        {
+            lock (_sync)
+            {
+                return FindProject(projectId).Project.PayApplications.Select(Clone).ToList();
             }
         }
 
@@ -1810,6 +1831,11 @@ namespace Veldalin.Api
 
             public bool ErpIntegrated { get; set; }
 
+            /// <summary>
+            /// False when the company has not connected the app; its permissions are then refused.
+            /// </summary>
+            public bool AppConnected { get; set; } = true;
+
             public List<SeedTool> Tools { get; set; } = new List<SeedTool>();
 
             public List<WorkClassification> WorkClassifications { get; set; } = new List<WorkClassification>();
@@ -1850,6 +1876,10 @@ namespace Veldalin.Api
             public List<VendorCompact> ResponsibleContractors { get; set; } = new List<VendorCompact>();
 
             public List<SpecificationSectionDivision> SpecificationSections { get; set; } = new List<SpecificationSectionDivision>();
+
+            public List<PrimeContract> PrimeContracts { get; set; } = new List<PrimeContract>();
+
+            public List<PayApplication> PayApplications { get; set; } = new List<PayApplication>();
         }
 
         private sealed class SeedTool

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Imports;
 using Imports.Helpers;
@@ -17,6 +18,10 @@ using Veldalin.Imports.Holders;
 using Veldalin.Imports.Models;
 using Veldalin.Utilities.Analytics;
 
+// Tests run one at a time: each AppContainer sets the static AnalyticsClient.Current that the
+// program reports to, as App does once.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Imports.Tests
 {
     /// <summary>
@@ -31,6 +36,9 @@ namespace Imports.Tests
             // Settings files go below LocalApplicationData, which Mono takes from XDG_DATA_HOME:
             // a folder of the test run's own keeps the user's files out of it.
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "imports-tests-" + Guid.NewGuid().ToString("N")));
+            // The uploaders' queue consumers each block a pool thread while they wait; on a small
+            // machine the pool would grow too slowly for them and the awaits between.
+            ThreadPool.SetMinThreads(64, 64);
         }
 
         public AppContainer()

@@ -63,7 +63,7 @@ namespace Imports.Tests
             Assert.Same(ToolAccess.Admin, ToolAccess.Parse("ADMIN"));
             Assert.True(ToolAccess.Parse("standard") < ToolAccess.Admin);
             Assert.True(ToolAccess.None < ToolAccess.Parse("read_only"));
-            Assert.False(ToolAccess.Admin < ToolAccess.Admin);
+            Assert.False(ToolAccess.Parse("admin") < ToolAccess.Admin);
             Assert.Null(ToolAccess.Parse("owner"));
             Assert.Null(ToolAccess.Parse(null));
         }

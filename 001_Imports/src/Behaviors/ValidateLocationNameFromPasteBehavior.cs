@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Xaml.Behaviors;
-using Imports.ApplicationState;
 using Imports.Models.Settings;
 using Imports.Utilities;
 using Veldalin.Api;

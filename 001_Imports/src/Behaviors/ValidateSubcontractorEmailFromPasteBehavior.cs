@@ -2,12 +2,10 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Xaml.Behaviors;
-using Imports.ApplicationState;
 using Imports.Models.Settings;
 using Imports.Utilities;
 using Veldalin.Api;
 using Veldalin.Imports.Models;
-using Veldalin.Imports.Models.Interfaces;
 
 namespace Imports.Behaviors
 {

@@ -295,11 +295,10 @@ namespace Imports.ViewModels
                     case Models.ImportType.CostCodes:
                     case Models.ImportType.CustomSegmentsFlat:
                     case Models.ImportType.CustomSegmentsTiered:
-                        // SelectedSegment must be set for the three segment-based types, or this
-                        // line throws a NullReferenceException, which the generic catch reports as
-                        // a download error. The structure is compared case-insensitively.
+                        // Cost codes opened straight from ToolPage have no SelectedSegment and
+                        // take the default branch. The structure is compared case-insensitively.
                         // "Tiered", "tiered" and "TIERED" all take the same branch.
-                        switch (SelectedSegment.Structure.ToLower())
+                        switch (SelectedSegment?.Structure.ToLower())
                         {
                             case "tiered":
                                 // The type comparison here is case-sensitive, unlike in
@@ -332,8 +331,8 @@ namespace Imports.ViewModels
                                 _ReportSaveCostCodeTemplateAnalytics(isProjectLevel);
                                 break;
 
-                            // Structures other than tiered or flat keep the current ImportType and
-                            // fall back to a cost-code file name.
+                            // No segment, or a structure other than tiered or flat, keeps the
+                            // current ImportType and falls back to a cost-code file name.
                             default:
                                 fileName =
                                     $"{Properties.Resources.CostCodes}_{String.Format(Properties.Resources.FileBlankTemplateName, entityId)}.xlsx";

@@ -370,8 +370,6 @@ namespace Imports.ViewModels
                     ? Visibility.Visible
                     : Visibility.Collapsed;
                 RaisePropertyChanged(nameof(AppIsNotConnectedToTheCompany));
-                // Navigating back to this same page is the recovery path after a failed refresh.
-                _navigationService.Navigate(Models.Page.ToolPage.ToString(), null);
             }
             finally
             {
@@ -396,7 +394,7 @@ namespace Imports.ViewModels
             // completed task keeps Task.WhenAll uniform.
             return !IsProjectLevel ? Task.CompletedTask : _projectConfigurationService.RefreshProjectConfigurationAsync(_applicationState.Project.Id);
         }
-        public Visibility AppIsNotConnectedToTheCompany { get; set; }
+        public Visibility AppIsNotConnectedToTheCompany { get; set; } = Visibility.Collapsed;
         /// <summary>
         /// Project level is inferred from a selected project, not from the command's own
         /// isProjectLevel argument.

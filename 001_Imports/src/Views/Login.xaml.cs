@@ -32,6 +32,7 @@ namespace Imports.Views
         public Login()
         {
             InitializeComponent();
+            SettingsPopup.CustomPopupPlacementCallback = CustomPopupPlacementCallback;
 
             InitializeAsync();
 

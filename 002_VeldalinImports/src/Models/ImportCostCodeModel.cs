@@ -15,7 +15,7 @@ namespace Veldalin.Imports.Models
   /// to be useable by the api. Additionally, it holds a nested list of children
   /// and whether or not it is a root model.
   /// </summary>
-  public class ImportCostCodeModel : BaseImportModel
+  public class ImportCostCodeModel : BaseImportModel, Holders.ITieredImportModel<ImportCostCodeModel>
   {
     /// <summary>
     /// Initialized here so Children is never null on a new instance, even before any tree is built.

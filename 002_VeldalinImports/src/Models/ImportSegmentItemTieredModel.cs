@@ -10,7 +10,7 @@ namespace Veldalin.Imports.Models
     /// <summary>
     /// Import classifications with tiered restrictions, plotted with divider columns in the same file
     /// </summary>
-    public class ImportSegmentItemTieredModel : BaseImportModel
+    public class ImportSegmentItemTieredModel : BaseImportModel, Holders.ITieredImportModel<ImportSegmentItemTieredModel>
     {
         /// <summary>
         /// Level columns 1 to 5 are cleaned only when non-null, so a missing cell stays null rather

@@ -73,7 +73,7 @@ namespace Veldalin.Utilities.Helpers
 
             if (isDaylightSavingsTime)
             {
-                TimeSpan adjustment = timeZoneInfo.GetAdjustmentRules().FirstOrDefault()?.DaylightDelta ?? TimeSpan.Zero;
+                TimeSpan adjustment = timeZoneInfo.GetAdjustmentRules().FirstOrDefault(rule => rule.DateStart <= originalDateTime.Date && originalDateTime.Date <= rule.DateEnd)?.DaylightDelta ?? TimeSpan.Zero;
                 timespan += adjustment;
             }
 

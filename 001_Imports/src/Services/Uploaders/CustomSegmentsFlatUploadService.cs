@@ -170,6 +170,9 @@ namespace Imports.Services.Uploaders
           // "; ".
           throw new WebException(string.Join("; ", errors));
         }
+
+        // A retry on UploadPage sends again only the rows not marked successful.
+        importSegmentItemFlatModels.Where(s => s.Code == segmentItemBody.Code).SingleOrDefault().IsSuccessfulResponse = true;
       }
       catch (WebException webException)
       {
@@ -284,6 +287,8 @@ namespace Imports.Services.Uploaders
           // Combines all service-reported errors into one exception message separated by "; ".
           throw new WebException(string.Join("; ", errors));
         }
+
+        importFlatSegmentsModels.Where(s => s.Code == segmentItemBody.Code).SingleOrDefault().IsSuccessfulResponse = true;
       }
       catch (WebException webException)
       {
@@ -292,7 +297,7 @@ namespace Imports.Services.Uploaders
       catch (Exception exception)
       {
         BugsnagHelper.Error(exception);
-        _MarkAsError(new UploadErrorMessage("Code", exception.Message),
+        _MarkAsError(importModelsWithErrors, new UploadErrorMessage("Code", exception.Message),
           importFlatSegmentsModels.Where(x => x.Code == segmentItemBody.Code).SingleOrDefault());
       }
       finally

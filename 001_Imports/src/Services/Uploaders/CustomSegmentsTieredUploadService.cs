@@ -1,4 +1,5 @@
 using Imports.Models;
+using Imports.Properties;
 using Nito.AsyncEx;
 using Veldalin.Api;
 using Veldalin.Api.Models.Segments;
@@ -125,7 +126,8 @@ namespace Imports.Services.Uploaders
                     segmentId,
                     segmentsList,
                     projectId,
-                    progressPayload);
+                    progressPayload,
+                    importModelsWithErrors);
                 // This completes only after the project queue has been closed and emptied.
                 await Task.WhenAll(tasks).ConfigureAwait(false);
 
@@ -163,7 +165,8 @@ namespace Imports.Services.Uploaders
             long segmentId,
             IList<ImportSegmentItemTieredModel> importModels,
             long projectId,
-            ProgressPayload? progressPayload)
+            ProgressPayload? progressPayload,
+            IList<ImportSegmentItemTieredModel> importModelsWithErrors)
         {
             // Serializes progress updates and the completion check, so two consumers cannot both
             // read a stale count and disagree about when to call CompleteAdding.
@@ -175,6 +178,7 @@ namespace Imports.Services.Uploaders
                     importModel => _UploadProjectTieredSegmentsAsync(
                         segmentId,
                         importModel,
+                        importModelsWithErrors,
                         projectId,
                         queue,
                         progressPayload,
@@ -241,6 +245,7 @@ namespace Imports.Services.Uploaders
             ProgressPayload? progressPayload,
             AsyncLock progressPayloadLock)
         {
+            var processedCount = 1;
             try
             {
                 {
@@ -303,18 +308,18 @@ namespace Imports.Services.Uploaders
             {
                 Helpers.BugsnagHelper.Error(webException);
                 // The failed row is marked with an error message on the "Code" field. Its children
-                // are never queued, so they are not uploaded either.
-                _MarkAsError(new UploadErrorMessage("Code", webException.Message), importTieredSegmentItemModel);
+                // are never queued, so they fail with it.
+                processedCount = _MarkErroredWithWaitingChildren(importTieredSegmentItemModel, new UploadErrorMessage("Code", webException.Message), importModelsWithErrors);
             }
             catch (Veldalin.Api.Exceptions.VeldalinException veldalinException)
             {
                 Helpers.BugsnagHelper.Error(veldalinException);
-                _MarkAsError(new UploadErrorMessage("Code", veldalinException.Message), importTieredSegmentItemModel);
+                processedCount = _MarkErroredWithWaitingChildren(importTieredSegmentItemModel, new UploadErrorMessage("Code", veldalinException.Message), importModelsWithErrors);
             }
             catch (Exception ex)
             {
                 Helpers.BugsnagHelper.Error(ex);
-                _MarkAsError(new UploadErrorMessage(string.Empty, ex.Message), importTieredSegmentItemModel);
+                processedCount = _MarkErroredWithWaitingChildren(importTieredSegmentItemModel, new UploadErrorMessage(string.Empty, ex.Message), importModelsWithErrors);
             }
             finally
             {
@@ -323,10 +328,10 @@ namespace Imports.Services.Uploaders
                     await _dispatcher.InvokeAsync(() =>
                     {
                         // This runs on the dispatcher because progress is bound to the UI. It adds
-                        // 1 per processed row, or 0 when TotalProgress is 0. progressPayload is
-                        // dereferenced without a null check, so callers must pass one even though
-                        // the parameter is optional.
-                        progressPayload!.CurrentProgress += Math.Min(1, progressPayload.TotalProgress);
+                        // 1 per processed row, or per row failed with its waiting children, or 0
+                        // when TotalProgress is 0. progressPayload is dereferenced without a null
+                        // check, so callers must pass one even though the parameter is optional.
+                        progressPayload!.CurrentProgress += Math.Min(processedCount, progressPayload.TotalProgress);
                     });
 
                     // This is the only place the queue is closed. Completed must become true once
@@ -424,11 +429,13 @@ namespace Imports.Services.Uploaders
         private async Task _UploadProjectTieredSegmentsAsync(
             long segmentId,
             ImportSegmentItemTieredModel importTieredSegmentModel,
+            IList<ImportSegmentItemTieredModel> importModelsWithErrors,
             long projectId,
             AsyncProducerConsumerQueue<ImportSegmentItemTieredModel> queue,
             ProgressPayload? progressPayload,
             AsyncLock progressPayloadLock)
         {
+            var processedCount = 1;
             try
             {
                 {
@@ -485,18 +492,17 @@ namespace Imports.Services.Uploaders
             catch (WebException webException)
             {
                 Helpers.BugsnagHelper.Error(webException);
+                processedCount = _MarkErroredWithWaitingChildren(importTieredSegmentModel, new UploadErrorMessage("Code", webException.Message), importModelsWithErrors);
             }
             catch (Veldalin.Api.Exceptions.VeldalinException veldalinException)
             {
                 Helpers.BugsnagHelper.Error(veldalinException);
-                // The error is recorded on a new model that carries only the row's Description,
-                // not on the row itself.
-                _MarkAsError(new UploadErrorMessage("Code", veldalinException.Message), new ImportSegmentItemTieredModel() { Description = importTieredSegmentModel.Description! });
+                processedCount = _MarkErroredWithWaitingChildren(importTieredSegmentModel, new UploadErrorMessage("Code", veldalinException.Message), importModelsWithErrors);
             }
             catch (Exception ex)
             {
                 Helpers.BugsnagHelper.Error(ex);
-                _MarkAsError(new UploadErrorMessage("Code", ex.Message), new ImportSegmentItemTieredModel() { Description = importTieredSegmentModel.Description! });
+                processedCount = _MarkErroredWithWaitingChildren(importTieredSegmentModel, new UploadErrorMessage("Code", ex.Message), importModelsWithErrors);
             }
             finally
             {
@@ -506,13 +512,28 @@ namespace Imports.Services.Uploaders
                     {
                         // The progress step and completion check match the company handler.
                         // Closing the queue depends on Completed eventually becoming true.
-                        progressPayload!.CurrentProgress += Math.Min(1, progressPayload.TotalProgress);
+                        progressPayload!.CurrentProgress += Math.Min(processedCount, progressPayload.TotalProgress);
                     });
 
                     if (progressPayload!.Completed)
                         queue.CompleteAdding();
                 }
             }
+        }
+
+        /// <summary>
+        /// Marks a failed row, and the valid children still waiting for its id with their own, as
+        /// failed. None of them will be sent, so the count returned is counted as progress.
+        /// </summary>
+        private int _MarkErroredWithWaitingChildren(
+            ImportSegmentItemTieredModel importModel,
+            UploadErrorMessage uploadErrorMessage,
+            IList<ImportSegmentItemTieredModel> importModelsWithErrors)
+        {
+            _MarkAsError(importModelsWithErrors, uploadErrorMessage, importModel);
+            return 1 + importModel.Children
+                .Where(child => child.IsValid && !child.ParentId.HasValue)
+                .Sum(child => _MarkErroredWithWaitingChildren(child, new UploadErrorMessage(string.Empty, Resources.ErrorMessageParentCostCodeInvalid), importModelsWithErrors));
         }
         #endregion
     }

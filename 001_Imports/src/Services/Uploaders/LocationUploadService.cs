@@ -1,6 +1,5 @@
 using Imports.Helpers;
 using Imports.Models;
-using Imports.RestActions;
 using Nito.AsyncEx;
 using Veldalin.Api;
 using Veldalin.Api.Models;
@@ -152,11 +151,11 @@ namespace Imports.Services.Uploaders
                     await _MarkErroredAndProgressAndChildren(model, importModelsWithErrors, errorMessage, queue, progressPayload, progressPayloadLock).ConfigureAwait(false);
                 }
             }
-            catch (RestException restException)
+            catch (Veldalin.Api.Exceptions.VeldalinException veldalinException)
             {
                 // A name clash is not treated as an error. The existing location is looked up and
                 // reused, so its children still get uploaded.
-                if (restException.Errors.Any(error => error.Message.ToLower().Contains("has already been taken")))
+                if (veldalinException.Message.ToLower().Contains("has already been taken"))
                 {
                     var locations = await _veldalinClient.Locations.ListAllAsync(projectId).ConfigureAwait(false);
                     // The match is on the full path, ignoring case. If no existing location
@@ -181,28 +180,14 @@ namespace Imports.Services.Uploaders
                     }
                     else
                     {
-                        // The joined per-error messages are preferred over the exception message
-                        // when there are any.
-                        var errorMessages = restException.Message;
-                        if (restException.Errors.Any())
-                        {
-                            errorMessages = string.Join(", ", restException.Errors.Select(e => e.Message));
-                        }
-
-                        await _HandleLocationExceptionAsync(model, importModelsWithErrors, queue, progressPayload, progressPayloadLock, errorMessages).ConfigureAwait(false);
+                        await _HandleLocationExceptionAsync(model, importModelsWithErrors, queue, progressPayload, progressPayloadLock, veldalinException.Message).ConfigureAwait(false);
                     }
                 }
                 else
                 {
-                    Imports.Helpers.BugsnagHelper.Error(restException);
+                    Imports.Helpers.BugsnagHelper.Error(veldalinException);
 
-                    var exceptionString = restException.Message;
-                    if (restException.Errors.Any())
-                    {
-                        exceptionString = string.Join(", ", restException.Errors.Select(e => e.Message));
-                    }
-
-                    await _HandleLocationExceptionAsync(model, importModelsWithErrors, queue, progressPayload, progressPayloadLock, exceptionString).ConfigureAwait(false);
+                    await _HandleLocationExceptionAsync(model, importModelsWithErrors, queue, progressPayload, progressPayloadLock, veldalinException.Message).ConfigureAwait(false);
                 }
             }
             catch (Exception ex)

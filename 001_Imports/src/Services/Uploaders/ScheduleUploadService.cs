@@ -63,6 +63,9 @@ namespace Imports.Services.Uploaders
                 var content = await _scheduleResourceUploadHelper
                     .UploadScheduleResourcesAsync(importModels?.Where(task => !string.IsNullOrWhiteSpace(task.TaskName) && task.IsValid), projectId);
                 _scheduleResourceUploadHelper.UpdateModelsWithResources(importModels, content);
+                // Tasks failed by their resources, and their subtrees, are never sent, so they
+                // count as done now.
+                await _dispatcher.InvokeAsync(() => progressPayload.CurrentProgress += importModels.Count(task => !task.IsValid));
 
                 // Only named, valid tasks that already have a ParentId or are roots go into the
                 // first batches. Children without a ParentId wait until their parent succeeds.
@@ -323,7 +326,7 @@ namespace Imports.Services.Uploaders
 
         /// <summary>
         /// Marks a model and all of its descendants depth-first, adding one step of progress for
-        /// each one under the lock.
+        /// each one under the lock. A model already failed has been counted with its subtree.
         /// </summary>
         private async Task _MarkErroredAndProgressAndChildren
         (
@@ -333,6 +336,11 @@ namespace Imports.Services.Uploaders
             ProgressPayload progressPayload,
             AsyncLock progressPayloadLock)
         {
+            if (!model.IsValid)
+            {
+                return;
+            }
+
             _MarkAsError(uploadErrorMessage, model);
 
             using (await progressPayloadLock.LockAsync())

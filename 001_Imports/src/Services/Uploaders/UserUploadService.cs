@@ -99,7 +99,7 @@ namespace Imports.Services.Uploaders
 				queue.CompleteAdding();
 				await Task.WhenAll(tasks).ConfigureAwait(false);
 				Log.Information($"{nameof(UserUploadService)}.{nameof(UploadCompanyImportAsync)}: Number of errors:{importModelsWithErrors.Count}, Number of valid import vendor models:{importModels.Count}");
-				_ReportUploadAnalytics("ux.imports.directory.project.user.uploaded", importModels.Count, importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
+				_ReportUploadAnalytics("ux.imports.directory.company.user.uploaded", importModels.Count, importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
 
 				return new SyncResult<ImportUserModel>(importModels.Count - importModelsWithErrors.Count, importModelsWithErrors);
 			}
@@ -164,7 +164,7 @@ namespace Imports.Services.Uploaders
 				await _AddUsersToProject(progressPayload, project.Id, importModelsWithErrors, syncedUsersInCompany, companyUsers, projectUsers).ConfigureAwait(false);
 				await _UpdateProjectUsers(progressPayload, project.Id, importModelsWithErrors, syncedUsersInCompany, companyUsers, projectUsers).ConfigureAwait(false);
 				Log.Information($"{nameof(UserUploadService)}.{nameof(UploadProjectImportAsync)}: Number of errors:{importModelsWithErrors.Count}, Number of valid import vendor models:{importModels.Count}");
-				_ReportUploadAnalytics("ux.imports.directory.company.user.uploaded", importModels.Count, importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
+				_ReportUploadAnalytics("ux.imports.directory.project.user.uploaded", importModels.Count, importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
 
 				return new SyncResult<ImportUserModel>(importModels.Count - importModelsWithErrors.Count, importModelsWithErrors);
 			}
@@ -281,7 +281,7 @@ namespace Imports.Services.Uploaders
 			await _EnsureCompanyUserVendorIdsExist(importUserModelVendorNames, companyId).ConfigureAwait(false);
 			// Contains here is case-sensitive, unlike the case-insensitive Distinct used to build
 			// the names.
-			var listOfVendorIds = (await _veldalinClient.Vendors.ListAllProjectVendorsAsync(projectId).ConfigureAwait(false))
+			var listOfVendorIds = (await _veldalinClient.Vendors.ListAllAsync(companyId).ConfigureAwait(false))
 				.Where(vendor => importUserModelVendorNames.Contains(vendor.Name))
 				.Select(vendor => vendor.Id)
 				.ToList();

@@ -70,7 +70,7 @@ namespace Imports.Services.Validators
                     hasPackageNumber = true;
                     submittalPackagesTask = _veldalinClient.SubmittalPackages.ListAsync(_applicationState.Project.Id);
                 }
-                if (!string.IsNullOrWhiteSpace(importModel.SubmittalSpecSectionNumber) && !hasSubmittalSpecSectionNumber)
+                if ((!string.IsNullOrWhiteSpace(importModel.SubmittalSpecSectionNumber) || !string.IsNullOrWhiteSpace(importModel.PackageSpecSectionNumber)) && !hasSubmittalSpecSectionNumber)
                 {
                     hasSubmittalSpecSectionNumber = true;
                     listOfSpecificationSections = _veldalinClient.SpecificationSections.ListAsync(_applicationState.Project.Id, null, null);

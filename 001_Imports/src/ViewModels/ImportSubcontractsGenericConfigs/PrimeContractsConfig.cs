@@ -1,8 +1,4 @@
-using Imports.ApplicationState;
-using Imports.Models.Prompts;
 using Imports.Models.Settings;
-using Imports.Services.Logging;
-using Imports.Services.Navigation;
 using Imports.Utilities;
 using Imports.Views;
 using Veldalin.Api;

@@ -2,7 +2,6 @@ using System.ComponentModel.DataAnnotations;
 using Imports.Properties;
 using Veldalin.Api;
 using Veldalin.Api.Models;
-using Veldalin.Imports.Models.Interfaces;
 using Veldalin.Imports.Models.ValidationAttributes;
 
 namespace Veldalin.Imports.Models

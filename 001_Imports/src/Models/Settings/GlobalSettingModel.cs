@@ -1,0 +1,9 @@
+namespace Imports.Models.Settings
+{
+    /// <summary>
+    /// A global setting handed to the editable-grid checks.
+    /// </summary>
+    public class GlobalSettingModel
+    {
+    }
+}
