@@ -26,8 +26,8 @@ namespace Imports
         /// </summary>
         public Task CheckProjectIsSetup(IVeldalinClient client, IEnumerable<GlobalSettingModel> globalSettings)
         {
-            return RecordCheckAsync(nameof(JobNumber), Resources.ErrorMessageProjectNotSetUp, JobNumber, async number =>
-                (await client.Projects.ListAllAsync(client.Config.VeldalinCompanyId.Value)).Any(candidate => SameText(candidate.Number, number)));
+            return _RecordCheckAsync(nameof(JobNumber), Resources.ErrorMessageProjectNotSetUp, JobNumber, async number =>
+                (await client.Projects.ListAllAsync(client.Config.VeldalinCompanyId.Value)).Any(candidate => _SameText(candidate.Number, number)));
         }
 
         /// <summary>
@@ -35,11 +35,11 @@ namespace Imports
         /// </summary>
         public Task CheckLocationIdExists(IVeldalinClient client, Project project)
         {
-            return RecordCheckAsync(nameof(LocationName), Resources.ErrorMessageLocationNotFound, LocationName, async name =>
-                (await client.Locations.ListAllAsync(project.Id)).Any(location => SameText(location.Name, name)));
+            return _RecordCheckAsync(nameof(LocationName), Resources.ErrorMessageLocationNotFound, LocationName, async name =>
+                (await client.Locations.ListAllAsync(project.Id)).Any(location => _SameText(location.Name, name)));
         }
 
-        protected static bool SameText(string first, string second)
+        protected static bool _SameText(string first, string second)
         {
             return string.Equals(first?.Trim(), second, StringComparison.OrdinalIgnoreCase);
         }
@@ -48,7 +48,7 @@ namespace Imports
         /// Runs a check of a cell's trimmed value and records its result in place of the one from
         /// an earlier run. A blank cell names nothing, so it passes.
         /// </summary>
-        protected async Task RecordCheckAsync(string column, string message, string value, Func<string, Task<bool>> passes)
+        protected async Task _RecordCheckAsync(string column, string message, string value, Func<string, Task<bool>> passes)
         {
             var passed = string.IsNullOrWhiteSpace(value) || await passes(value.Trim());
             foreach (var earlier in ErrorMessages.Where(error => error.Column == column && error.Message == message).ToList())

@@ -10,11 +10,6 @@ namespace Microsoft.Xaml.Behaviors
         {
         }
 
-        /// <summary>
-        /// Attaches the behavior to the element; a behavior is attached to one element at a time.
-        /// </summary>
         public abstract void Attach(DependencyObject dependencyObject);
-
-        public abstract void Detach();
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Wpf: the behaviors of one element; each behavior added is
-// attached to that element and each one removed is detached.
+// attached to that element.
 using System.Collections.ObjectModel;
 using System.Windows;
 
@@ -18,29 +18,6 @@ namespace Microsoft.Xaml.Behaviors
         {
             base.InsertItem(index, item);
             item.Attach(_owner);
-        }
-
-        protected override void SetItem(int index, Behavior item)
-        {
-            this[index].Detach();
-            base.SetItem(index, item);
-            item.Attach(_owner);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].Detach();
-            base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (var behavior in this)
-            {
-                behavior.Detach();
-            }
-
-            base.ClearItems();
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Wpf: Behavior<T>, a behavior for elements of type T that
-// hooks itself up in OnAttached and unhooks in OnDetaching.
-using System;
+// hooks itself up in OnAttached. Nothing here removes a behavior, so OnDetaching is only there
+// for the behaviors to override.
 using System.Windows;
 
 namespace Microsoft.Xaml.Behaviors
@@ -12,34 +12,8 @@ namespace Microsoft.Xaml.Behaviors
 
         public override void Attach(DependencyObject dependencyObject)
         {
-            if (dependencyObject == AssociatedObject)
-            {
-                return;
-            }
-
-            if (AssociatedObject != null)
-            {
-                throw new InvalidOperationException($"{GetType().Name} is already attached to another element.");
-            }
-
-            if (!(dependencyObject is T associatedObject))
-            {
-                throw new InvalidOperationException($"{GetType().Name} can be attached only to a {typeof(T).Name}.");
-            }
-
-            AssociatedObject = associatedObject;
+            AssociatedObject = (T)dependencyObject;
             OnAttached();
-        }
-
-        public override void Detach()
-        {
-            if (AssociatedObject == null)
-            {
-                return;
-            }
-
-            OnDetaching();
-            AssociatedObject = null;
         }
 
         protected virtual void OnAttached()

@@ -10,7 +10,7 @@ namespace Nito.Mvvm
     {
         private NotifyTask(Task task)
         {
-            Task = task ?? throw new ArgumentNullException(nameof(task));
+            Task = task;
             _ = WatchTaskAsync(task);
         }
 
@@ -23,17 +23,6 @@ namespace Nito.Mvvm
         public bool IsCompleted => Task.IsCompleted;
 
         public bool IsNotCompleted => !Task.IsCompleted;
-
-        public bool IsSuccessfullyCompleted => Task.Status == TaskStatus.RanToCompletion;
-
-        public bool IsFaulted => Task.IsFaulted;
-
-        public AggregateException Exception => Task.Exception;
-
-        /// <summary>
-        /// The message of the task's first exception, or null when it did not fault.
-        /// </summary>
-        public string ErrorMessage => Task.Exception?.InnerException?.Message;
 
         public static NotifyTask Create(Task task)
         {
@@ -71,16 +60,6 @@ namespace Nito.Mvvm
             RaisePropertyChanged(nameof(Status));
             RaisePropertyChanged(nameof(IsCompleted));
             RaisePropertyChanged(nameof(IsNotCompleted));
-            if (task.IsFaulted)
-            {
-                RaisePropertyChanged(nameof(IsFaulted));
-                RaisePropertyChanged(nameof(Exception));
-                RaisePropertyChanged(nameof(ErrorMessage));
-            }
-            else if (task.Status == TaskStatus.RanToCompletion)
-            {
-                RaisePropertyChanged(nameof(IsSuccessfullyCompleted));
-            }
         }
 
         private void RaisePropertyChanged(string propertyName)

@@ -35,8 +35,7 @@ namespace Veldalin.Api
         private const HttpStatusCode Unprocessable = (HttpStatusCode)422;
 
         private static readonly string[] AccessLevels = { "none", "read_only", "standard", "admin" };
-        private static readonly object CurrentLock = new object();
-        private static VeldalinStore _current;
+        private static readonly Lazy<VeldalinStore> _current = new Lazy<VeldalinStore>(() => Load(DefaultDataPath()));
 
         private readonly object _sync = new object();
         private readonly SeedData _data;
@@ -69,11 +68,6 @@ namespace Veldalin.Api
             _data = data;
             _data.Regions = _data.Regions ?? new List<SeedRegion>();
             _data.Companies = _data.Companies ?? new List<SeedCompany>();
-            if (_data.User == null || string.IsNullOrWhiteSpace(_data.User.Login))
-            {
-                throw new InvalidDataException("The Veldalin data names no signed-in user with a login.");
-            }
-
             _userIds[_data.User.Login.Trim()] = _data.User.Id;
         }
 
@@ -81,28 +75,10 @@ namespace Veldalin.Api
 
         /// <summary>
         /// The store every <c>new VeldalinClient(config)</c> uses: loaded on first use from the file
-        /// named by <see cref="DataPathVariable"/>, else from <see cref="DataFileName"/> beside this
-        /// assembly. Setting it (e.g. to a fresh store in a test) replaces it; setting null makes the
-        /// next use load the data file again.
+        /// named by <see cref="DataPathVariable"/>, else from <see cref="DataFileName"/> beside the
+        /// application.
         /// </summary>
-        public static VeldalinStore Current
-        {
-            get
-            {
-                lock (CurrentLock)
-                {
-                    return _current ?? (_current = Load(DefaultDataPath()));
-                }
-            }
-
-            set
-            {
-                lock (CurrentLock)
-                {
-                    _current = value;
-                }
-            }
-        }
+        public static VeldalinStore Current => _current.Value;
 
         /// <summary>
         /// A new store started from the data file at <paramref name="path"/>.
@@ -117,28 +93,13 @@ namespace Veldalin.Api
         /// </summary>
         public static VeldalinStore FromJson(string json)
         {
-            var data = JsonConvert.DeserializeObject<SeedData>(json);
-            return new VeldalinStore(data ?? throw new InvalidDataException("The Veldalin data is empty."));
+            return new VeldalinStore(JsonConvert.DeserializeObject<SeedData>(json));
         }
 
         private static string DefaultDataPath()
         {
             var named = Environment.GetEnvironmentVariable(DataPathVariable);
-            if (!string.IsNullOrWhiteSpace(named))
-            {
-                return named;
-            }
-
-            // A test runner may run a shadow copy of this assembly, so its original folder is tried too.
-            var assembly = typeof(VeldalinStore).Assembly;
-            var folders = new[]
-            {
-                AppDomain.CurrentDomain.BaseDirectory,
-                Path.GetDirectoryName(new Uri(assembly.CodeBase).LocalPath),
-                Path.GetDirectoryName(assembly.Location),
-            };
-            var path = folders.Select(folder => Path.Combine(folder, DataFileName)).FirstOrDefault(File.Exists);
-            return path ?? throw new FileNotFoundException($"No {DataFileName} beside the application, and {DataPathVariable} is not set.", DataFileName);
+            return string.IsNullOrWhiteSpace(named) ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DataFileName) : named;
         }
 
         #endregion
@@ -239,11 +200,6 @@ namespace Veldalin.Api
 
         internal void RecordEvent(long? companyId, long? projectId, string eventName, IAnalyticsProperty property)
         {
-            if (string.IsNullOrWhiteSpace(eventName))
-            {
-                throw Invalid("Event name can't be blank");
-            }
-
             lock (_sync)
             {
                 _analytics.Add(new AnalyticsEvent(companyId, projectId, eventName, property));
@@ -482,7 +438,7 @@ namespace Veldalin.Api
             lock (_sync)
             {
                 var company = FindCompany(companyId);
-                var userId = user?.Id ?? throw Invalid("Id can't be blank");
+                var userId = user.Id.Value;
                 if (userId != _data.User.Id && Items(_companyUsers, company.Id).All(record => record.Id != userId))
                 {
                     throw NotFound("User", userId);
@@ -533,7 +489,7 @@ namespace Veldalin.Api
             lock (_sync)
             {
                 var (company, project) = FindProject(projectId);
-                var assignment = body?.PermissionTemplateAssignments ?? throw Invalid("Permission template assignments can't be blank");
+                var assignment = body.PermissionTemplateAssignments;
                 var member = Items(_projectMembers, project.Id).FirstOrDefault(candidate => candidate.UserId == assignment.UserId)
                     ?? throw NotFound("Project user", assignment.UserId);
                 if (!IsUsableTemplate(company, project.Id, assignment.PermissionTemplateId))
@@ -826,16 +782,9 @@ namespace Veldalin.Api
             lock (_sync)
             {
                 var company = FindCompany(companyId);
-                if (body != null && body.CompanyId != 0 && body.CompanyId != company.Id)
-                {
-                    throw Invalid($"The body is for company {body.CompanyId}, not {company.Id}");
-                }
-
-                var codes = Items(_listCostCodes, CostCodeList(company, body?.StandardCostCodeListId ?? 0));
+                var codes = Items(_listCostCodes, CostCodeList(company, body.StandardCostCodeListId));
                 RefuseWhenErpIntegrated(company);
-                var rows = (body.Updates ?? new CompanyCostCodeSyncBodyUpdate[0])
-                    .Select(update => SyncCostCode(codes, update.Id, update.ParentId, update.Code, update.Name))
-                    .ToList();
+                var rows = (body.Updates ?? new CompanyCostCodeSyncBodyUpdate[0]).Select(update => SyncCostCode(codes, update)).ToList();
                 return new CompanyCostCodeSyncResponse
                 {
                     Entities = rows.Where(row => row.Entity != null).Select(row => row.Entity).ToArray(),
@@ -853,9 +802,7 @@ namespace Veldalin.Api
                 var (company, project) = FindProject(projectId);
                 RefuseWhenErpIntegrated(company);
                 var codes = Items(_projectCostCodes, project.Id);
-                var rows = (body?.Updates ?? new ProjectCostCodeSyncBodyUpdate[0])
-                    .Select(update => SyncCostCode(codes, update.Id, update.ParentId, update.Code, update.Name))
-                    .ToList();
+                var rows = (body?.Updates ?? new ProjectCostCodeSyncBodyUpdate[0]).Select(update => SyncCostCode(codes, update)).ToList();
                 return new ProjectCostCodeSyncResponse
                 {
                     Entities = rows.Where(row => row.Entity != null).Select(row => row.Entity).ToArray(),
@@ -871,8 +818,9 @@ namespace Veldalin.Api
             }
         }
 
-        private CostCodeRow SyncCostCode(List<CostCodeRecord> codes, long? id, long? parentId, string code, string name)
+        private CostCodeRow SyncCostCode(List<CostCodeRecord> codes, CostCodeSyncBodyUpdate update)
         {
+            var (id, parentId, code, name) = (update.Id, update.ParentId, update.Code, update.Name);
             var row = new CostCodeRow { Code = code, ParentId = parentId, Errors = new Dictionary<string, IEnumerable<string>>() };
             var record = id.HasValue ? codes.FirstOrDefault(candidate => candidate.Id == id) : null;
             if (id.HasValue && record == null)
@@ -1153,9 +1101,9 @@ namespace Veldalin.Api
                 }
 
                 var name = body.Name?.Trim();
-                if (string.IsNullOrEmpty(name) || data == null)
+                if (string.IsNullOrEmpty(name))
                 {
-                    throw Invalid("Name and data can't be blank");
+                    throw Invalid("Name can't be blank");
                 }
 
                 var taken = new HashSet<string>(_files.Where(file => file.FolderId == parentId).Select(file => file.Name), StringComparer.OrdinalIgnoreCase);
@@ -1170,9 +1118,9 @@ namespace Veldalin.Api
                     unique = $"{Path.GetFileNameWithoutExtension(name)} ({number}){Path.GetExtension(name)}";
                 }
 
-                var stored = new StoredFile(NextId(), project.Id, parentId, unique, data, body.ExplicitPermissions);
+                var stored = new StoredFile(NextId(), project.Id, parentId, unique, data);
                 _files.Add(stored);
-                return new ProjectFile { Id = stored.Id, Name = stored.Name };
+                return new ProjectFile { Id = stored.Id };
             }
         }
 
@@ -1299,7 +1247,6 @@ namespace Veldalin.Api
                 }
 
                 var created = CopyProperties(submittal, new Submittal());
-                created.Id = NextId();
                 Items(_submittals, project.Id).Add(created);
                 return Clone(created);
             }
@@ -1307,11 +1254,6 @@ namespace Veldalin.Api
 
         internal List<SpecificationSectionDivision> ListSpecificationSections(long projectId, int? page, int? perPage)
         {
-            if (page < 1 || perPage < 1)
-            {
-                throw Invalid("Page and per page must be at least 1");
-            }
-
             lock (_sync)
             {
                 var sections = FindProject(projectId).Project.SpecificationSections.Select(Clone);
@@ -1743,14 +1685,13 @@ namespace Veldalin.Api
         /// </summary>
         public sealed class StoredFile
         {
-            internal StoredFile(long id, long projectId, long folderId, string name, byte[] data, bool explicitPermissions)
+            internal StoredFile(long id, long projectId, long folderId, string name, byte[] data)
             {
                 Id = id;
                 ProjectId = projectId;
                 FolderId = folderId;
                 Name = name;
                 Data = data;
-                ExplicitPermissions = explicitPermissions;
             }
 
             public long Id { get; }
@@ -1762,8 +1703,6 @@ namespace Veldalin.Api
             public string Name { get; }
 
             public byte[] Data { get; }
-
-            public bool ExplicitPermissions { get; }
         }
 
         #endregion

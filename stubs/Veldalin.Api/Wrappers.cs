@@ -7,8 +7,6 @@ namespace Veldalin.Api.Wrappers
     public enum ResponseStatus
     {
         None,
-        Completed,
-        Error,
     }
 
     public interface IVeldalinResponse<T>
@@ -32,15 +30,9 @@ namespace Veldalin.Api.Wrappers
 
         public ResponseStatus Status { get; set; }
 
-        internal static IVeldalinResponse<T> Success(T responseObject, HttpStatusCode statusCode = HttpStatusCode.OK)
+        internal static IVeldalinResponse<T> Success(T responseObject)
         {
-            return new VeldalinResponse<T>
-            {
-                ResponseObject = responseObject,
-                IsSuccessful = true,
-                StatusCode = statusCode,
-                Status = ResponseStatus.Completed,
-            };
+            return new VeldalinResponse<T> { ResponseObject = responseObject, IsSuccessful = true };
         }
     }
 }

@@ -8,6 +8,5 @@ namespace Imports.Models
         CompanyProjectPage,
         DeactivatePage,
         TemplatePage,
-        ToolPage,
     }
 }

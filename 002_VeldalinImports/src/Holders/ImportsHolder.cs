@@ -17,7 +17,6 @@ namespace Veldalin.Imports.Holders
             Imports = imports;
             IsProjectLevel = isProjectLevel;
             ImportAction = importAction;
-            ImplicitAddEnabled = implicitAddEnabled;
         }
 
         public IList<T> Imports { get; protected set; }
@@ -25,12 +24,6 @@ namespace Veldalin.Imports.Holders
         public bool IsProjectLevel { get; }
 
         public ImportConstants.ImportAction ImportAction { get; }
-
-        /// <summary>
-        /// Set for holders that add rows the file does not hold, as LocationImportsHolder adds
-        /// missing parent locations.
-        /// </summary>
-        public bool ImplicitAddEnabled { get; }
 
         public IList<BaseImportModel> ImportsCollection => Imports.Cast<BaseImportModel>().ToList();
 

@@ -12,7 +12,7 @@ namespace Veldalin.Imports.Holders
 {
     /// <summary>
     /// Validates uploaded vendor rows and appends problems to each row's ErrorMessages; the
-    /// Create/Update branching and the id and cost code linking depend on ImportAction.
+    /// Add/Update branching and the id and cost code linking depend on ImportAction.
     /// </summary>
     public class VendorImportsHolder : ImportsHolder<ImportVendorModel>
     {
@@ -181,7 +181,7 @@ namespace Veldalin.Imports.Holders
                 {
                     if (!string.IsNullOrWhiteSpace(importModel.Id))
                     {
-                        // On Create the row must not carry an Id.
+                        // On Add the row must not carry an Id.
                         importModel.ErrorMessages.Add(new VendorIdPresentErrorMessage(nameof(ImportVendorModel.Id))); // User should have left the Id field blank.
                     }
                     else if (_DuplicateVendorNamesExistInList(importModel, listOfExistingVendors))

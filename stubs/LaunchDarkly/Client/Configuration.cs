@@ -3,19 +3,13 @@ namespace LaunchDarkly.Sdk.Client
 {
     public sealed class Configuration
     {
-        internal Configuration(string mobileKey, bool offline)
+        internal Configuration()
         {
-            MobileKey = mobileKey;
-            Offline = offline;
         }
-
-        internal string MobileKey { get; }
-
-        internal bool Offline { get; }
 
         public static ConfigurationBuilder Builder(string mobileKey)
         {
-            return new ConfigurationBuilder(mobileKey);
+            return new ConfigurationBuilder();
         }
     }
 }

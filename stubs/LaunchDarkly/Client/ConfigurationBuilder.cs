@@ -3,23 +3,18 @@ namespace LaunchDarkly.Sdk.Client
 {
     public sealed class ConfigurationBuilder
     {
-        private readonly string _mobileKey;
-        private bool _offline;
-
-        internal ConfigurationBuilder(string mobileKey)
+        internal ConfigurationBuilder()
         {
-            _mobileKey = mobileKey;
         }
 
         public ConfigurationBuilder Offline(bool offline)
         {
-            _offline = offline;
             return this;
         }
 
         public Configuration Build()
         {
-            return new Configuration(_mobileKey, _offline);
+            return new Configuration();
         }
     }
 }

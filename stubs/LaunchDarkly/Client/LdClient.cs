@@ -6,27 +6,17 @@ namespace LaunchDarkly.Sdk.Client
 {
     public sealed class LdClient : IDisposable
     {
-        private LdClient(Configuration configuration, Context context)
+        private LdClient()
         {
-            Configuration = configuration;
-            Context = context;
         }
-
-        internal Configuration Configuration { get; }
-
-        internal Context Context { get; private set; }
 
         public static LdClient Init(Configuration configuration, Context context, TimeSpan maxWaitTime)
         {
-            return new LdClient(configuration, context);
+            return new LdClient();
         }
 
-        /// <summary>
-        /// Replaces the context that flags are evaluated for.
-        /// </summary>
         public void Identify(Context context, TimeSpan maxWaitTime)
         {
-            Context = context;
         }
 
         public bool BoolVariation(string key, bool defaultValue = false)

@@ -3,18 +3,13 @@ namespace LaunchDarkly.Sdk
 {
     public sealed class ContextKind
     {
-        private ContextKind(string name)
+        private ContextKind()
         {
-            Name = name;
         }
-
-        internal static ContextKind Default { get; } = new ContextKind("user");
-
-        internal string Name { get; }
 
         public static ContextKind Of(string name)
         {
-            return new ContextKind(name);
+            return new ContextKind();
         }
     }
 }

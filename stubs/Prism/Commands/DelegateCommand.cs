@@ -21,8 +21,8 @@ namespace Prism.Commands
 
         public DelegateCommand(Action execute, Func<bool> canExecute)
         {
-            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
-            _canExecute = canExecute ?? throw new ArgumentNullException(nameof(canExecute));
+            _execute = execute;
+            _canExecute = canExecute;
             // CanExecuteChanged reaches controls, so it is raised on the thread that made the
             // command even when the observed property changes on a worker thread.
             _synchronizationContext = SynchronizationContext.Current;
@@ -46,17 +46,8 @@ namespace Prism.Commands
         /// </summary>
         public DelegateCommand ObservesProperty<T>(Expression<Func<T>> propertyExpression)
         {
-            if (!(propertyExpression.Body is MemberExpression member) || member.Expression == null)
-            {
-                throw new ArgumentException("The expression must name a property of an object, such as () => Name.", nameof(propertyExpression));
-            }
-
-            var owner = Expression.Lambda(member.Expression).Compile().DynamicInvoke() as INotifyPropertyChanged;
-            if (owner == null)
-            {
-                throw new ArgumentException("The property's owner must implement INotifyPropertyChanged.", nameof(propertyExpression));
-            }
-
+            var member = (MemberExpression)propertyExpression.Body;
+            var owner = (INotifyPropertyChanged)Expression.Lambda(member.Expression).Compile().DynamicInvoke();
             var propertyName = member.Member.Name;
             owner.PropertyChanged += (sender, e) =>
             {

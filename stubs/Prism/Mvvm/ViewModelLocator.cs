@@ -1,6 +1,5 @@
 // Stand-in for the Prism library: ViewModelLocator.AutoWireViewModel, which gives a view
 // Imports.Views.X the view model Imports.ViewModels.XViewModel resolved from the container.
-using System;
 using System.Windows;
 using CommonServiceLocator;
 
@@ -31,19 +30,14 @@ namespace Prism.Mvvm
         /// </summary>
         private static void OnAutoWireViewModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (!(bool)e.NewValue || !(d is FrameworkElement view))
+            if (!(bool)e.NewValue)
             {
                 return;
             }
 
+            var view = (FrameworkElement)d;
             var viewType = view.GetType();
-            var viewModelTypeName = viewType.FullName.Replace(".Views.", ".ViewModels.") + "ViewModel";
-            var viewModelType = viewType.Assembly.GetType(viewModelTypeName);
-            if (viewModelType == null)
-            {
-                throw new InvalidOperationException($"No view model type {viewModelTypeName} for the view {viewType.FullName}.");
-            }
-
+            var viewModelType = viewType.Assembly.GetType(viewType.FullName.Replace(".Views.", ".ViewModels.") + "ViewModel");
             view.DataContext = ServiceLocator.Current.GetInstance(viewModelType);
         }
     }

@@ -7,7 +7,7 @@ namespace Prism.Regions
     {
         public NavigationContext(Uri uri, NavigationParameters parameters)
         {
-            Uri = uri ?? throw new ArgumentNullException(nameof(uri));
+            Uri = uri;
             Parameters = parameters ?? new NavigationParameters();
         }
 

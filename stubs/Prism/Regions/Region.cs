@@ -55,11 +55,6 @@ namespace Prism.Regions
 
         private object CreateView(string target)
         {
-            if (!_container.IsRegistered(typeof(object), target))
-            {
-                throw new InvalidOperationException($"No view is registered for navigation under the name {target}.");
-            }
-
             var view = _container.Resolve(typeof(object), target);
             if (!_viewsByTarget.TryGetValue(target, out var views))
             {

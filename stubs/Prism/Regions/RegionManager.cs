@@ -1,6 +1,5 @@
 // Stand-in for the Prism library: RegionManager, which ties ContentControls named by the attached
 // RegionName to a region manager and navigates them to views registered for navigation.
-using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -96,11 +95,7 @@ namespace Prism.Regions
 
         private static void OnRegionNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (!(d is ContentControl host))
-            {
-                throw new NotSupportedException("RegionManager.RegionName can be set only on a ContentControl.");
-            }
-
+            var host = (ContentControl)d;
             if (e.NewValue == null || _unattachedHosts.Contains(host))
             {
                 return;

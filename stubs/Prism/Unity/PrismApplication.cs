@@ -31,12 +31,8 @@ namespace Prism.Unity
             var serviceLocator = new UnityServiceLocator(container);
             ServiceLocator.SetLocatorProvider(() => serviceLocator);
 
-            var shell = CreateShell();
-            if (shell != null)
-            {
-                MainWindow = shell;
-            }
-
+            // The app makes its window itself and returns no shell.
+            CreateShell();
             InitializeModules();
             OnInitialized();
         }
@@ -53,7 +49,7 @@ namespace Prism.Unity
         }
 
         /// <summary>
-        /// Shows the main window: the shell, or else the first window the application made.
+        /// Shows the main window, the first window the application made.
         /// </summary>
         protected virtual void OnInitialized()
         {

@@ -1,5 +1,4 @@
 // Stand-in for the Prism library: extensions between Prism's container interfaces and Unity.
-using System;
 using Prism.Ioc;
 using Unity;
 
@@ -9,12 +8,7 @@ namespace Prism.Unity
     {
         public static IUnityContainer GetContainer(this IContainerProvider containerProvider)
         {
-            if (!(containerProvider is UnityContainerExtension extension))
-            {
-                throw new ArgumentException("The container provider is not backed by Unity.", nameof(containerProvider));
-            }
-
-            return extension.Instance;
+            return ((UnityContainerExtension)containerProvider).Instance;
         }
 
         /// <summary>

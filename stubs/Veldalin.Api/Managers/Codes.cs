@@ -95,12 +95,12 @@ namespace Veldalin.Api.Managers
 
         public Task<IVeldalinResponse<CreateSegmentItemResponse>> CreateCompanySegmentItemAsync(long companyId, long segmentId, SegmentItemBody body)
         {
-            return Remote.Created(() => _store.SaveSegmentItem(false, companyId, segmentId, null, body));
+            return Remote.Respond(() => _store.SaveSegmentItem(false, companyId, segmentId, null, body));
         }
 
         public Task<IVeldalinResponse<CreateSegmentItemResponse>> CreateProjectSegmentItemAsync(long projectId, long segmentId, SegmentItemBody body)
         {
-            return Remote.Created(() => _store.SaveSegmentItem(true, projectId, segmentId, null, body));
+            return Remote.Respond(() => _store.SaveSegmentItem(true, projectId, segmentId, null, body));
         }
 
         public Task<IVeldalinResponse<CreateSegmentItemResponse>> UpdateCompanySegmentItemAsync(long companyId, long segmentId, long segmentItemId, SegmentItemBody body)

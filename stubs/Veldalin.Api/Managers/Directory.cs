@@ -112,7 +112,7 @@ namespace Veldalin.Api.Managers
 
         public Task<IVeldalinResponse<Trade>> CreateAsync(long companyId, TradeCreateBody body)
         {
-            return Remote.Created(() => _store.CreateTrade(companyId, body));
+            return Remote.Respond(() => _store.CreateTrade(companyId, body));
         }
     }
 
@@ -152,7 +152,7 @@ namespace Veldalin.Api.Managers
 
         public Task<IVeldalinResponse<Person>> CreateProjectPersonAsync(long projectId, FullPerson person)
         {
-            return Remote.Created(() => _store.CreatePerson(projectId, person));
+            return Remote.Respond(() => _store.CreatePerson(projectId, person));
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Veldalin.Api.Managers
         /// </summary>
         public Task<IVeldalinResponse<Location>> CreateAsync(long projectId, LocationCreateBody body)
         {
-            return Remote.Created(() => _store.CreateLocation(projectId, body));
+            return Remote.Respond(() => _store.CreateLocation(projectId, body));
         }
     }
 
@@ -60,7 +60,7 @@ namespace Veldalin.Api.Managers
 
         public Task<IVeldalinResponse<Submittal>> CreateAsync(long projectId, SubmittalBodySubmittal submittal)
         {
-            return Remote.Created(() => _store.CreateSubmittal(projectId, submittal));
+            return Remote.Respond(() => _store.CreateSubmittal(projectId, submittal));
         }
     }
 
@@ -83,7 +83,7 @@ namespace Veldalin.Api.Managers
 
         public Task<IVeldalinResponse<SubmittalPackage>> CreateAsync(long projectId, SubmittalPackageBodyPackage package)
         {
-            return Remote.Created(() => _store.CreateSubmittalPackage(projectId, package));
+            return Remote.Respond(() => _store.CreateSubmittalPackage(projectId, package));
         }
     }
 
@@ -137,12 +137,12 @@ namespace Veldalin.Api.Managers
 
         public Task<IVeldalinResponse<PunchItem>> CreateFromImportAsync(long projectId, PunchItemCreateBody body)
         {
-            return Remote.Created(() => _store.CreatePunchItem(projectId, body));
+            return Remote.Respond(() => _store.CreatePunchItem(projectId, body));
         }
 
         public Task<IVeldalinResponse<PunchItemComment>> CreatePunchItemCommentAsync(long projectId, long punchItemId, PunchItemCommentCreateBody body)
         {
-            return Remote.Created(() => _store.CreatePunchItemComment(projectId, punchItemId, body));
+            return Remote.Respond(() => _store.CreatePunchItemComment(projectId, punchItemId, body));
         }
     }
 

@@ -1,7 +1,6 @@
 // Stands in for the Veldalin SDK and service: how a manager's call reaches the store. Each call
 // runs off the caller's thread, as a request to the service would, and a refusal faults the task.
 using System;
-using System.Net;
 using System.Threading.Tasks;
 using Veldalin.Api.Wrappers;
 
@@ -22,11 +21,6 @@ namespace Veldalin.Api.Managers
         internal static Task<IVeldalinResponse<T>> Respond<T>(Func<T> call)
         {
             return Task.Run(() => VeldalinResponse<T>.Success(call()));
-        }
-
-        internal static Task<IVeldalinResponse<T>> Created<T>(Func<T> call)
-        {
-            return Task.Run(() => VeldalinResponse<T>.Success(call(), HttpStatusCode.Created));
         }
     }
 }

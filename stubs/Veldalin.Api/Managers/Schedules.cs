@@ -48,7 +48,7 @@ namespace Veldalin.Api.Managers
 
         public Task<IVeldalinResponse<ScheduleResource>> CreateScheduleResourceAsync(long projectId, ScheduleResourceBody body)
         {
-            return Remote.Created(() => _store.CreateScheduleResource(projectId, body));
+            return Remote.Respond(() => _store.CreateScheduleResource(projectId, body));
         }
     }
 
@@ -84,16 +84,11 @@ namespace Veldalin.Api.Managers
         /// </summary>
         public Task<IVeldalinResponse<ProjectFile>> CreateFileAsync(long projectId, FileBody body)
         {
-            return Remote.Created(() => _store.CreateFile(projectId, body, ReadAll(body?.Data)));
+            return Remote.Respond(() => _store.CreateFile(projectId, body, ReadAll(body.Data)));
         }
 
         private static byte[] ReadAll(Stream data)
         {
-            if (data == null)
-            {
-                return null;
-            }
-
             using (var copy = new MemoryStream())
             {
                 data.CopyTo(copy);

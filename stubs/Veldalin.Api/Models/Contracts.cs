@@ -4,14 +4,10 @@ namespace Veldalin.Api.Models
     public class PrimeContract
     {
         public long Id { get; set; }
-
-        public string Number { get; set; }
     }
 
     public class PayApplication
     {
         public long Id { get; set; }
-
-        public string Number { get; set; }
     }
 }

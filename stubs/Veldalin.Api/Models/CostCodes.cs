@@ -40,7 +40,10 @@ namespace Veldalin.Api.Models
         public CompanyCostCodeSyncBodyUpdate[] Updates { get; set; }
     }
 
-    public class CompanyCostCodeSyncBodyUpdate
+    /// <summary>
+    /// A cost code sync row, for a company list or for a project.
+    /// </summary>
+    public abstract class CostCodeSyncBodyUpdate
     {
         public long? Id { get; set; }
 
@@ -49,6 +52,10 @@ namespace Veldalin.Api.Models
         public string Code { get; set; }
 
         public string Name { get; set; }
+    }
+
+    public class CompanyCostCodeSyncBodyUpdate : CostCodeSyncBodyUpdate
+    {
     }
 
     public class ProjectCostCodeSyncBody
@@ -56,15 +63,8 @@ namespace Veldalin.Api.Models
         public ProjectCostCodeSyncBodyUpdate[] Updates { get; set; }
     }
 
-    public class ProjectCostCodeSyncBodyUpdate
+    public class ProjectCostCodeSyncBodyUpdate : CostCodeSyncBodyUpdate
     {
-        public long? Id { get; set; }
-
-        public long? ParentId { get; set; }
-
-        public string Code { get; set; }
-
-        public string Name { get; set; }
     }
 
     public class CompanyCostCodeSyncResponse

@@ -107,11 +107,10 @@ namespace Veldalin.Api.Models
     }
 
     /// <summary>
-    /// A saved submittal: what was sent, with its id.
+    /// A saved submittal: what was sent.
     /// </summary>
     public class Submittal : SubmittalBodySubmittal
     {
-        public long Id { get; set; }
     }
 
     public class SpecificationSection

@@ -120,8 +120,6 @@ namespace Veldalin.Api.Models
     public class ProjectFile
     {
         public long Id { get; set; }
-
-        public string Name { get; set; }
     }
 
     public class FileBody

@@ -5,12 +5,10 @@ using System.Collections.Generic;
 namespace Veldalin.Api.Models
 {
     /// <summary>
-    /// The fields a company user and a project user share.
+    /// The contact fields a directory user and a user sync row share.
     /// </summary>
-    public abstract class DirectoryUser
+    public abstract class UserFields
     {
-        public long? Id { get; set; }
-
         public string EmailAddress { get; set; }
 
         public string FirstName { get; set; }
@@ -20,8 +18,6 @@ namespace Veldalin.Api.Models
         public string JobTitle { get; set; }
 
         public string EmployeeId { get; set; }
-
-        public bool? IsEmployee { get; set; }
 
         public string Address { get; set; }
 
@@ -44,6 +40,16 @@ namespace Veldalin.Api.Models
         public string Notes { get; set; }
 
         public long? WorkClassificationId { get; set; }
+    }
+
+    /// <summary>
+    /// The fields a company user and a project user share.
+    /// </summary>
+    public abstract class DirectoryUser : UserFields
+    {
+        public long? Id { get; set; }
+
+        public bool? IsEmployee { get; set; }
 
         public VendorCompact Vendor { get; set; }
 
@@ -68,47 +74,15 @@ namespace Veldalin.Api.Models
         public CompanyUserSyncBodyUpdate[] Updates { get; set; }
     }
 
-    public class CompanyUserSyncBodyUpdate
+    public class CompanyUserSyncBodyUpdate : UserFields
     {
-        public string EmailAddress { get; set; }
-
-        public string FirstName { get; set; }
-
-        public string LastName { get; set; }
-
-        public string JobTitle { get; set; }
-
-        public string EmployeeId { get; set; }
-
         public bool IsEmployee { get; set; }
-
-        public string Address { get; set; }
-
-        public string City { get; set; }
-
-        public string StateCode { get; set; }
-
-        public string Zip { get; set; }
-
-        public string CountryCode { get; set; }
-
-        public string BusinessPhone { get; set; }
-
-        public int? BusinessPhoneExtension { get; set; }
-
-        public string FaxNumber { get; set; }
-
-        public string MobilePhone { get; set; }
-
-        public string Notes { get; set; }
 
         public long? VendorId { get; set; }
 
         public long? DefaultPermissionTemplateId { get; set; }
 
         public long? CompanyPermissionTemplateId { get; set; }
-
-        public long? WorkClassificationId { get; set; }
     }
 
     public class CompanyUserSyncResponse

@@ -4,10 +4,11 @@ using System.Collections.Generic;
 
 namespace Veldalin.Api.Models
 {
-    public class VendorExtendedCompany
+    /// <summary>
+    /// The fields a vendor and a vendor sync row share.
+    /// </summary>
+    public abstract class VendorFields
     {
-        public long Id { get; set; }
-
         public string Name { get; set; }
 
         public string TradeName { get; set; }
@@ -34,6 +35,13 @@ namespace Veldalin.Api.Models
 
         public string Notes { get; set; }
 
+        public VendorBidding Bidding { get; set; }
+    }
+
+    public class VendorExtendedCompany : VendorFields
+    {
+        public long Id { get; set; }
+
         public bool? AuthorizedBidder { get; set; }
 
         public bool? IsUnionMember { get; set; }
@@ -41,8 +49,6 @@ namespace Veldalin.Api.Models
         public bool? IsNonUnionPrevailingWage { get; set; }
 
         public bool? Prequalified { get; set; }
-
-        public VendorBidding Bidding { get; set; }
 
         public BusinessRegisterBodyBusinessRegister BusinessRegister { get; set; }
 
@@ -108,38 +114,12 @@ namespace Veldalin.Api.Models
         public CompanyVendorSyncBodyUpdate[] Updates { get; set; }
     }
 
-    public class CompanyVendorSyncBodyUpdate
+    public class CompanyVendorSyncBodyUpdate : VendorFields
     {
         /// <summary>
         /// The vendor to update; null creates a vendor.
         /// </summary>
         public long? Id { get; set; }
-
-        public string Name { get; set; }
-
-        public string TradeName { get; set; }
-
-        public string Address { get; set; }
-
-        public string City { get; set; }
-
-        public string StateCode { get; set; }
-
-        public string Zip { get; set; }
-
-        public string CountryCode { get; set; }
-
-        public string BusinessPhone { get; set; }
-
-        public string FaxNumber { get; set; }
-
-        public string EmailAddress { get; set; }
-
-        public string Website { get; set; }
-
-        public string LicenseNumber { get; set; }
-
-        public string Notes { get; set; }
 
         public long? PrimaryContactId { get; set; }
 
@@ -150,8 +130,6 @@ namespace Veldalin.Api.Models
         public bool IsNonUnionPrevailingWage { get; set; }
 
         public bool IsPrequalified { get; set; }
-
-        public VendorBidding Bidding { get; set; }
 
         public long[] BiddingDistributionIds { get; set; }
 

@@ -9,9 +9,6 @@ namespace Imports.ViewModels.ImportSubcontractsGenericConfigs
     {
         protected BaseSubcontractsImportConfig(IContainerProvider container)
         {
-            Container = container;
         }
-
-        protected IContainerProvider Container { get; }
     }
 }

@@ -22,7 +22,7 @@ namespace Veldalin.Imports.Models
         /// </summary>
         public Task CheckContractorIdExists(IVeldalinClient client, Project project, Type modelType, IEnumerable<GlobalSettingModel> globalSettings)
         {
-            return RecordCheckAsync(nameof(ContractorId), Resources.ErrorMessageContractorNotFound, ContractorId, async id =>
+            return _RecordCheckAsync(nameof(ContractorId), Resources.ErrorMessageContractorNotFound, ContractorId, async id =>
                 long.TryParse(id, out var vendorId) && (await client.Vendors.ListAllProjectVendorsAsync(project.Id)).Any(vendor => vendor.Id == vendorId));
         }
     }

@@ -19,7 +19,7 @@ namespace Veldalin.Imports.Models
         /// </summary>
         public Task CheckPayApplicationExists(IVeldalinClient client, Project project)
         {
-            return RecordCheckAsync(nameof(PayApplicationVeldalinId), Resources.ErrorMessagePayApplicationNotFound, PayApplicationVeldalinId, async id =>
+            return _RecordCheckAsync(nameof(PayApplicationVeldalinId), Resources.ErrorMessagePayApplicationNotFound, PayApplicationVeldalinId, async id =>
                 long.TryParse(id, out var payApplicationId) && (await client.PayApplications.ListAllAsync(project.Id)).Any(payApplication => payApplication.Id == payApplicationId));
         }
     }

@@ -21,7 +21,7 @@ namespace Veldalin.Imports.Models
         /// </summary>
         public Task CheckInitialContractExists(IVeldalinClient client, Project project, Type modelType, IEnumerable<GlobalSettingModel> globalSettings)
         {
-            return RecordCheckAsync(nameof(InitialContractVeldalinId), Resources.ErrorMessageInitialContractNotFound, InitialContractVeldalinId, async id =>
+            return _RecordCheckAsync(nameof(InitialContractVeldalinId), Resources.ErrorMessageInitialContractNotFound, InitialContractVeldalinId, async id =>
                 long.TryParse(id, out var contractId) && (await client.PrimeContracts.ListAllAsync(project.Id)).Any(contract => contract.Id == contractId));
         }
     }

@@ -19,8 +19,8 @@ namespace Veldalin.Imports.Models
         /// </summary>
         public Task CheckUserDoesNotExist(IVeldalinClient client, Project project)
         {
-            return RecordCheckAsync(nameof(Email), Resources.ErrorMessageUserAlreadyExists, Email, async email =>
-                !(await client.Users.ListAllProjectUsersAsync(project.Id)).Any(user => SameText(user.EmailAddress, email)));
+            return _RecordCheckAsync(nameof(Email), Resources.ErrorMessageUserAlreadyExists, Email, async email =>
+                !(await client.Users.ListAllProjectUsersAsync(project.Id)).Any(user => _SameText(user.EmailAddress, email)));
         }
     }
 }
