@@ -299,6 +299,20 @@ namespace Imports.Tests
         }
 
         [Fact]
+        public async Task XlsxExport_WritesUploadErrorsInTheirOwnColumn()
+        {
+            var rows = Read<ImportCostCodeModel>("Cost Code Tier 1=01;Description=Steel");
+            rows[0].ErrorMessages.Add(new UploadErrorMessage("Code", "taken"));
+            var file = new MemoryStream();
+
+            await new ExcelTransporter().ExportAsync(file, rows, ErrorType.UploadError);
+
+            var sheet = ExcelFile.Open(new MemoryStream(file.ToArray()));
+            Assert.Equal("upload errors", sheet.Headers.Last());
+            Assert.Equal("Code: taken", sheet[0]["upload errors"].Data);
+        }
+
+        [Fact]
         public async Task CsvExport_WritesErrorWarningAndUploadErrorColumnsAfterTheData()
         {
             var rows = Read<ImportCostCodeModel>("Cost Code Tier 1=01;Description=Concrete", "Cost Code Tier 1=1;Description=Steel");

@@ -138,16 +138,27 @@ namespace Imports.Tests
         }
 
         [Fact]
-        public async Task ToolPage_ShowsTheBannerForACompanyTheAppIsNotConnectedToWithoutNavigatingAgain()
+        public async Task ToolPage_ShowsTheBannerAndNoToolsForACompanyTheAppIsNotConnectedToUntilAConnectedOne()
         {
-            var app = Over(OfflineCompany);
-            app.State.Company = new Company { Id = 7, Name = "Offline Co" };
-
+            var app = Over(OnlyCompany.TrimEnd(']') + "," + OfflineCompany.TrimStart('['));
+            app.State.Company = new Company { Id = 8, Name = "Solo Co" };
             var tools = await ToolPage(app);
+            Assert.Equal("CompanyUsers,CompanyVendors", Shown(tools));
+            var raised = new System.Collections.Generic.List<string>();
+            tools.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
+
+            app.State.Company = new Company { Id = 7, Name = "Offline Co" };
+            await ToolPage(app, tools);
 
             Assert.Equal("Visible", tools.GetType().GetProperty("AppIsNotConnectedToTheCompany").GetValue(tools).ToString());
+            Assert.Equal("", Shown(tools));
+            Assert.Contains("CompanyUsersToolVisibility", raised);
             Assert.False(tools.AllowAppUsage);
             Assert.Empty(app.Regions.Navigations);
+
+            app.State.Company = new Company { Id = 8, Name = "Solo Co" };
+            await ToolPage(app, tools);
+            Assert.Equal("Collapsed", tools.GetType().GetProperty("AppIsNotConnectedToTheCompany").GetValue(tools).ToString());
         }
 
         [Fact]
@@ -250,9 +261,10 @@ namespace Imports.Tests
             return page;
         }
 
-        private static async Task<ToolPageViewModel> ToolPage(AppContainer app)
+        // Navigates to the tool page; a page already shown is refreshed, as the region reuses it.
+        private static async Task<ToolPageViewModel> ToolPage(AppContainer app, ToolPageViewModel tools = null)
         {
-            var tools = app.Resolve<ToolPageViewModel>();
+            tools = tools ?? app.Resolve<ToolPageViewModel>();
             tools.OnNavigatedTo(To("ToolPage"));
             await Until(() => !tools.IsBusy);
             return tools;

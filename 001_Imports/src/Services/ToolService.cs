@@ -25,10 +25,9 @@ namespace Imports.Services
 
         public async Task RefreshCompanyToolAccessAsync(long companyId)
         {
-            var permission = (await _veldalinClient.Permissions.GetCompanyPermissionsAsync(companyId).ConfigureAwait(false)).ResponseObject;
-
-            CompanyAdminToolAccess = _ParsePermissionResponse(permission, "admin");
-            CompanyDirectoryToolAccess = _ParsePermissionResponse(permission, "directory");
+            // Each refresh starts from no access, so a refused call keeps none of the previous company's.
+            CompanyAdminToolAccess = ToolAccess.None;
+            CompanyDirectoryToolAccess = ToolAccess.None;
 
             // These are company level, and thus no available
             ProjectAdminToolAccess = ToolAccess.None;
@@ -36,6 +35,11 @@ namespace Imports.Services
             ProjectPunchToolAccess = ToolAccess.None;
             ProjectScheduleToolAccess = ToolAccess.None;
             ProjectSubmittalsToolAccess = ToolAccess.None;
+
+            var permission = (await _veldalinClient.Permissions.GetCompanyPermissionsAsync(companyId).ConfigureAwait(false)).ResponseObject;
+
+            CompanyAdminToolAccess = _ParsePermissionResponse(permission, "admin");
+            CompanyDirectoryToolAccess = _ParsePermissionResponse(permission, "directory");
         }
 
         public async Task RefreshCompanyAndProjectToolAccessAsync(long companyId, long projectId)

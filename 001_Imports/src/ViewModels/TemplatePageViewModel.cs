@@ -91,7 +91,9 @@ namespace Imports.ViewModels
             _segmentsHelper = segmentsHelper;
 
             SaveTemplateCommand = new DelegateCommand(_SaveTemplate);
-            NextPageCommand = new DelegateCommand(() => _NextPage(true));
+            // In the segment step, Next waits for a segment to be picked.
+            NextPageCommand = new DelegateCommand(() => _NextPage(true), () => !IsSelectSegmentAction || IsSegmentSelected)
+                .ObservesProperty(() => IsSegmentSelected).ObservesProperty(() => IsSelectSegmentAction);
             // The backup and existing-data commands run the same export. They differ only in the
             // isBackup flag passed to the export service.
             SaveBackupCommand = new DelegateCommand(() => _SaveExistingData(true));

@@ -334,6 +334,8 @@ namespace Imports.ViewModels
             try
             {
                 IsBusy = true;
+                // Each refresh starts with no banner; only a refusal below shows it.
+                AppIsNotConnectedToTheCompany = Visibility.Collapsed;
                 // AllowAppUsage is raised while IsBusy is set so the view can re-read it before
                 // the refresh finishes, using the access values from the previous refresh.
                 RaisePropertyChanged(nameof(AllowAppUsage));
@@ -344,8 +346,22 @@ namespace Imports.ViewModels
 
                 await Task.WhenAll(permissionsTask, projectConfigurationTask);
 
-                // The visibility getters read the tool service on every call, so they must be
-                // raised only after the refresh completes.
+            }
+            catch (Exception ex)
+            {
+                // Detection is by message text, lowercased, so a change in the server's wording
+                // stops this banner from showing.
+                var exceptionString = ex.Message.ToLower();
+               
+                AppIsNotConnectedToTheCompany = exceptionString.Contains("app is not connected to this company.")
+                    ? Visibility.Visible
+                    : Visibility.Collapsed;
+            }
+            finally
+            {
+                RaisePropertyChanged(nameof(AppIsNotConnectedToTheCompany));
+                // The visibility getters read the tool service on every call, so they are
+                // raised once the refresh completes or fails.
                 RaisePropertyChanged(nameof(CompanyCostCodesToolVisibility));
                 RaisePropertyChanged(nameof(CompanyUsersToolVisibility));
                 RaisePropertyChanged(nameof(CompanyVendorsToolVisibility));
@@ -358,21 +374,6 @@ namespace Imports.ViewModels
                 RaisePropertyChanged(nameof(SubmittalsToolVisibility));
                 RaisePropertyChanged(nameof(ScheduleToolVisibility));
                 RaisePropertyChanged(nameof(ScheduleToolUpdateVisibility));
-
-            }
-            catch (Exception ex)
-            {
-                // Detection is by message text, lowercased, so a change in the server's wording
-                // stops this banner from showing.
-                var exceptionString = ex.Message.ToLower();
-               
-                AppIsNotConnectedToTheCompany = exceptionString.Contains("app is not connected to this company.")
-                    ? Visibility.Visible
-                    : Visibility.Collapsed;
-                RaisePropertyChanged(nameof(AppIsNotConnectedToTheCompany));
-            }
-            finally
-            {
                 // This runs on success and failure alike, so the busy indicator always clears and
                 // AllowAppUsage reflects the final access values.
                 IsBusy = false;

@@ -22,6 +22,7 @@ namespace Veldalin.Imports.Transporters
 
         private const string _ERROR_HEADER = "errors";
         private const string _WARNING_HEADER = "warnings";
+        private const string _UPLOAD_ERROR_HEADER = "upload errors";
         private const string _SEPARATOR = " || ";
         private const string _COST_CODE_LEVEL_1 = "Cost Code Level 1";
 
@@ -119,6 +120,9 @@ namespace Veldalin.Imports.Transporters
             if (errorType?.HasFlag(ErrorType.Error) ?? false)
                 sheet.AddHeader(_ERROR_HEADER);
 
+            if (errorType?.HasFlag(ErrorType.UploadError) ?? false)
+                sheet.AddHeader(_UPLOAD_ERROR_HEADER);
+
             // Add the rows (this is all blocking)
             foreach (var ei in exportList)
             {
@@ -147,6 +151,9 @@ namespace Veldalin.Imports.Transporters
                     string errorMessage = string.Join(_SEPARATOR, ei.ErrorMessages.Where(em => em.ErrorType == ErrorType.Error).Select(em => $"{em.Column}: {em.Message}"));
                     row[_ERROR_HEADER] = new ExcelCell(errorMessage);
                 }
+
+                if (errorType?.HasFlag(ErrorType.UploadError) ?? false)
+                    row[_UPLOAD_ERROR_HEADER] = new ExcelCell(ei.UploadErrorsString);
 
                 sheet.AddRow(row);
             }
