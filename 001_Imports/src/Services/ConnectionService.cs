@@ -1,8 +1,10 @@
 using Imports.Helpers;
+using System;
 using System.Net.Http;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
+using Veldalin.Api;
 
 namespace Imports.Services
 {
@@ -16,6 +18,13 @@ namespace Imports.Services
         /// One shared HttpClient for all pings, avoiding a new connection setup per check.
         /// </summary>
         private static readonly HttpClient _httpClient = new HttpClient();
+
+        private readonly IVeldalinClient _client;
+
+        public ConnectionService(IVeldalinClient client)
+        {
+            _client = client;
+        }
 
         [DllImport("wininet.dll", EntryPoint = "InternetGetConnectedState")]
         private static extern bool _InternetGetConnectedState(out int description, int reservedValue);
@@ -39,13 +48,13 @@ namespace Imports.Services
             }
         }
 
-        private static async Task<bool> _PingVeldalinAsync()
+        private async Task<bool> _PingVeldalinAsync()
         {
             try
             {
                 // Only the headers are awaited; any response, whatever its status code, counts as
-                // reachable.
-                using (var response = await _httpClient.GetAsync(new Imports.RestActions.Constants.ApiConfig().RestUri("ping"), HttpCompletionOption.ResponseHeadersRead, CancellationToken.None).ConfigureAwait(false))
+                // reachable. The API address is the client's, which follows the developer options.
+                using (var response = await _httpClient.GetAsync(new Uri(_client.Config.VeldalinApiUri, "ping"), HttpCompletionOption.ResponseHeadersRead, CancellationToken.None).ConfigureAwait(false))
                 {
                 }
 

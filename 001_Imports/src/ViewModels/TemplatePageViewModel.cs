@@ -34,9 +34,16 @@ namespace Imports.ViewModels
         private Segment _selectedSegment;
         private NavigationParameter _navigationParam;
 
-        // Reads the template bucket name from assembly metadata, with a default bucket as fallback
+        // Reads the template bucket name from assembly metadata, with a default bucket as fallback.
+        // The VELDALIN_TEMPLATES_URL environment variable, when set, names another address.
         private static string _GetTemplateBucketUrl()
         {
+            var templatesUrl = Environment.GetEnvironmentVariable("VELDALIN_TEMPLATES_URL");
+            if (!string.IsNullOrEmpty(templatesUrl))
+            {
+                return templatesUrl.TrimEnd('/');
+            }
+
             var region = Assembly.GetExecutingAssembly()
                 .GetCustomAttributes<AssemblyMetadataAttribute>()
                 .FirstOrDefault(a => a.Key == "TemplateBucketName")?.Value ?? "veldalin-imports-templates";
