@@ -10,6 +10,7 @@ using Prism.Regions;
 using Unity;
 using Veldalin.Api;
 using Veldalin.Api.Models;
+using Veldalin.Imports.Transporters;
 using Veldalin.Utilities.Analytics;
 using Xunit;
 
@@ -159,6 +160,29 @@ namespace Imports.Tests
             app.State.Company = new Company { Id = 8, Name = "Solo Co" };
             await ToolPage(app, tools);
             Assert.Equal("Collapsed", tools.GetType().GetProperty("AppIsNotConnectedToTheCompany").GetValue(tools).ToString());
+        }
+
+        [Fact]
+        public async Task ToolPage_OffersTheExcelExportOnlyWhenTheFlagFileTurnsItOn()
+        {
+            var exporters = Transporters.Exporters.ToList();
+            var named = Environment.GetEnvironmentVariable("LAUNCHDARKLY_FLAGS");
+            try
+            {
+                Environment.SetEnvironmentVariable("LAUNCHDARKLY_FLAGS", AppContainer.WriteFile("flags.json", "{ \"enable-excel-exports\": true }"));
+                await ToolPage(new AppContainer());
+                Assert.Contains(Transporters.Exporters, exporter => exporter is ExcelTransporter);
+
+                Environment.SetEnvironmentVariable("LAUNCHDARKLY_FLAGS", AppContainer.WriteFile("flags.json", "{ \"is-fedramp-enabled\": true }"));
+                await ToolPage(new AppContainer());
+                Assert.IsType<CSVTransporter>(Assert.Single(Transporters.Exporters));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LAUNCHDARKLY_FLAGS", named);
+                Transporters.Exporters.Clear();
+                Transporters.Exporters.AddRange(exporters);
+            }
         }
 
         [Fact]
