@@ -289,13 +289,14 @@ namespace Imports.Tests
         [Fact]
         public async Task Xlsx_ExportedByTheExcelTransporterIsReadBackIntoRows()
         {
-            var rows = Read<ImportCostCodeModel>("Cost Code Tier 1=01;Cost Code Tier 2=200;Description=Walls, inner", "Cost Code Tier 1=02;Description=12");
+            // Submittals declare Spec Section Area before Submittal Status but index it last.
+            var rows = Read<ImportSubmittalModel>("Submittal Title=Shop drawings, east;Spec Section Area=North;Submittal Status=Open", "Submittal Title=12;Submittal Status=Draft");
             var file = new MemoryStream();
 
             await new ExcelTransporter().ExportAsync(file, rows);
-            var read = new ExcelTransporter().Import<ImportCostCodeModel>(new MemoryStream(file.ToArray()));
+            var read = new ExcelTransporter().Import<ImportSubmittalModel>(new MemoryStream(file.ToArray()));
 
-            Assert.Equal(new[] { ("01-200", "Walls, inner"), ("02", "12") }, read.Select(row => (row.FullCode, row.Description)));
+            Assert.Equal(new[] { ("Shop drawings, east", "North", "Open"), ("12", "", "Draft") }, read.Select(row => (row.SubmittalTitle, row.SpecSectionArea, row.SubmittalStatus)));
         }
 
         [Fact]

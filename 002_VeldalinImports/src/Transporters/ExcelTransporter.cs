@@ -100,7 +100,9 @@ namespace Veldalin.Imports.Transporters
         {
             ExcelSheet sheet = new ExcelSheet();
 
-            IEnumerable<PropertyInfo> downloadTemplate = typeof(T).GetRuntimeProperties();
+            // Columns follow the header index, as the template and the CSV export do.
+            IEnumerable<PropertyInfo> downloadTemplate = typeof(T).GetRuntimeProperties()
+                .OrderBy(prop => prop.GetCustomAttribute<Attributes.HeaderNameAttribute>()?.ColumnIndex);
 
             List<(string header, PropertyInfo property)> importModelPropertiesTuples = new List<(string header, PropertyInfo property)>();
             foreach (var prop in downloadTemplate)
