@@ -40,6 +40,7 @@ namespace Imports.Tests
             Assert.Equal(TimeSpan.FromHours(2), withOffset.Value.Offset);
             Assert.Equal("01/15/2024 05:00 -05:00", DateTimeOffsetHelper.ToString(new DateTimeOffset(2024, 1, 15, 10, 0, 0, TimeSpan.Zero), "America/New_York"));
             Assert.Null(DateTimeOffsetHelper.ConvertDateTime("not a date", "America/New_York"));
+            Assert.Equal(new DateTimeOffset(new DateTime(2024, 1, 15, 8, 0, 0)), DateTimeOffsetHelper.ConvertDateTime("01/15/2024 08:00", "Nowhere/Unknown"));
         }
 
         [Fact]

@@ -26,8 +26,8 @@ namespace Veldalin.Utilities.Analytics
             /// </summary>
             private const string _DIRECTORY_PREFIX = _WILDCARD_PREFIX + "directory.";
             private const string _COST_CODE_PREFIX = _WILDCARD_PREFIX + "cost_code.";
-            private const string _CUSTOM_SEGMENT_TIERED_PREFIX = _WILDCARD_PREFIX + "custom_segment_tiered";
-            private const string _CUSTOM_SEGMENT_FLAT_PREFIX = _WILDCARD_PREFIX + "custom_segment_flat";
+            private const string _CUSTOM_SEGMENT_TIERED_PREFIX = _WILDCARD_PREFIX + "custom_segment_tiered.";
+            private const string _CUSTOM_SEGMENT_FLAT_PREFIX = _WILDCARD_PREFIX + "custom_segment_flat.";
             private const string _LOCATION_PREFIX = _WILDCARD_PREFIX + "location.";
             private const string _SUBMITTAL_PREFIX = _WILDCARD_PREFIX + "submittal.";
             private const string _PUNCH_PREFIX = _WILDCARD_PREFIX + "punch.";

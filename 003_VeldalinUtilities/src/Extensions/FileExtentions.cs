@@ -23,7 +23,7 @@ namespace Veldalin.Utilities.Extensions
 
             for (int i = 0; i < suffixes.Length; i++)
             {
-                if (value <= Math.Pow(1024, i + 1))
+                if (value < Math.Pow(1024, i + 1))
                 {
                     return ThreeNonZeroDigits(value / Math.Pow(1024, i)) + " " + suffixes[i];
                 }

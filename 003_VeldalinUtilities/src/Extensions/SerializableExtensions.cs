@@ -14,7 +14,7 @@ namespace Veldalin.Utilities.Extensions
                 PreserveReferencesHandling = PreserveReferencesHandling.Arrays | PreserveReferencesHandling.Objects,
                 ReferenceLoopHandling = ReferenceLoopHandling.Serialize,
                 ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
-                TypeNameHandling = TypeNameHandling.All,
+                TypeNameHandling = TypeNameHandling.None,
                 MissingMemberHandling = MissingMemberHandling.Error
             };
         }

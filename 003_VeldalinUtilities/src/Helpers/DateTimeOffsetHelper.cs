@@ -68,7 +68,7 @@ namespace Veldalin.Utilities.Helpers
                 return dateTimeOffset.ToLocalTime().Offset;
             }
 
-            DateTime originalDateTime = DateTime.SpecifyKind(dateTimeOffset.DateTime, DateTimeKind.Utc);
+            DateTime originalDateTime = dateTimeOffset.UtcDateTime;
             bool isDaylightSavingsTime = _IsCurrentlyDaylightSavingsTime(timeZoneInfo, originalDateTime);
 
             if (isDaylightSavingsTime)
