@@ -224,8 +224,13 @@ namespace Imports.ViewModels
             // Otherwise we will have a race condition wherein the wrong company's project is set as selected
             if (SelectedCompany != selectedCompany)
             {
-                // An early return here leaves IsProjectsLoading true; the load for the newer
-                // company sets it false when it completes.
+                // An early return here leaves IsProjectsLoading to the load for the newer company,
+                // which sets it false when it completes; with no company selected there is none.
+                if (SelectedCompany == null)
+                {
+                    IsProjectsLoading = false;
+                }
+
                 return;
             }
 

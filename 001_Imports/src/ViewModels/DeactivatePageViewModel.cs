@@ -2,7 +2,9 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Input;
+using Imports.Helpers;
 using Imports.Utilities;
 using Veldalin.Api;
 using Veldalin.Api.Models;
@@ -57,8 +59,8 @@ namespace Imports.ViewModels
         public override async void OnNavigatedTo(NavigationContext navigationContext)
         {
             base.OnNavigatedTo(navigationContext);
-            // async void override: exceptions are swallowed in _FetchCompaniesAsync, so none
-            // escape navigation.
+            // async void override: exceptions are caught and reported in _FetchCompaniesAsync, so
+            // none escape navigation.
             await _FetchCompaniesAsync();
         }
 
@@ -69,15 +71,17 @@ namespace Imports.ViewModels
                 IsBusy = true;
                 var companies = await _veldalinClient.Companies.ListAllAsync();
                 // Cleared only after the request succeeds, so a failed fetch keeps the previous
-                // list; failures are silently ignored.
+                // list; failures are reported.
                 Companies.Clear();
                 foreach (var company in companies)
                 {
                     Companies.Add(company);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                BugsnagHelper.Error(ex);
+                MessageBox.Show(Properties.Resources.UnknownImportError, Properties.Resources.Error);
             }
             finally
             {
@@ -96,8 +100,20 @@ namespace Imports.ViewModels
             }
 
             var companyIdsForDeactivation = companiesForDeactivation.Select(company => company.Id);
-            // The user's own id is fetched once and reused for every company.
-            var user = (await _veldalinClient.Me.ShowAsync()).ResponseObject;
+            // The user's own id is fetched once and reused for every company; if that fails,
+            // nothing is deactivated and the failure is reported.
+            User user;
+            try
+            {
+                user = (await _veldalinClient.Me.ShowAsync()).ResponseObject;
+            }
+            catch (Exception ex)
+            {
+                BugsnagHelper.Error(ex);
+                MessageBox.Show(Properties.Resources.UnknownImportError, Properties.Resources.Error);
+                return;
+            }
+
             var deactivatedUser = new FullUser()
             {
                 Id = user.Id,
@@ -105,17 +121,25 @@ namespace Imports.ViewModels
             };
 
             // Each company is updated separately; a failure in one is skipped so the rest are
-            // still attempted, and no result is reported.
+            // still attempted, and reported once they have been.
+            var anyFailed = false;
             foreach (var id in companyIdsForDeactivation)
             {
                 try
                 {
                     await _veldalinClient.CompanyUsers.UpdateAsync(id, deactivatedUser);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // deactivation failed for whatever reason. just skip it
+                    // deactivation failed for whatever reason. skip it and report it below
+                    BugsnagHelper.Error(ex);
+                    anyFailed = true;
                 }
+            }
+
+            if (anyFailed)
+            {
+                MessageBox.Show(Properties.Resources.UnknownImportError, Properties.Resources.Error);
             }
         }
     }

@@ -521,7 +521,7 @@ namespace Imports.ViewModels
                         break;
                     case Models.ImportType.Submittals:
                         AnalyticsClient.Current.TrackEventAsync(
-                            "ux.imports.location.project.location.template_download_skipped");
+                            "ux.imports.submittal.project.template_download_skipped");
                         break;
                 }
             }
