@@ -119,6 +119,23 @@ namespace Imports.Tests
         }
 
         [Fact]
+        public async Task ProjectUsers_CompanyInOtherCase_AddsTheExistingVendorToTheProject()
+        {
+            var app = new AppContainer();
+            await app.SelectAsync(10, 101);
+            await app.Client.Vendors.SyncCompanyVendorsAsync(new CompanyVendorSyncBody { CompanyId = 10, Updates = new[] { new CompanyVendorSyncBodyUpdate { Name = "Acme Glazing" } } });
+            var param = new NavigationParameter(true, ImportType.Users, ImportConstants.ImportAction.Add);
+            var holder = await _ReadAsync(app, param, AppContainer.WriteFile("users.csv", Csv<ImportUserModel>(_ANN + ";Company=acme glazing")));
+            _Resolve(app, param, true);
+            var rows = AppContainer.ValidRecords<ImportUserModel>(holder);
+
+            ISyncResult result = await app.Resolve<UserUploadService>().UploadProjectImportAsync(rows, 10, app.State.Project, new ProgressPayload(0, rows.Count));
+
+            Assert.Equal((1, 0), (result.SuccessfulRowCount, result.Errors.Count));
+            Assert.Equal(new[] { "Acme Glazing" }, (await app.Client.Vendors.ListAllProjectVendorsAsync(101)).Select(vendor => vendor.Name));
+        }
+
+        [Fact]
         public async Task CompanyVendors_AddFromCsv_CreatesTheVendorsTheirNewTradeOnceAndTheirBusinessRegister()
         {
             var app = new AppContainer();

@@ -83,8 +83,8 @@ namespace Imports.Services.Uploaders
 
 				var progressLock = new AsyncLock();
 				var queue = new AsyncProducerConsumerQueue<CompanyUserSyncBody>();
-				// Eight consumers upload in parallel. They share importModelsWithErrors and the
-				// import models, and both are changed without a lock.
+				// Eight consumers upload in parallel. They share importModelsWithErrors, which is
+				// changed only under a lock on it; each changes only the rows of its own batch.
 				var tasks = queue.CreateConsumers(userSyncBody => _UploadCompanyUserAsync(userSyncBody, importModels, importModelsWithErrors, companyId, progressPayload, progressLock), 8);
 
 				// Chunk the Veldalin API Calls
@@ -204,7 +204,10 @@ namespace Imports.Services.Uploaders
 				Error(ex);
 				if (numberOfRetries >= 2)
 				{
-					_MarkAsError(importModelsWithErrors, new UploadErrorMessage(nameof(ImportUserModel.Company), ResourceManager.GetString(nameof(UploadErrorMessageProblemAddingUserToProject))), model);
+					lock (importModelsWithErrors)
+					{
+						_MarkAsError(importModelsWithErrors, new UploadErrorMessage(nameof(ImportUserModel.Company), ResourceManager.GetString(nameof(UploadErrorMessageProblemAddingUserToProject))), model);
+					}
 				}
 				else
 				{
@@ -251,7 +254,10 @@ namespace Imports.Services.Uploaders
 					if (contactId is null)
 					{
 						model.ErrorMessages.Add(new UploadErrorMessage("user", ResourceManager.GetString(nameof(UploadErrorMessageErrorAddingUserToProject))));
-						importModelsWithErrors.Add(model);
+						lock (importModelsWithErrors)
+						{
+							importModelsWithErrors.Add(model);
+						}
 						continue;
 					}
 
@@ -279,10 +285,8 @@ namespace Imports.Services.Uploaders
 			}
 
 			await _EnsureCompanyUserVendorIdsExist(importUserModelVendorNames, companyId).ConfigureAwait(false);
-			// Contains here is case-sensitive, unlike the case-insensitive Distinct used to build
-			// the names.
 			var listOfVendorIds = (await _veldalinClient.Vendors.ListAllAsync(companyId).ConfigureAwait(false))
-				.Where(vendor => importUserModelVendorNames.Contains(vendor.Name))
+				.Where(vendor => importUserModelVendorNames.Contains(vendor.Name, StringComparer.OrdinalIgnoreCase))
 				.Select(vendor => vendor.Id)
 				.ToList();
 
@@ -476,7 +480,10 @@ namespace Imports.Services.Uploaders
 				// First throws if a batch email has no matching import row, so every update sent
 				// must come from a row in importUserModels.
 				var modelToError = importUserModels.First(userModel => string.Equals(userModel.EmailAddress, batchModel.EmailAddress, StringComparison.OrdinalIgnoreCase));
-				_MarkAsError(importModelsWithErrors, uploadErrorMessage, modelToError);
+				lock (importModelsWithErrors)
+				{
+					_MarkAsError(importModelsWithErrors, uploadErrorMessage, modelToError);
+				}
 			}
 		}
 
@@ -488,10 +495,12 @@ namespace Imports.Services.Uploaders
 				var syncResponse = (await _veldalinClient.Users.SyncAsync(companyId, syncBody).ConfigureAwait(false)).ResponseObject;
 				foreach (var userSuccess in syncResponse.Entities)
 				{
-					// Throws if the server echoes an email that matches zero or several import
-					// rows, because Single requires exactly one; emails are compared ignoring
-					// case, so two rows differing only in case also throw here.
-					importUserModels.Single(userModel => string.Equals(userModel.EmailAddress, userSuccess.EmailAddress, StringComparison.OrdinalIgnoreCase)).IsSuccessfulResponse = true;
+					// Every import row with the echoed email is marked, ignoring case; an email
+					// that matches no row marks none.
+					foreach (var userModel in importUserModels.Where(userModel => string.Equals(userModel.EmailAddress, userSuccess.EmailAddress, StringComparison.OrdinalIgnoreCase)))
+					{
+						userModel.IsSuccessfulResponse = true;
+					}
 				}
 
 				var errorMessages = new List<string>();
@@ -500,7 +509,11 @@ namespace Imports.Services.Uploaders
 					foreach (var error in syncResponse.Errors)
 					{
 						var modelToError = importUserModels.FirstOrDefault(userModel => string.Equals(userModel.EmailAddress, error.EmailAddress, StringComparison.OrdinalIgnoreCase));
-						modelToError.IsSuccessfulResponse = false;
+						if (modelToError != null)
+						{
+							modelToError.IsSuccessfulResponse = false;
+						}
+
 						foreach (var errorMessage in error.Errors)
 						{
 							var errorResult = new UploadErrorMessage(errorMessage.Key, string.Join(" | ", errorMessage.Value));
@@ -509,9 +522,12 @@ namespace Imports.Services.Uploaders
 							errorMessages.Add(errorResult?.DisplayMessage);
 						}
 
-						if (!importModelsWithErrors.Contains(modelToError))
+						lock (importModelsWithErrors)
 						{
-							importModelsWithErrors.Add(modelToError);
+							if (modelToError != null && !importModelsWithErrors.Contains(modelToError))
+							{
+								importModelsWithErrors.Add(modelToError);
+							}
 						}
 					}
 				}
@@ -522,12 +538,15 @@ namespace Imports.Services.Uploaders
 					// A row the server returned neither as an entity nor as an error is still not
 					// marked successful; it is treated as a failure unless the error pass above
 					// already recorded it.
-					if (modelProviderSuccessOrError != null && !modelProviderSuccessOrError.IsSuccessfulResponse && !importModelsWithErrors.Contains(modelProviderSuccessOrError))
+					lock (importModelsWithErrors)
 					{
-						Log.Information("UserUploadService._UploadCompanyUserAsync: server returned no entity and no error for an import record; treating as failure.");
-						var errorMessage = new UploadErrorMessage("user", ResourceManager.GetString(nameof(UploadErrorMessageErrorFindingUser)));
-						_MarkAsError(importModelsWithErrors, errorMessage, modelProviderSuccessOrError);
-						errorMessages.Add(errorMessage.DisplayMessage);
+						if (modelProviderSuccessOrError != null && !modelProviderSuccessOrError.IsSuccessfulResponse && !importModelsWithErrors.Contains(modelProviderSuccessOrError))
+						{
+							Log.Information("UserUploadService._UploadCompanyUserAsync: server returned no entity and no error for an import record; treating as failure.");
+							var errorMessage = new UploadErrorMessage("user", ResourceManager.GetString(nameof(UploadErrorMessageErrorFindingUser)));
+							_MarkAsError(importModelsWithErrors, errorMessage, modelProviderSuccessOrError);
+							errorMessages.Add(errorMessage.DisplayMessage);
+						}
 					}
 				}
 
@@ -616,7 +635,10 @@ namespace Imports.Services.Uploaders
 					if (contactId is null)
 					{
 						model.ErrorMessages.Add(new UploadErrorMessage("user", ResourceManager.GetString(nameof(UploadErrorMessageErrorFindingUser))));
-						importModelsWithErrors.Add(model);
+						lock (importModelsWithErrors)
+						{
+							importModelsWithErrors.Add(model);
+						}
 						continue;
 					}
 
@@ -644,7 +666,10 @@ namespace Imports.Services.Uploaders
 				Error(ex);
 				if (numberOfRetries >= 2)
 				{
-					_MarkAsError(importModelsWithErrors, new UploadErrorMessage(nameof(ImportUserModel.Company), ResourceManager.GetString(nameof(UploadErrorMessageProblemUpdatingUserInProject))), model);
+					lock (importModelsWithErrors)
+					{
+						_MarkAsError(importModelsWithErrors, new UploadErrorMessage(nameof(ImportUserModel.Company), ResourceManager.GetString(nameof(UploadErrorMessageProblemUpdatingUserInProject))), model);
+					}
 				}
 				else
 				{
