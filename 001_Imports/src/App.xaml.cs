@@ -95,7 +95,7 @@ namespace Imports
             _SetCurrentCulture();
             // Culture must be set before base.OnStartup builds the container and views, so
             // bindings pick up the language override.
-            _ShutdownIfRunning();
+            if (_ShutdownIfRunning()) return;
 
             base.OnStartup(e);
 
@@ -147,7 +147,7 @@ namespace Imports
                 new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag)));
         }
 
-        private static void _ShutdownIfRunning()
+        private static bool _ShutdownIfRunning()
         {
             // Holding the mutex in the static field keeps it from being collected and released
             // while the app runs. The name comes from AppInfoHelper.Name, so instances with the
@@ -164,10 +164,9 @@ namespace Imports
                     // passes even when it is the only one; the Id filter is what finds another
                     // instance, and it yields null when none is left.
                     var processWithWindow = processesWithSameName.FirstOrDefault(proc => proc.Id != currentProcess.Id);
-                    // With a null process the title is null, and FindWindow then matches any
-                    // top-level window, so an unrelated window may be restored and brought
-                    // forward.
-                    var hWnd = UserNativeMethods.FindWindow(null, processWithWindow?.MainWindowTitle);
+                    // With no other process there is no title to look for, and FindWindow with a
+                    // null title would match any top-level window, so none is looked up.
+                    var hWnd = processWithWindow == null ? 0 : UserNativeMethods.FindWindow(null, processWithWindow.MainWindowTitle);
                     if (hWnd > 0)
                     {
                         UserNativeMethods.ShowWindow(hWnd, UserNativeMethods.SW_RESTORE);
@@ -176,10 +175,13 @@ namespace Imports
                 }
 
                 Log.Information("Shutting down: {AppVersion}", AppInfoHelper.GetApplicationVersion());
-                // Shutdown only queues the exit; OnStartup keeps running after this returns, so
-                // base.OnStartup and the checks below still execute in the second instance.
+                // Shutdown only queues the exit; OnStartup returns on true, so the second instance
+                // skips base.OnStartup and the checks after it.
                 Current.Shutdown();
+                return true;
             }
+
+            return false;
         }
 
         protected override void RegisterTypes(IContainerRegistry containerRegistry)
@@ -388,8 +390,9 @@ namespace Imports
         {
             Log.Information("Exiting Application: {sender} {version} {args}", sender.ToString(), AppInfoHelper.GetApplicationVersion(), e.ApplicationExitCode);
 
-            // The LaunchDarkly service is a singleton, so it is disposed once here at exit.
-            Container.Resolve<ILaunchDarklyService>().Dispose();
+            // The LaunchDarkly service is a singleton, so it is disposed once here at exit. A second
+            // instance exits before base.OnStartup builds the container.
+            Container?.Resolve<ILaunchDarklyService>().Dispose();
         }
 
         public static void ReleaseMutex()

@@ -55,7 +55,7 @@ public static class AppInfoHelper
 
     /// <summary>
     /// Returns true if the running assembly lives in an *installed* location:
-    /// the data folder under LocalAppData or Program Files (x86).
+    /// the data folder under LocalAppData or the installation root under Program Files (x86).
     /// </summary>
     public static bool IsInstalledApp()
     {
@@ -63,7 +63,7 @@ public static class AppInfoHelper
         var roots = new[]
         {
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), DataFolderName),
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), DataFolderName),
+            InstallationRootDirPath(),
         };
         // normalize roots to full paths with trailing '\'
         var normRoots = roots.Select(r =>
@@ -114,7 +114,7 @@ public static class AppInfoHelper
         sb.Append('/');
         sb.Append(GetApplicationVersion());    // 2025.11.1
         sb.Append(" (Windows NT ");
-        sb.Append(OSVersionString);
+        sb.Append(Environment.OSVersion.Version);
         sb.Append(' ');
         sb.Append(GetOsArchitecture());                   // X64 / Arm64
         sb.Append(") ");

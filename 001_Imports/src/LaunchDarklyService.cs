@@ -42,9 +42,9 @@ namespace Imports
             // Build full version string
             var version = AppInfoHelper.GetApplicationVersion();
 
-            // The key here is the mobile key, so every user built by this method shares one
-            // context key and is told apart only by the attributes set below.
-            _context = Context.Builder(Client_Side_Key)
+            // The user's email is the context key, as in SetContext, so each user is a context of
+            // their own.
+            _context = Context.Builder(user.Login)
                 .Set("versionMajor", major)
                 .Set("VersionMinor", minor)
                 .Set("VersionBuild", build)

@@ -69,6 +69,13 @@ namespace Imports.Tests
         }
 
         [Fact]
+        public void SupportLinks_TermsOfServiceOpensItsOwnPageNotThePrivacyPolicy()
+        {
+            // InfoPage's two buttons open these links.
+            Assert.NotEqual(SupportLinkHelper.GetPrivacyPolicyLink(), SupportLinkHelper.GetTermsOfServiceLink());
+        }
+
+        [Fact]
         public async Task CreateConsumers_ReportsAFailingItemAndGoesOnWithTheOthers()
         {
             var queue = new Nito.AsyncEx.AsyncProducerConsumerQueue<int>();

@@ -65,10 +65,10 @@ public static class DragAndDropBehavior
   /// </summary>
   /// <param name="sender">The event sender.</param>
   /// <param name="dragEventArgs">Extra data about the event.</param>
-  private static async void _UiElementOnDragOver(object sender, DragEventArgs dragEventArgs)
+  private static void _UiElementOnDragOver(object sender, DragEventArgs dragEventArgs)
   {
-    // This is async void, so any exception must be caught here; otherwise it would surface on the
-    // dispatcher and could end the process.
+    // Any exception must be caught here; otherwise it would surface on the dispatcher and could
+    // end the process.
     try
     {
       // If the data isn't a file, we cannot use it.
@@ -90,9 +90,9 @@ public static class DragAndDropBehavior
 
       var handler = GetDragDropHandler(sender as UIElement);
 
-      // Effects is read by WPF when the handler yields at this await, so the value set after the
-      // await may not be the one WPF applies.
-      if (!await handler.CanDragFilesIntoApp())
+      // WPF reads Effects and Handled as soon as this handler returns, so the check is waited for
+      // here rather than awaited.
+      if (!handler.CanDragFilesIntoApp().GetAwaiter().GetResult())
       {
         dragEventArgs.Effects = DragDropEffects.None;
         return;

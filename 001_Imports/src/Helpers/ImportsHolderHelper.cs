@@ -417,10 +417,9 @@ namespace Imports.Helpers
 		private static ICanImport _GetImporter(string file)
 		{
 			var extension = Path.GetExtension(file)?.ToLower();
-			// This is a substring match on each importer's Extension value, using the lowercased
-			// extension including the dot. A file with no extension gives "", which matches the
-			// first importer.
-			return Transporters.Importers.FirstOrDefault(x => x.Extension.Contains(extension));
+			// The lowercased extension, including the dot, must equal the one in the importer's
+			// Extension pattern ("*.csv"). A file with no extension gives "", which matches none.
+			return Transporters.Importers.FirstOrDefault(x => Path.GetExtension(x.Extension) == extension);
 		}
 
 		private static string _SaveImportFile(FileStream fileStream)

@@ -168,7 +168,7 @@ namespace Imports.Helpers
 
         public static string GetTermsOfServiceLink()
         {
-            return "https://www.vendor.example/legal/privacy";
+            return "https://www.vendor.example/legal/terms-of-service";
         }
 
         public static string GetPrivacyPolicyLink()

@@ -71,7 +71,10 @@ namespace Imports.Helpers
 
 				// Waits at most 120 seconds for the process. A process that is still running after
 				// that is left alone, and execution moves on to the file polling.
-				Process.Start(processStartInfo)?.WaitForExit(120000);
+				using (var process = Process.Start(processStartInfo))
+				{
+					process?.WaitForExit(120000);
+				}
 
 				// The uninstaller deletes files asynchronously after the parent process exits,
 				// so we wait for all files to be removed from the install directory before returning.

@@ -107,9 +107,11 @@ namespace Imports.Helpers
 				UseShellExecute = false
 			};
 
-			var process = Process.Start(startInfo);
-			// Waits with no timeout, so startup blocks until the installer exits.
-			process?.WaitForExit();
+			using (var process = Process.Start(startInfo))
+			{
+				// Waits with no timeout, so startup blocks until the installer exits.
+				process?.WaitForExit();
+			}
 		}
 
 		#endregion

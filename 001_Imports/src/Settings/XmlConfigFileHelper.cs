@@ -68,13 +68,14 @@ public class XmlConfigFileHelper<TApplicationSettingsBase> where TApplicationSet
         //This code is just to be sure everything is loaded before trying to do anything
         try
         {
-            // Any load failure replaces the file with an empty skeleton, so every stored value is
-            // lost and defaults are used.
+            // A file that does not parse is replaced with an empty skeleton, so every stored value
+            // is lost and defaults are used. Other load failures, such as a locked file, go to the
+            // caller and the file is kept.
             root = loadSettings(configFilePath);
         }
-        catch
+        catch (System.Xml.XmlException)
         {
-            //Unable to open settings file so likely corrupted
+            //Unable to parse settings file so it is corrupted
             try
             {
                 //Delete the corrupted settings file
@@ -135,10 +136,16 @@ public class XmlConfigFileHelper<TApplicationSettingsBase> where TApplicationSet
             //Make the settings node
             applicationSettings = new XElement(XmlStrings.SettingsSectionName);
 
-            //Add the settings node
-            settingsDocument?.Element(name: XmlStrings.Configuration)
-                ?.Element(name: XmlStrings.UserSettings)
-                ?.Add(content: applicationSettings);
+            //Add the settings node, under a new userSettings node when that is missing too
+            var userSettings = settingsDocument?.Element(name: XmlStrings.Configuration)?.Element(name: XmlStrings.UserSettings);
+            if (userSettings == null)
+            {
+                settingsDocument?.Element(name: XmlStrings.Configuration)?.Add(content: new XElement(XmlStrings.UserSettings, applicationSettings));
+            }
+            else
+            {
+                userSettings.Add(content: applicationSettings);
+            }
         }
 
         //Clear the Setting Nodes

@@ -55,6 +55,6 @@ public class RangeEnabledObservableCollection<T> : ObservableCollection<T>
 
         OnPropertyChanged(new(nameof(Count)));
         OnPropertyChanged(new(nameof(Items)));
-        OnCollectionChanged(new(NotifyCollectionChangedAction.Remove, itemsAsList));
+        OnCollectionChanged(new(NotifyCollectionChangedAction.Reset));
     }
 }

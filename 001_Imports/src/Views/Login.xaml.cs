@@ -85,6 +85,12 @@ namespace Imports.Views
                     options: options);
 
                 await WebBrowser.EnsureCoreWebView2Async(env);
+
+                // A Loaded that came first skipped the navigation; it is made now in this environment.
+                if (_viewModel != null)
+                {
+                    _NavigateToOAuthLogin();
+                }
             }
             catch (Exception ex)
             {
@@ -121,6 +127,13 @@ namespace Imports.Views
 
         private void _NavigateToOAuthLogin()
         {
+            // Setting Source before InitializeAsync has made the core would start it in the default
+            // environment and make the call with the custom one throw; InitializeAsync navigates then.
+            if (WebBrowser.CoreWebView2 == null)
+            {
+                return;
+            }
+
             WebBrowser.Source = _viewModel.AuthorizeUrl;
             WebBrowser.Visibility = Visibility.Visible;
         }
@@ -278,9 +291,9 @@ namespace Imports.Views
                 var buttonPosition = SettingsButton.TransformToAncestor(window).Transform(new Point(0, 0));
                 var windowHeight = window.ActualHeight;
 
-                // Subtracting -12 adds 12. For example, a window 800 high with the button at Y 100
-                // and 30 high gives 800 - 100 - 30 - 5 + 12 = 677.
-                var availableHeight = windowHeight - buttonPosition.Y - SettingsButton.ActualHeight - 5 - -12; // Padding
+                // For example, a window 800 high with the button at Y 100 and 30 high gives
+                // 800 - 100 - 30 - 5 - 12 = 653.
+                var availableHeight = windowHeight - buttonPosition.Y - SettingsButton.ActualHeight - 5 - 12; // Padding
                 // The popup is never shorter than 300, even if that runs past the window bottom.
                 var newHeight = Math.Max(300, availableHeight);
 

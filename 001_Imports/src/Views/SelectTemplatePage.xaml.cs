@@ -47,7 +47,7 @@ namespace Imports.Views
                 if (e.Uri != null)
                 {
                     // Opens the link with the system's default handler for the URI.
-                    Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+                    Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
                     e.Handled = true;
                 }
             }

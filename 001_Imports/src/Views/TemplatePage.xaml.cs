@@ -27,7 +27,7 @@ namespace Imports.Views
         {
             // Unlike the template selection page, a null URI or a launch failure is not caught
             // here and will throw.
-            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
     }
