@@ -9,6 +9,7 @@ using Imports.Helpers;
 using Imports.Models;
 using Imports.Properties;
 using Imports.Services;
+using Imports.Services.Uploaders;
 using Imports.ViewModels;
 using Prism.Regions;
 using Unity;
@@ -83,6 +84,12 @@ namespace Imports.Tests
             return await upload;
         }
 
+        private static async Task<(int, int)> _EndedAsync<T>(Task<SyncResult<T>> upload) where T : BaseImportModel
+        {
+            Assert.Same(upload, await Task.WhenAny(upload, Task.Delay(10000)));
+            return ((await upload).SuccessfulRowCount, (await upload).Errors.Count);
+        }
+
         private static string[] _Tree<T>(IList<T> items, Func<T, long?> id, Func<T, long?> parentId, Func<T, string> path) =>
             items.Select(item => path(item) + "<" + (parentId(item) == null ? "" : path(items.Single(parent => id(parent) == parentId(item))))).OrderBy(line => line, StringComparer.Ordinal).ToArray();
 
@@ -116,17 +123,49 @@ namespace Imports.Tests
             var existing = (await app.Client.CostCodes.ListAllProjectCostCodesAsync(101)).Single(code => code.Code == "02");
 
             var param = await _ValidateAsync<ImportCostCodeModel>(app, ImportType.CostCodes, true, 0, null,
-                _T1 + "02" + _D + "Sitework", _T1 + "02" + _T2 + "1" + _D + "Grading", _T1 + "A" + _D + "Doors", _T1 + "A" + _T2 + "1" + _D + "Frames", _T1 + "A" + _T2 + "1" + _T3 + "x" + _D + "Steel");
+                _T1 + "02" + _D + "Sitework", _T1 + "02" + _T2 + "1" + _D + "Grading", _T1 + "A" + _D + "Doors", _T1 + "A" + _T2 + "1" + _D + "Frames", _T1 + "A" + _T2 + "1" + _T3 + "x" + _D + "Steel",
+                _T1 + "02" + _T2 + "A" + _D + "Drains", _T1 + "A" + _T2 + "2");
             Assert.IsType<OverwriteCostCodeWarningMessage>(param.ImportsHolder.ImportsCollection[0].ErrorMessages.Single());
             var result = await _UploadAsync<ImportCostCodeModel>(app, param);
 
-            Assert.Equal(2, result.SuccessfulRowCount);
+            Assert.Equal(3, result.SuccessfulRowCount);
             Assert.Equal(new[] { "A", "A-1", "A-1-x" }, result.Errors.Cast<ImportCostCodeModel>().Select(row => row.FullCode).OrderBy(code => code));
             Assert.Equal(new[] { "code: has already been taken", ": " + Resources.ErrorMessageParentCostCodeInvalid, ": " + Resources.ErrorMessageParentCostCodeInvalid },
                 result.Errors.OrderBy(row => ((ImportCostCodeModel)row).FullCode).Select(row => row.UploadErrorsString));
             var codes = await app.Client.CostCodes.ListAllProjectCostCodesAsync(101);
-            Assert.Equal(new[] { "02-1<02", "02<", "a<" }, _Codes(codes));
+            Assert.Equal(new[] { "02-1<02", "02-A<02", "02<", "a<" }, _Codes(codes));
             Assert.Equal(existing.Id, codes.Single(code => code.Code == "02").Id);
+        }
+
+        [Fact]
+        public async Task CompanyCostCodes_ARowRepeatedInALaterBatchFailsAloneAndLeavesTheEarlierBatchesUploaded()
+        {
+            var app = new AppContainer();
+            await app.SelectAsync(10);
+
+            var param = await _ValidateAsync<ImportCostCodeModel>(app, ImportType.CostCodes, false, 0, 902, _T1 + "01" + _D + "General", _T1 + "01" + _T2 + "100" + _D + "Site", _T1 + "01" + _T2 + "100" + _D + "Site");
+            var result = await _UploadAsync<ImportCostCodeModel>(app, param);
+
+            Assert.Equal((2, 1), (result.SuccessfulRowCount, result.Errors.Count));
+            Assert.Same(param.ImportsHolder.ImportsCollection[2], result.Errors.Single());
+            Assert.Equal(new[] { "01-100<01", "01<" }, _Codes(await app.Client.CostCodes.ListAllCompanyCostCodesAsync(10, 902)));
+        }
+
+        [Fact]
+        public async Task CostCodesAndTieredSegmentItems_UploadedWithoutAProgressPayload_End()
+        {
+            var app = new AppContainer();
+            await app.SelectAsync(10, 101);
+            var segmentId = await _SegmentIdAsync(app, true, "Phase");
+
+            var codes = await _ValidateAsync<ImportCostCodeModel>(app, ImportType.CostCodes, true, 0, null, _T1 + "01" + _D + "General", _T1 + "01" + _T2 + "1" + _D + "Site");
+            var items = await _ValidateAsync<ImportSegmentItemTieredModel>(app, ImportType.CustomSegmentsTiered, true, segmentId, null, "Level 1=P1;Description=One", "Level 1=P1;Level 2=A;Description=Alpha");
+            var companyItems = await _ValidateAsync<ImportSegmentItemTieredModel>(app, ImportType.CustomSegmentsTiered, false, segmentId, null, "Level 1=P2;Description=Two");
+            var tiered = app.Resolve<CustomSegmentsTieredUploadService>();
+
+            Assert.Equal((2, 0), await _EndedAsync(app.Resolve<CostCodeUploadService>().UploadProjectImportAsync(AppContainer.ValidRecords<ImportCostCodeModel>(codes.ImportsHolder), 10, app.State.Project)));
+            Assert.Equal((2, 0), await _EndedAsync(tiered.UploadProjectImportAsync(segmentId, AppContainer.ValidRecords<ImportSegmentItemTieredModel>(items.ImportsHolder), 101)));
+            Assert.Equal((1, 0), await _EndedAsync(tiered.UploadCompanyImportAsync(segmentId, AppContainer.ValidRecords<ImportSegmentItemTieredModel>(companyItems.ImportsHolder), 10)));
         }
 
         [Fact]

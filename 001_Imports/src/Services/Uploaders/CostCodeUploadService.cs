@@ -43,6 +43,9 @@ namespace Imports.Services.Uploaders
         /// </summary>
         public async Task<SyncResult<ImportCostCodeModel>> UploadCompanyImportAsync(IList<ImportCostCodeModel> importModels, long companyId, long listId, ProgressPayload progressPayload)
         {
+            // The queue is completed only once progress reports Completed, so an upload without a
+            // payload counts on one of its own.
+            progressPayload ??= new ProgressPayload(0, importModels.Count);
             var importModelsWithErrors = new List<ImportCostCodeModel>();
             try
             {
@@ -107,6 +110,7 @@ namespace Imports.Services.Uploaders
         /// </summary>
         public async Task<SyncResult<ImportCostCodeModel>> UploadProjectImportAsync(IList<ImportCostCodeModel> importModels, long companyId, Project project, ProgressPayload progressPayload = null)
         {
+            progressPayload ??= new ProgressPayload(0, importModels.Count);
             var importModelsWithErrors = new List<ImportCostCodeModel>();
             try
             {
@@ -155,10 +159,16 @@ namespace Imports.Services.Uploaders
 
         /// <summary>
         /// Marks a model as failed and counts it as one unit of progress, because it will never be
-        /// uploaded. It then recurses through all of its descendants.
+        /// uploaded. It then recurses through all of its descendants. An invalid model was left out
+        /// of the upload, or is already marked and counted, so it is skipped.
         /// </summary>
         private async Task _MarkErroredAndProgressAndChildren<T>(ImportCostCodeModel model, IList<ImportCostCodeModel> importModelsWithErrors, UploadErrorMessage uploadErrorMessage, AsyncProducerConsumerQueue<T> queue, ProgressPayload progressPayload, AsyncLock progressPayloadLock)
         {
+            if (!model.IsValid)
+            {
+                return;
+            }
+
             _MarkAsError(importModelsWithErrors, uploadErrorMessage, model);
 
             if (progressPayload is not null)
@@ -199,9 +209,10 @@ namespace Imports.Services.Uploaders
 
                 foreach (var successfulCostCode in response.Entities)
                 {
-                    // Responses are matched on FullCode. A duplicate FullCode in the import makes
-                    // SingleOrDefault throw, which leads to the general catch.
-                    var importCostCodeModel = importCostCodeModels.SingleOrDefault(importCostCodeModel => importCostCodeModel.FullCode == successfulCostCode.FullCode);
+                    // Responses are matched on FullCode. Of rows with a duplicate FullCode the first
+                    // takes the response; the server refuses the others, and matching that error
+                    // throws, which leads to the general catch.
+                    var importCostCodeModel = importCostCodeModels.FirstOrDefault(importCostCodeModel => importCostCodeModel.FullCode == successfulCostCode.FullCode);
                     if (importCostCodeModel is not null)
                     {
                         importCostCodeModel.IsSuccessfulResponse = true;
@@ -242,10 +253,10 @@ namespace Imports.Services.Uploaders
                     foreach (var error in response.Errors)
                     {
                         // A failed root has no parent id to compare, so it is matched by Code
-                        // alone. Otherwise Code and ParentId must both match.
+                        // among the roots. Otherwise Code and ParentId must both match.
                         var model =
                             error.ParentId is null
-                                ? importCostCodeModels.SingleOrDefault(costCodeModel => costCodeModel.Code == error.Code)
+                                ? importCostCodeModels.SingleOrDefault(costCodeModel => costCodeModel.IsRoot && costCodeModel.Code == error.Code)
                                 : importCostCodeModels.SingleOrDefault(costCodeModel => costCodeModel.Code == error.Code && costCodeModel.ParentId == error.ParentId);
 
                         if (model is not null)
@@ -286,12 +297,12 @@ namespace Imports.Services.Uploaders
             catch (Exception ex)
             {
                 BugsnagHelper.Error(ex);
-                // An unexpected failure marks every import model and all of their descendants, not
-                // just the ones in this batch.
-                foreach (var model in importCostCodeModels)
+                // An unexpected failure marks the models of this batch that did not succeed, and
+                // the children still waiting for them.
+                foreach (var model in importCostCodeModels.Where(model => !model.IsSuccessfulResponse && (model.ParentId.HasValue || model.IsRoot) && syncBody.Updates.Any(update => update.Code == model.Code && update.ParentId == model.ParentId)))
                 {
                     _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, ex.Message), model);
-                    foreach (var child in model.Children)
+                    foreach (var child in model.Children.Where(child => child.ParentId is null))
                     {
                         await _MarkErroredAndProgressAndChildren(child, importModelsWithErrors, new UploadErrorMessage(string.Empty, Resources.ErrorMessageParentCostCodeInvalid), queue, progressPayload, progressPayloadLock).ConfigureAwait(false);
                     }
@@ -332,7 +343,7 @@ namespace Imports.Services.Uploaders
 
                 foreach (var successfulCostCode in response.Entities)
                 {
-                    var importCostCodeModel = importCostCodeModels.SingleOrDefault(importCostCodeModel => importCostCodeModel.FullCode == successfulCostCode.FullCode);
+                    var importCostCodeModel = importCostCodeModels.FirstOrDefault(importCostCodeModel => importCostCodeModel.FullCode == successfulCostCode.FullCode);
                     if (importCostCodeModel is not null)
                     {
                         importCostCodeModel.IsSuccessfulResponse = true;
@@ -368,7 +379,7 @@ namespace Imports.Services.Uploaders
                         // rather than a ParentId field.
                         var model =
                             error.Parent?.Id is null
-                                ? importCostCodeModels.SingleOrDefault(costCodeModel => costCodeModel.Code == error.Code)
+                                ? importCostCodeModels.SingleOrDefault(costCodeModel => costCodeModel.IsRoot && costCodeModel.Code == error.Code)
                                 : importCostCodeModels.SingleOrDefault(costCodeModel => costCodeModel.Code == error.Code && costCodeModel.ParentId == error.Parent.Id.Value);
 
                         if (model is not null)
@@ -403,10 +414,10 @@ namespace Imports.Services.Uploaders
             catch (Exception ex)
             {
                 BugsnagHelper.Error(ex);
-                foreach (var model in importCostCodeModels)
+                foreach (var model in importCostCodeModels.Where(model => !model.IsSuccessfulResponse && (model.ParentId.HasValue || model.IsRoot) && syncBody.Updates.Any(update => update.Code == model.Code && update.ParentId == model.ParentId)))
                 {
                     _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, ex.Message), model);
-                    foreach (var child in model.Children)
+                    foreach (var child in model.Children.Where(child => child.ParentId is null))
                     {
                         await _MarkErroredAndProgressAndChildren(child, importModelsWithErrors, new UploadErrorMessage(string.Empty, Resources.ErrorMessageParentCostCodeInvalid), queue, progressPayload, progressPayloadLock).ConfigureAwait(false);
                     }

@@ -35,6 +35,9 @@ namespace Imports.Services.Uploaders
             long companyId,
             ProgressPayload? progressPayload = null)
         {
+            // The queue is closed only once progress reports Completed, so an upload without a
+            // payload counts on one of its own.
+            progressPayload ??= new ProgressPayload(0, importModels.Count);
             var importModelsWithErrors = new List<ImportSegmentItemTieredModel>();
             try
             {
@@ -91,9 +94,9 @@ namespace Imports.Services.Uploaders
             catch (Exception ex)
             {
                 Helpers.BugsnagHelper.Error(ex);
-                // If anything throws at this level, every import model is returned as failed. The
-                // count is the total minus the per-row errors collected so far.
-                return new SyncResult<ImportSegmentItemTieredModel>(importModels.Count - importModelsWithErrors.Count, importModels);
+                // If anything throws at this level, every import model is returned as failed and
+                // none as successful.
+                return new SyncResult<ImportSegmentItemTieredModel>(0, importModels);
             }
         }
 
@@ -103,6 +106,7 @@ namespace Imports.Services.Uploaders
             long projectId,
             ProgressPayload? progressPayload = null)
         {
+            progressPayload ??= new ProgressPayload(0, importModels.Count);
             var importModelsWithErrors = new List<ImportSegmentItemTieredModel>();
             try
             {
@@ -150,7 +154,7 @@ namespace Imports.Services.Uploaders
             catch (Exception ex)
             {
                 Helpers.BugsnagHelper.Error(ex);
-                return new SyncResult<ImportSegmentItemTieredModel>(importModels.Count - importModelsWithErrors.Count, importModels);
+                return new SyncResult<ImportSegmentItemTieredModel>(0, importModels);
             }
         }
 
@@ -329,8 +333,8 @@ namespace Imports.Services.Uploaders
                     {
                         // This runs on the dispatcher because progress is bound to the UI. It adds
                         // 1 per processed row, or per row failed with its waiting children, or 0
-                        // when TotalProgress is 0. progressPayload is dereferenced without a null
-                        // check, so callers must pass one even though the parameter is optional.
+                        // when TotalProgress is 0. The upload methods always pass a payload, their
+                        // own when the caller gives none.
                         progressPayload!.CurrentProgress += Math.Min(processedCount, progressPayload.TotalProgress);
                     });
 
@@ -530,7 +534,12 @@ namespace Imports.Services.Uploaders
             UploadErrorMessage uploadErrorMessage,
             IList<ImportSegmentItemTieredModel> importModelsWithErrors)
         {
-            _MarkAsError(importModelsWithErrors, uploadErrorMessage, importModel);
+            // Eight consumers fail rows at once, so the shared error list is written under a lock.
+            lock (importModelsWithErrors)
+            {
+                _MarkAsError(importModelsWithErrors, uploadErrorMessage, importModel);
+            }
+
             return 1 + importModel.Children
                 .Where(child => child.IsValid && !child.ParentId.HasValue)
                 .Sum(child => _MarkErroredWithWaitingChildren(child, new UploadErrorMessage(string.Empty, Resources.ErrorMessageParentCostCodeInvalid), importModelsWithErrors));

@@ -22,7 +22,7 @@ namespace Imports.Services.Validators
             {
                 listOfExistingCostCodes = (await _veldalinClient.CostCodes.ListAllProjectCostCodesAsync(_applicationState.Project.Id).ConfigureAwait(false))
                     .Where(code => code.Id.HasValue)
-                    .Select(code => (code.Code, code.FullCode, code.Id, code.Id.Value)).ToList();
+                    .Select(code => (code.Code, code.FullCode, code.ParentId, code.Id.Value)).ToList();
             }
             else
             {
