@@ -158,6 +158,52 @@ namespace Imports.Tests
         }
 
         [Fact]
+        public async Task ScheduleUpload_TasksSharingANameAreEachMatchedToTheirOwnOutcome()
+        {
+            var app = new AppContainer();
+            await app.SelectAsync(10, 101);
+            await app.Client.ScheduleTasks.SyncProjectScheduleTaskAsync(101, new[] { new ScheduleTaskSyncBody { Name = "Fence" } });
+
+            // An Inspect under each parent, the first refused; Fence twice, over the same task;
+            // Gate twice, the second refused.
+            var holder = await _ReadAsync(app, ImportConstants.ImportAction.Update,
+                "Task Name=Build;Start Datetime=03/04/2024",
+                "Task Name=Shed;Start Datetime=03/04/2024",
+                "Task Name=Inspect;Start Datetime=03/08/2024;Finish Datetime=03/04/2024;Parent Name=Shed",
+                "Task Name=Inspect;Start Datetime=03/05/2024;Parent Name=Build",
+                "Task Name=Fence;Start Datetime=03/04/2024",
+                "Task Name=Fence;Start Datetime=03/06/2024",
+                "Task Name=Gate;Start Datetime=03/04/2024",
+                "Task Name=Gate;Start Datetime=03/07/2024");
+            // ValidationsPage: the overwrite warnings approved.
+            holder.Imports[4].ErrorMessages.RemoveAt(0);
+            holder.Imports[5].ErrorMessages.RemoveAt(0);
+            var result = await _UploadAsync(app, holder);
+
+            Assert.Equal(6, result.SuccessfulRowCount);
+            Assert.Equal(new[] { holder.Imports[2], holder.Imports[7] }, result.Errors);
+            Assert.Equal(new[] { "UploadErrorMessage finish", "UploadErrorMessage name" }, result.Errors.SelectMany(_Errors));
+        }
+
+        [Fact]
+        public async Task ScheduleUpload_ARefusedTaskLeavesAGrandchildUnderAnExistingTaskOfItsParentsName()
+        {
+            var app = new AppContainer();
+            await app.SelectAsync(10, 101);
+            var walls = (await app.Client.ScheduleTasks.SyncProjectScheduleTaskAsync(101, new[] { new ScheduleTaskSyncBody { Name = "Walls" } })).ResponseObject.Tasks.Single();
+
+            var holder = await _ReadAsync(app, ImportConstants.ImportAction.Add,
+                "Task Name=Site;Start Datetime=03/08/2024;Finish Datetime=03/04/2024",
+                "Task Name=Walls;Start Datetime=03/05/2024;Parent Name=Site",
+                "Task Name=Paint;Start Datetime=03/06/2024;Parent Name=Walls");
+            var result = await _UploadAsync(app, holder);
+
+            Assert.Equal((1, 2), (result.SuccessfulRowCount, result.Errors.Count));
+            Assert.Empty(holder.Imports[2].ErrorMessages);
+            Assert.Equal(walls.Id, (await _TasksAsync(app))["Paint"].ParentId);
+        }
+
+        [Fact]
         public async Task ProjectConfiguration_TellsWhetherTheScheduleMayBeChanged()
         {
             var app = new AppContainer();

@@ -588,9 +588,8 @@ namespace Imports.ViewModels
         }
 
         /// <summary>
-        /// Exceptions are reported and swallowed, and IsFinishedUploading stays false in that case,
-        /// so the screen never switches to the error view after a failure. IsBusy is always
-        /// cleared.
+        /// Exceptions are reported, and the upload then finishes with every row it was given
+        /// shown as failed. IsBusy is always cleared.
         /// </summary>
         private async Task _UploadRecords(IEnumerable<BaseImportModel> recordsToUpload)
         {
@@ -624,6 +623,12 @@ namespace Imports.ViewModels
             catch (Exception exception)
             {
                 BugsnagHelper.Error(exception);
+                ImportErrors = recordsToUpload?.ToList();
+                _dispatcher.Invoke(() =>
+                {
+                    SuccessfulImportCount = 0;
+                    IsFinishedUploading = true;
+                });
             }
             finally
             {
@@ -687,8 +692,8 @@ namespace Imports.ViewModels
                     return await _contactUploadService.UploadProjectImportAsync(recordsToUpload?.Cast<ImportContactModel>().ToList(), _applicationState.Company.Id, _applicationState.Project, Progress);
             }
 
-            // Caught by _UploadRecords, so the user sees no error view and the exception goes to
-            // Bugsnag.
+            // Caught by _UploadRecords, so the user sees every row as failed and the exception
+            // goes to Bugsnag.
             throw new NotImplementedException(importType switch
             {
                 Models.ImportType.Locations or Models.ImportType.Schedule or Models.ImportType.Submittals

@@ -197,9 +197,10 @@ namespace Imports.Services.Uploaders
                 var redongBatch = new List<ScheduleTaskSyncBody>();
                 foreach (var scheduleSuccess in response.Tasks)
                 {
-                    // Matching is by exact task name and uses Single, so a duplicate or missing
+                    // Matching is by exact task name and parent, to the first such model not yet
+                    // matched, so tasks sharing a name each get their own response. A missing
                     // name throws here and the whole batch is handled by the general catch.
-                    var worksSucess = importScheduleModels.Single(scheduleModel => string.Equals(scheduleModel.TaskName, scheduleSuccess.TaskName, StringComparison.Ordinal));
+                    var worksSucess = importScheduleModels.First(scheduleModel => !scheduleModel.IsSuccessfulResponse && scheduleModel.ParentId == scheduleSuccess.ParentId && string.Equals(scheduleModel.TaskName, scheduleSuccess.TaskName, StringComparison.Ordinal));
 
 
                     worksSucess.IsSuccessfulResponse = true;
@@ -224,8 +225,9 @@ namespace Imports.Services.Uploaders
                     List<string> allErrorsForBugsnagging = new List<string>();
                     foreach (var error in response.Errors)
                     {
-                        // Error matching by name ignores case, unlike success matching.
-                        var worksSucess = importScheduleModels.FirstOrDefault(scheduleModel => string.Equals(scheduleModel.TaskName, error.Name, StringComparison.OrdinalIgnoreCase));
+                        // Error matching by name ignores case, unlike success matching, and skips
+                        // the models that succeeded.
+                        var worksSucess = importScheduleModels.FirstOrDefault(scheduleModel => !scheduleModel.IsSuccessfulResponse && string.Equals(scheduleModel.TaskName, error.Name, StringComparison.OrdinalIgnoreCase));
 
                         worksSucess.IsSuccessfulResponse = false;
 
@@ -311,9 +313,9 @@ namespace Imports.Services.Uploaders
         {
             foreach (var batchModel in syncTasks)
             {
-                // First throws when no model's name matches a synced task name, compared without
-                // regard to case.
-                var failedModel = importScheduleModels.First(scheduleModels => string.Equals(scheduleModels.TaskName, batchModel.Name, StringComparison.OrdinalIgnoreCase));
+                // First throws when no model with the synced task's parent matches its name,
+                // compared without regard to case.
+                var failedModel = importScheduleModels.First(scheduleModels => scheduleModels.ParentId == batchModel.ParentId && string.Equals(scheduleModels.TaskName, batchModel.Name, StringComparison.OrdinalIgnoreCase));
 
                 _MarkAsError(uploadErrorMessage, failedModel);
 
@@ -326,7 +328,8 @@ namespace Imports.Services.Uploaders
 
         /// <summary>
         /// Marks a model and all of its descendants depth-first, adding one step of progress for
-        /// each one under the lock. A model already failed has been counted with its subtree.
+        /// each one under the lock. A model already failed has been counted with its subtree, and
+        /// one with a ParentId is sent, and counted, on its own.
         /// </summary>
         private async Task _MarkErroredAndProgressAndChildren
         (
@@ -336,7 +339,7 @@ namespace Imports.Services.Uploaders
             ProgressPayload progressPayload,
             AsyncLock progressPayloadLock)
         {
-            if (!model.IsValid)
+            if (!model.IsValid || model.ParentId.HasValue)
             {
                 return;
             }
