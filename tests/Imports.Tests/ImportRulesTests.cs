@@ -2,6 +2,8 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using CsvHelper;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 using Veldalin.Imports;
 using Veldalin.Imports.Exceptions;
 using Veldalin.Imports.Holders;
@@ -82,7 +84,7 @@ namespace Imports.Tests
                 "Acme:ErrorMessageOverwriteContact", "Cost Codes:ErrorMessageInvalidStandardCostCode" }, Found(added[0]));
             Assert.Equal(new[] { 11L }, added[0].CompanyCostCodeIds);
             Assert.Equal(new[] { "Id:ErrorMessageVendorIdPresent" }, Found(added[1]));
-            Assert.Equal(new[] { "Entity Id:ErrorMessageUnspecifiedEntityType", "Name:ErrorMessageDuplicateVendorNoId", "Name:ErrorMessageDuplicateVendor" }, Found(added[2]));
+            Assert.Equal(new[] { "Entity Type:ErrorMessageUnspecifiedEntityType", "Name:ErrorMessageDuplicateVendorNoId", "Name:ErrorMessageDuplicateVendor" }, Found(added[2]));
             Assert.Equal(new[] { "Default Bid Invitee Email Address:ErrorMessageNonexistantUser", "Primary Contact Email Address:ErrorMessageNonAssociatedUserVendor" }, Found(added[3]));
 
             var updated = Read<ImportVendorModel>("Name=Acme Corp;Id=5;Primary Contact Email Address=pat@acme.com", "Name=Ghost;Id=77", "Name=acme");
@@ -109,7 +111,8 @@ namespace Imports.Tests
                 "Cost Code Tier 1=04;Cost Code Tier 2=410;Cost Code Tier 3=411;Description=Under orphan",
                 "Cost Code Tier 1=05",
                 "Cost Code Tier 1=05;Cost Code Tier 2=510;Description=Under blank",
-                "Description=No code");
+                "Description=No code",
+                "Cost Code Tier 1=03;Cost Code Tier 3=500;Cost Code Tier 4=510;Description=Under gap");
             var holder = new CostCodeImportsHolder(rows, false);
 
             Validate(holder, "listOfExistingCostCodes", new[] { ("01", "01", (long?)null, 100L), ("100", "01-100", (long?)100, 101L) });
@@ -125,6 +128,7 @@ namespace Imports.Tests
             Assert.Equal(new[] { "Description:ValidationAttributeMessageNotBlank" }, Found(rows[7]));
             Assert.Equal(new[] { "Parent Invalid:ErrorMessageParentCostCodeInvalid" }, Found(rows[8]));
             Assert.Equal(new[] { "Cost Code Tier 1:MissingCostCodeMessage" }, Found(rows[9]));
+            Assert.Equal(new[] { "Cost Code:ErrorMessagesMustBeFilledFullyFromLeft", "Parent Invalid:ErrorMessageParentCostCodeInvalid" }, Found(rows[10]));
             Assert.Equal(rows.Skip(4).Cast<BaseImportModel>(), holder.ImportsWithErrors);
             Assert.Equal(new BaseImportModel[] { rows[0] }, holder.ImportsWithWarnings);
         }
@@ -137,7 +141,8 @@ namespace Imports.Tests
                 "Level 1=A;Level 2=B;Description=Beta",
                 "Level 1=C;Level 2=D;Description=Orphan",
                 "Level 1=C;Level 2=D;Level 3=E;Description=Under orphan",
-                "Level 1=A;Level 3=F;Description=Gap");
+                "Level 1=A;Level 3=F;Description=Gap",
+                "Level 1=A;Level 3=F;Level 4=G;Description=Under gap");
 
             Validate(new CustomSegmentsTieredHolder(rows, true), "listOfCustomTieredSegments", new[] { ("A", "A", (long?)null, 1L) });
 
@@ -147,6 +152,7 @@ namespace Imports.Tests
             Assert.Equal(new[] { "Parent Invalid:ErrorMessageParentCostCodeInvalid" }, Found(rows[2]));
             Assert.Equal(new[] { "Parent Invalid:ErrorMessageParentCostCodeInvalid" }, Found(rows[3]));
             Assert.Equal(new[] { "Code:ErrorMessagesMustBeFilledFullyFromLeft" }, Found(rows[4]));
+            Assert.Equal(new[] { "Code:ErrorMessagesMustBeFilledFullyFromLeft", "Parent Invalid:ErrorMessageParentCostCodeInvalid" }, Found(rows[5]));
         }
 
         [Fact]
@@ -170,17 +176,19 @@ namespace Imports.Tests
                 "Tier 1=Yard;Tier 2=Shed;Tier 3=Bay",
                 "Tier 1=Site;Tier 3=Room",
                 "Tier 1=Site;Tier 2=Ga>te",
-                "Tier 1=Site;Tier 2=Ga>te;Tier 3=Post");
+                "Tier 1=Site;Tier 2=Ga>te;Tier 3=Post",
+                "Tier 1=Site;Tier 3=Room;Tier 4=Desk");
             var holder = new LocationImportsHolder(rows);
 
             Validate(holder, "listOfExistingProjectLocations", new[] { (1L, "site", "Site", (long?)null) });
 
-            Assert.Equal(new[] { "Site>Floor 1", "Yard>Shed>Bay", "Site>Missing location>Room", "Site>Ga>te", "Site>Ga>te>Post", "Yard>Shed", "Yard" },
+            Assert.Equal(new[] { "Site>Floor 1", "Yard>Shed>Bay", "Site>Missing location>Room", "Site>Ga>te", "Site>Ga>te>Post", "Site>Missing location>Room>Desk", "Yard>Shed", "Yard" },
                 holder.Imports.Select(location => location.FullLocation));
             Assert.Equal(1L, holder.Imports[0].ParentId);
             Assert.Equal(new[] { "Location:ErrorMessagesMustBeFilledFullyFromLeft" }, Found(holder.Imports[2]));
             Assert.Equal(new[] { "Tier 2:ValidationAttributeMessageInvalidLocationName" }, Found(holder.Imports[3]));
             Assert.Equal(new[] { "Tier 2:ValidationAttributeMessageInvalidLocationName", "Parent Invalid:ErrorMessageParentLocationInvalid" }, Found(holder.Imports[4]));
+            Assert.Equal(new[] { "Location:ErrorMessagesMustBeFilledFullyFromLeft", "Parent Invalid:ErrorMessageParentLocationInvalid" }, Found(holder.Imports[5]));
         }
 
         [Fact]
@@ -217,7 +225,8 @@ namespace Imports.Tests
                 $"Item Name=Leak;Punch Item Number=7;{_PUNCH_STAFF};Assigned To=al@x.com|zed@x.com;Trade=concrete;Punch Item Type=Safety;Cost Code=01-100;Schedule Impact=yes_known",
                 $"Item Name=Crack;Punch Item Number=8;{_PUNCH_STAFF};Priority=High;Cost Impact Amount=1.5;Punch Item Type=Nope;Assigned To=al@x.com,zed@x.com",
                 $"Item Name=A;Punch Item Number=9;{_PUNCH_STAFF};Schedule Impact Days=1.5",
-                $"Item Name=B;Punch Item Number=9;Punch Item Manager=ann@x.com;Created By=mo@x.com;Final Approver=mo@x.com");
+                $"Item Name=B;Punch Item Number=9;Punch Item Manager=ann@x.com;Created By=mo@x.com;Final Approver=mo@x.com",
+                $"Item Name=Big;Punch Item Number=3000000000;{_PUNCH_STAFF}");
 
             Validate(new PunchImportsHolder(rows),
                 "listOfPunchItemTypes", new[] { ("Safety", 1L) },
@@ -235,6 +244,7 @@ namespace Imports.Tests
                 "al@x.com,zed@x.com:ErrorMessageInvalidAssignee" }, Found(rows[1]));
             Assert.Equal(new[] { "Schedule Impact Days:ValidationAttributeMessageInvalidWholeNumber", "W Punch Item Number:WarningMessageExistingPunchItemNumber" }, Found(rows[2]));
             Assert.Equal(new[] { "W Punch Item Number:WarningMessageExistingPunchItemNumber", "Punch Item Manager:ErrorMessageInvalidPunchItemManager" }, Found(rows[3]));
+            Assert.Equal((0, "3000000000"), (Found(rows[4]).Length, rows[4].PunchItemNumber));
         }
 
         [Fact]
@@ -297,6 +307,30 @@ namespace Imports.Tests
             var read = new ExcelTransporter().Import<ImportSubmittalModel>(new MemoryStream(file.ToArray()));
 
             Assert.Equal(new[] { ("Shop drawings, east", "North", "Open"), ("12", "", "Draft") }, read.Select(row => (row.SubmittalTitle, row.SpecSectionArea, row.SubmittalStatus)));
+            // A number is written as an inline string, which Excel reads from its own element.
+            var cells = SpreadsheetDocument.Open(new MemoryStream(file.ToArray()), false).WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Cell>();
+            Assert.Equal("12", cells.Single(cell => cell.DataType.Value == CellValues.InlineString && cell.InnerText == "12").InlineString?.InnerText);
+        }
+
+        [Fact]
+        public async Task Xlsx_FormulaCellsAreReadAsTheirValues()
+        {
+            // Excel keeps the CSV export's ="01" as a formula cell with its value when saved as xlsx.
+            var exported = new MemoryStream();
+            await new ExcelTransporter().ExportAsync(exported, Read<ImportCostCodeModel>("Cost Code Tier 1=01;Description=Steel"));
+            var file = new MemoryStream();
+            new MemoryStream(exported.ToArray()).CopyTo(file);
+            using (var document = SpreadsheetDocument.Open(file, true))
+            {
+                var cell = document.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Cell>().Single(c => c.CellReference.Value == "A2");
+                cell.InlineString = null;
+                cell.Append(new CellFormula("\"01\""), new CellValue("01"));
+                cell.DataType = CellValues.String;
+            }
+
+            var read = new ExcelTransporter().Import<ImportCostCodeModel>(new MemoryStream(file.ToArray()));
+
+            Assert.Equal("01", read.Single().Division1);
         }
 
         [Fact]
@@ -355,6 +389,18 @@ namespace Imports.Tests
             var legacy = Assert.Throws<LegacyCostCodeHeadersException>(() => ReadCsv<ImportCostCodeModel>(" cost code level 1 ,Description\n01,Concrete"));
 
             Assert.Equal(("Cost Code Level 1", " cost code level 1 "), (legacy.ExpectedValue, legacy.ActualValue));
+        }
+
+        [Fact]
+        public void XlsxSave_ReturnsTheWholeWorkbookFromItsStart()
+        {
+            var sheet = new ExcelSheet();
+            sheet.AddHeader("Code");
+            var copy = new MemoryStream();
+
+            ExcelFile.Save(sheet).CopyTo(copy);
+
+            Assert.Equal(new[] { "Code" }, ExcelFile.Open(copy).Headers);
         }
 
         [Fact]

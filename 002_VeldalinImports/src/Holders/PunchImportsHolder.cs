@@ -112,15 +112,16 @@ namespace Veldalin.Imports.Holders
                 }
 
                 if (!string.IsNullOrWhiteSpace(model.PunchItemNumber)
-                    && decimal.TryParse(model.PunchItemNumber, out var punchItemNumberDecimal))
+                    && decimal.TryParse(model.PunchItemNumber, out var punchItemNumberDecimal)
+                    && punchItemNumberDecimal >= int.MinValue && punchItemNumberDecimal <= int.MaxValue)
                 {
                     // The cast truncates toward zero, so "12.9" becomes 12 and "-3.7" becomes -3.
                     // The row's number is rewritten in that form, which is the form the duplicate
                     // check compares.
                     var punchItemNumber = (int)punchItemNumberDecimal;
                     model.PunchItemNumber = punchItemNumber.ToString(CultureInfo.CurrentCulture);
-                    // Only a number that parses as a decimal is checked against existing items;
-                    // anything else passes without a warning.
+                    // Only a number that parses as a decimal within the int range is checked
+                    // against existing items; anything else passes without a warning.
                     var punchItemTuple = listOfPunchItems.Any(existingPunchItems => existingPunchItems.Item2 == punchItemNumber);
                     if (punchItemTuple) 
                     {

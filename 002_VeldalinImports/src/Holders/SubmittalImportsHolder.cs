@@ -234,7 +234,7 @@ namespace Veldalin.Imports.Holders
                 {
                     // Pkg # exists, Pkg Title exists, Pkg Spec Section # exists, Pkg Spec Section Desc exists
                     // first validate the package SPEC SECTION by NUMBER
-                    var packageSpecSection = listOfExistingSpecificationSections.FirstOrDefault(specSection => string.Equals(importModel.PackageSpecSectionNumber, specSection.number, StringComparison.OrdinalIgnoreCase));
+                    var packageSpecSection = listOfExistingSpecificationSections.FirstOrDefault(specSection => IgnoreWhitespaceStringComparer.Compare(importModel.PackageSpecSectionNumber, specSection.number));
                     if (packageSpecSection.number is null)
                     {
                         importModel.ErrorMessages.Add(new ErrorMessage("Package Spec Section Number", ErrorType.Error, Resources.ErrorMessageSpecSectionMustExist));

@@ -93,16 +93,15 @@ namespace Veldalin.Imports.Holders
             // error.
             foreach (var import in Imports.Where(importModel => !string.IsNullOrWhiteSpace(importModel.EntityType) || !string.IsNullOrWhiteSpace(importModel.EntityID)))
             {
-                // The field name is swapped: a missing type is reported against "Entity Id", and a
-                // missing ID against "Entity Type".
+                // Each error names the missing field.
                 if (string.IsNullOrWhiteSpace(import.EntityType))
                 {
-                    import.ErrorMessages.Add(new ErrorMessage("Entity Id", ErrorType.Error,
+                    import.ErrorMessages.Add(new ErrorMessage("Entity Type", ErrorType.Error,
                         Resources.ErrorMessageUnspecifiedEntityType));
                 }
                 else if (string.IsNullOrWhiteSpace(import.EntityID))
                 {
-                    import.ErrorMessages.Add(new ErrorMessage("Entity Type", ErrorType.Error,
+                    import.ErrorMessages.Add(new ErrorMessage("Entity Id", ErrorType.Error,
                         Resources.ErrorMessageUnspecifiedEntityId));
                 }
                 else

@@ -155,7 +155,7 @@ namespace Veldalin.Imports.Models
       };
       var code = new List<string>();
       var lastString = models.LastOrDefault(loc => !String.IsNullOrWhiteSpace(loc));
-      var lastIndex = models.LastIndexOf(lastString);
+      var lastIndex = lastString == null ? -1 : models.LastIndexOf(lastString);
 
       for (var i = 0; i < models.Count; i++)
       {
@@ -223,9 +223,9 @@ namespace Veldalin.Imports.Models
       }
       // The list was built deepest first, so it is reversed to restore tier order before joining.
       locations.Reverse();
-      // Unlike FullCode, inner blank tiers appear here as empty segments and not as the missing
-      // placeholder. For a root, the result is empty.
-      return String.Join("-", locations);
+      // As in FullCode, inner blank tiers appear here as the missing placeholder. For a root, the
+      // result is empty.
+      return String.Join("-", locations.Select(loc => String.IsNullOrWhiteSpace(loc) ? Properties.Resources.MissingCostCodeMessage : loc));
     }
   }
 }

@@ -194,7 +194,7 @@ namespace Veldalin.Imports.Models
       };
       var locations = new List<string>();
       var lastString = models.LastOrDefault(loc => !String.IsNullOrWhiteSpace(loc));
-      var lastIndex = models.LastIndexOf(lastString);
+      var lastIndex = lastString == null ? -1 : models.LastIndexOf(lastString);
 
       for (var i = 0; i < models.Count; i++)
       {
@@ -262,11 +262,11 @@ namespace Veldalin.Imports.Models
         locations.RemoveAt(i);
       }
 
-      // The list is reversed back into tier order before joining. Inner blank tiers become empty
-      // segments here, and a root yields an empty string.
+      // The list is reversed back into tier order before joining. Inner blank tiers become the
+      // missing placeholder, as in FullLocation, and a root yields an empty string.
       locations.Reverse();
 
-      return String.Join(">", locations);
+      return String.Join(">", locations.Select(loc => String.IsNullOrWhiteSpace(loc) ? Resources.MissingLocationMessage : loc));
     }
   }
 }

@@ -109,7 +109,7 @@ namespace Veldalin.Imports.Models
             var codes = new List<string> { Division1, Division2, Division3, Division4, Division5 };
             var serverCode = new List<string>();
             var lastCode = codes.LastOrDefault(code => !string.IsNullOrWhiteSpace(code));
-            var lastIndex = codes.LastIndexOf(lastCode);
+            var lastIndex = lastCode == null ? -1 : codes.LastIndexOf(lastCode);
             for (int i = 0; i < codes.Count; i++)
             {
                 var division = codes[i];
@@ -169,7 +169,8 @@ namespace Veldalin.Imports.Models
             }
 
             codes.Reverse();
-            var parentCode = string.Join("-", codes);
+            // Blank ancestor levels take the placeholder, as they do in FullCode.
+            var parentCode = string.Join("-", codes.Select(code => string.IsNullOrWhiteSpace(code) ? Resources.MissingCostCodeMessage : code));
             return parentCode;
         }
     }

@@ -161,7 +161,7 @@ namespace Veldalin.Imports.Transporters
             }
             
             // Use Task.Run to exercise the Excel SDK off of the UI thread
-            Stream excelStream = await Task.Run(() => ExcelFile.Save(sheet));
+            using Stream excelStream = await Task.Run(() => ExcelFile.Save(sheet));
             // The saved stream is rewound so the copy starts at the beginning.
             excelStream.Position = 0;
             await excelStream.CopyToAsync(stream);

@@ -16,7 +16,7 @@ namespace Veldalin.Imports.Attributes.Validations
     {
         private static PropertyInfo _countryPropertyInfo;
         private static PropertyInfo _statePropertyInfo;
-        private static string _modelType;
+        private static string _cacheKey;
 
         /// <summary>
         ///     Validate the country and the state of the model
@@ -60,15 +60,16 @@ namespace Veldalin.Imports.Attributes.Validations
                 return;
             }
 
-            // The cache is keyed only by model type. Calling again with the same type but
-            // different property expressions would reuse the first properties.
-            if (_modelType != typeof (T).FullName)
+            // The cache is keyed by model type and both property expressions, so other
+            // properties of the same type are looked up again.
+            var cacheKey = typeof(T).FullName + countryProperty + stateProperty;
+            if (_cacheKey != cacheKey)
             {
                 // Each expression must be a direct property access such as m => m.Country;
                 // anything else throws an InvalidCastException or gives a null PropertyInfo.
                 _countryPropertyInfo = ((MemberExpression)countryProperty.Body).Member as PropertyInfo;
                 _statePropertyInfo = ((MemberExpression)stateProperty.Body).Member as PropertyInfo;
-                _modelType = typeof(T).FullName;
+                _cacheKey = cacheKey;
             }
 
             // Should pass the check now. Replace the input with the proper code.

@@ -34,8 +34,8 @@ namespace Veldalin.Imports.Utilities.Excel
                                     ?? workbookPart.Workbook.Descendants<Sheet>().First()).Id;
                 var worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheetName);
                 var sharedData = new Dictionary<int, string>();
-                // Assumes a shared string part exists; a workbook without one throws here.
-                var sharedDataList = workbookPart.SharedStringTablePart.SharedStringTable.Elements<SharedStringItem>().ToList();
+                // A workbook of numbers and dates alone may have no shared string part.
+                var sharedDataList = workbookPart.SharedStringTablePart?.SharedStringTable.Elements<SharedStringItem>().ToList() ?? new List<SharedStringItem>();
                 for (var i = 0; i < sharedDataList.Count; i++)
                 {
                     sharedData.Add(i, sharedDataList[i].InnerText);
@@ -57,7 +57,9 @@ namespace Veldalin.Imports.Utilities.Excel
                     for (var j = 0; j < cells.Count; j++)
                     {
                         var type = cells[j].DataType;
-                        var text = cells[j].InnerText;
+                        // A formula cell holds its formula besides its value, so the value is read
+                        // where there is one.
+                        var text = cells[j].CellValue?.Text ?? cells[j].InnerText;
                         if (type != null)
                         {
                             var value = type.Value;
@@ -89,7 +91,7 @@ namespace Veldalin.Imports.Utilities.Excel
                                 // becomes "1/1/2023".
                                 if (numberFormatId == 14 || numberFormatId >= 165 && numberFormatId <= 166)
                                 {
-                                    text = DateTime.FromOADate(double.Parse(cells[j].InnerText))
+                                    text = DateTime.FromOADate(double.Parse(text))
                                         .ToString("d", CultureInfo.CreateSpecificCulture("en-US"));
                                 }
                             }
@@ -174,10 +176,11 @@ namespace Veldalin.Imports.Utilities.Excel
                 worksheetPart.Worksheet.Save();
                 workbookPart.Workbook.Save();
                 spreadsheetDocument.Save();
-
-                stream.Seek(0, SeekOrigin.Begin);
-                return stream;
             }
+
+            // Disposing the document writes the rest of the package, so the stream is rewound after.
+            stream.Seek(0, SeekOrigin.Begin);
+            return stream;
         }
 
         /// <summary>
@@ -250,7 +253,7 @@ namespace Veldalin.Imports.Utilities.Excel
             // string table.
             if (string.IsNullOrEmpty(text) || float.TryParse(text, NumberStyles.Any, null, out num))
             {
-                cell.CellValue = new CellValue(text);
+                cell.InlineString = new InlineString(new Text(text));
                 cell.DataType = new EnumValue<CellValues>(CellValues.InlineString);
             }
             else
