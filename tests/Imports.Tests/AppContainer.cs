@@ -98,6 +98,19 @@ namespace Imports.Tests
         }
 
         /// <summary>
+        /// Whether the program sent the analytics event, which reaches the stand-in a moment later.
+        /// </summary>
+        public async Task<bool> TrackedAsync(string eventName)
+        {
+            for (var i = 0; i < 40 && Store.AnalyticsEvents.All(e => e.Name != eventName); i++)
+            {
+                await Task.Delay(50);
+            }
+
+            return Store.AnalyticsEvents.Any(e => e.Name == eventName);
+        }
+
+        /// <summary>
         /// Writes a file of the test's own into a fresh folder and returns its path.
         /// </summary>
         public static string WriteFile(string name, string content)

@@ -211,6 +211,7 @@ namespace Imports.Tests
             Assert.Equal(new[] { true, false, true }, param.ImportsHolder.ImportsCollection.Select(row => row.IsSuccessfulResponse));
             Assert.Equal(new[] { "N=North<", "S=South<", "w=Old west<" }, _Items(await app.Client.SegmentItems.ListAllProjectSegmentsItemsAsync(101, segmentId)));
             Assert.Empty(await app.Client.SegmentItems.ListAllCompanySegmentsItemsAsync(10, segmentId));
+            Assert.True(await app.TrackedAsync("ux.imports.custom_segment_flat.project.uploaded"));
         }
 
         [Fact]

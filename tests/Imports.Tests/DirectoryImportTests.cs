@@ -53,16 +53,6 @@ namespace Imports.Tests
             return page;
         }
 
-        private static async Task<bool> _TrackedAsync(AppContainer app, string eventName)
-        {
-            for (var i = 0; i < 40 && app.Store.AnalyticsEvents.All(e => e.Name != eventName); i++)
-            {
-                await Task.Delay(50);
-            }
-
-            return app.Store.AnalyticsEvents.Any(e => e.Name == eventName);
-        }
-
         [Fact]
         public async Task CompanyUsers_AddFromCsv_CreatesTheUsersTheirNewCompanyAndTemplates()
         {
@@ -85,7 +75,7 @@ namespace Imports.Tests
             Assert.Equal(("ann@x.com", "Acme Glazing", "Project Manager", "Company Admin", 801L, "CA"),
                 (users[0].EmailAddress, users[0].Vendor?.Name, users[0].PermissionTemplate?.Name, users[0].CompanyPermissionTemplate?.Name, users[0].WorkClassificationId, users[0].StateCode));
             Assert.Equal(("bo@x.com", true, "E7", null), (users[1].EmailAddress, users[1].IsEmployee, users[1].EmployeeId, users[1].Vendor));
-            Assert.True(await _TrackedAsync(app, "ux.imports.directory.company.user.uploaded"));
+            Assert.True(await app.TrackedAsync("ux.imports.directory.company.user.uploaded"));
         }
 
         [Fact]
@@ -115,7 +105,7 @@ namespace Imports.Tests
                 (await app.Client.Users.ListAllProjectUsersAsync(101)).Select(user => $"{user.EmailAddress} {user.PermissionTemplate?.Name}").OrderBy(user => user));
             Assert.Equal(new[] { "Lee", "Li" }, (await app.Client.Users.ListAllCompanyUsersAsync(10)).Select(user => user.LastName).OrderBy(name => name));
             Assert.Equal(new[] { "Acme Glazing" }, (await app.Client.Vendors.ListAllProjectVendorsAsync(101)).Select(vendor => vendor.Name));
-            Assert.True(await _TrackedAsync(app, "ux.imports.directory.project.user.uploaded"));
+            Assert.True(await app.TrackedAsync("ux.imports.directory.project.user.uploaded"));
         }
 
         [Fact]

@@ -364,14 +364,14 @@ namespace Imports.Helpers
 
 				case ImportType.CustomSegmentsFlat:
 					analyticsEventName = isProjectLevel
-						? "ux.imports.custom_segment_flatproject.imported"
-						: "ux.imports.custom_segment_flatcompany.imported";
+						? "ux.imports.custom_segment_flat.project.imported"
+						: "ux.imports.custom_segment_flat.company.imported";
 					break;
 
 				case ImportType.CustomSegmentsTiered:
 					analyticsEventName = isProjectLevel
-						? "ux.imports.custom_segment_tieredproject.imported"
-						: "ux.imports.custom_segment_tieredcompany.imported";
+						? "ux.imports.custom_segment_tiered.project.imported"
+						: "ux.imports.custom_segment_tiered.company.imported";
 					break;
 
 				case ImportType.Locations:

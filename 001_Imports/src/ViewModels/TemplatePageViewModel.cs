@@ -486,15 +486,15 @@ namespace Imports.ViewModels
                     case Models.ImportType.CustomSegmentsFlat:
                         importType = Models.ImportType.CustomSegmentsFlat;
                         analyticsEvent = NavigationParam.IsProjectLevel
-                            ? "ux.imports.custom_segment_flatproject.template_download_skipped"
-                            : "ux.imports.custom_segment_flatcompany.template_download_skipped";
+                            ? "ux.imports.custom_segment_flat.project.template_download_skipped"
+                            : "ux.imports.custom_segment_flat.company.template_download_skipped";
                         AnalyticsClient.Current.TrackEventAsync(analyticsEvent);
                         break;
                     case Models.ImportType.CustomSegmentsTiered:
                         importType = Models.ImportType.CustomSegmentsTiered;
                         analyticsEvent = NavigationParam.IsProjectLevel
-                            ? "ux.imports.custom_segment_tieredproject.template_download_skipped"
-                            : "ux.imports.custom_segment_tieredcompany.template_download_skipped";
+                            ? "ux.imports.custom_segment_tiered.project.template_download_skipped"
+                            : "ux.imports.custom_segment_tiered.company.template_download_skipped";
                         AnalyticsClient.Current.TrackEventAsync(analyticsEvent);
                         break;
                     case Models.ImportType.CostCodes:

@@ -368,12 +368,12 @@ namespace Imports.ViewModels
                     break;
                 case Models.ImportType.CustomSegmentsFlat:
                     suggestedFilename = _SuggestedFileName(Resources.CustomSegmentsFlat, exportType);
-                    ReportAnalytic(NavigationParam.IsProjectLevel ? "ux.imports.custom_segment_flatproject.valids_exported" : "ux.imports.custom_segment_flatcompany.valids_exported", recordsToExport.Count);
+                    ReportAnalytic(NavigationParam.IsProjectLevel ? "ux.imports.custom_segment_flat.project.valids_exported" : "ux.imports.custom_segment_flat.company.valids_exported", recordsToExport.Count);
                     await ExportHelper.ExportAsync(recordsToExport.Cast<ImportSegmentItemFlatModel>().ToList(), suggestedFilename, errorType);
                     break;
                 case Models.ImportType.CustomSegmentsTiered:
                     suggestedFilename = _SuggestedFileName(Resources.CustomSegmentsTiered, exportType);
-                    ReportAnalytic(NavigationParam.IsProjectLevel ? "ux.imports.custom_segment_tieredproject.valids_exported" : "ux.imports.custom_segment_tieredcompany.valids_exported", recordsToExport.Count);
+                    ReportAnalytic(NavigationParam.IsProjectLevel ? "ux.imports.custom_segment_tiered.project.valids_exported" : "ux.imports.custom_segment_tiered.company.valids_exported", recordsToExport.Count);
                     await ExportHelper.ExportAsync(recordsToExport.Cast<ImportSegmentItemTieredModel>().ToList(), suggestedFilename, errorType);
                     break;
                 case Models.ImportType.Locations:

@@ -414,15 +414,15 @@ namespace Imports.ViewModels
                     break;
                 case Models.ImportType.CustomSegmentsFlat:
                     _ReportAnalytic(NavigationParam.IsProjectLevel
-                        ? "ux.imports.custom_segment_flatproject.warnings_exported"
-                        : "ux.imports.custom_segment_flatcompany.warnings_exported",
+                        ? "ux.imports.custom_segment_flat.project.warnings_exported"
+                        : "ux.imports.custom_segment_flat.company.warnings_exported",
                         importsWithWarnings.Count);
                     await ExportHelper.ExportAsync(importsWithWarnings.Cast<ImportSegmentItemFlatModel>().ToList(), _SuggestedFileName(Resources.FlatSegments, exportType), ErrorType.Warning);
                     break;
                 case Models.ImportType.CustomSegmentsTiered:
                     _ReportAnalytic(NavigationParam.IsProjectLevel
-                        ? "ux.imports.custom_segment_tieredproject.warnings_exported"
-                        : "ux.imports.custom_segment_tieredcompany.warnings_exported",
+                        ? "ux.imports.custom_segment_tiered.project.warnings_exported"
+                        : "ux.imports.custom_segment_tiered.company.warnings_exported",
                         importsWithWarnings.Count);
                     await ExportHelper.ExportAsync(importsWithWarnings.Cast<ImportSegmentItemTieredModel>().ToList(), _SuggestedFileName(Resources.TieredSegments, exportType), ErrorType.Warning);
                     break;
@@ -516,15 +516,15 @@ namespace Imports.ViewModels
                     break;
                 case Models.ImportType.CustomSegmentsFlat:
                     _ReportAnalytic(NavigationParam.IsProjectLevel
-                        ? "ux.imports.custom_segment_flatproject.errors_exported"
-                        : "ux.imports.custom_segment_flatcompany.errors_exported",
+                        ? "ux.imports.custom_segment_flat.project.errors_exported"
+                        : "ux.imports.custom_segment_flat.company.errors_exported",
                         importsWithErrors.Count);
                     await ExportHelper.ExportAsync(importsWithErrors.Cast<ImportSegmentItemFlatModel>().ToList(), _SuggestedFileName(Resources.CustomSegmentsFlat, exportType), ErrorType.Error | ErrorType.Warning);
                     break;
                 case Models.ImportType.CustomSegmentsTiered:
                     _ReportAnalytic(NavigationParam.IsProjectLevel
-                        ? "ux.imports.custom_segment_tieredproject.errors_exported"
-                        : "ux.imports.custom_segment_tieredcompany.errors_exported",
+                        ? "ux.imports.custom_segment_tiered.project.errors_exported"
+                        : "ux.imports.custom_segment_tiered.company.errors_exported",
                         importsWithErrors.Count);
                     await ExportHelper.ExportAsync(importsWithErrors.Cast<ImportSegmentItemTieredModel>().ToList(), _SuggestedFileName(Resources.CustomSegmentsTiered, exportType), ErrorType.Error | ErrorType.Warning);
                     break;

@@ -79,7 +79,7 @@ namespace Imports.Services.Uploaders
                 // Analytics report the total number of rows, the success count derived above and
                 // the number of failed rows.
                 _ReportUploadAnalytics(
-                    "ux.imports.custom_segment_tieredcompany.uploaded",
+                    "ux.imports.custom_segment_tiered.company.uploaded",
                     importModels.Count,
                     importModels.Count - importModelsWithErrors.Count,
                     importModelsWithErrors.Count);
@@ -142,7 +142,7 @@ namespace Imports.Services.Uploaders
                 // The project event is reported with the same total, success and error counts as
                 // the company path.
                 _ReportUploadAnalytics(
-                    "ux.imports.custom_segment_tieredproject.uploaded",
+                    "ux.imports.custom_segment_tiered.project.uploaded",
                     importModels.Count,
                     importModels.Count - importModelsWithErrors.Count,
                     importModelsWithErrors.Count);
