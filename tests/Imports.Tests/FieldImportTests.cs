@@ -1,5 +1,8 @@
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using DocumentFormat.OpenXml.Packaging;
+using Cell = DocumentFormat.OpenXml.Spreadsheet.Cell;
 using Imports.Helpers;
 using Imports.Models;
 using Imports.Services.Uploaders;
@@ -10,13 +13,14 @@ using Veldalin.Imports;
 using Veldalin.Imports.Holders;
 using Veldalin.Imports.Models;
 using Veldalin.Imports.Models.ErrorMessages;
+using Veldalin.Imports.Transporters;
 using Xunit;
 using static Imports.Tests.ImportRulesHelper;
 
 namespace Imports.Tests
 {
     /// <summary>
-    /// The project-level field imports (jobs 30-33) as the wizard joins them: a CSV read by
+    /// The project-level field imports (jobs 30-33) as the wizard joins them: a CSV or xlsx read by
     /// ImportsHolderHelper, checked by the type's validation service against the API stand-in,
     /// warnings approved as ValidationsPage does, and the rows UploadPage hands on uploaded.
     /// </summary>
@@ -24,9 +28,14 @@ namespace Imports.Tests
     {
         private const string _STAFF = "Punch Item Manager=pm@example.com;Created By=pm@example.com;Final Approver=pm@example.com";
 
-        private static async Task<T> _ValidateAsync<T>(AppContainer app, ImportType type, string csv) where T : IImportsHolder
+        private static Task<T> _ValidateAsync<T>(AppContainer app, ImportType type, string csv) where T : IImportsHolder
         {
-            var holder = (T)ImportsHolderHelper.CreateImportsHolder(type, AppContainer.WriteFile("import.csv", csv), true, ImportConstants.ImportAction.Add);
+            return _ValidateFileAsync<T>(app, type, AppContainer.WriteFile("import.csv", csv));
+        }
+
+        private static async Task<T> _ValidateFileAsync<T>(AppContainer app, ImportType type, string path) where T : IImportsHolder
+        {
+            var holder = (T)ImportsHolderHelper.CreateImportsHolder(type, path, true, ImportConstants.ImportAction.Add);
             switch (holder)
             {
                 case LocationImportsHolder locations: await app.Resolve<LocationValidationService>().ValidateAsync(locations); break;
@@ -36,6 +45,24 @@ namespace Imports.Tests
             }
 
             return holder;
+        }
+
+        /// <summary>
+        /// Writes the rows to an xlsx file as Excel saves one: blank cells are left out, so a row
+        /// that ends early reads its last columns as null.
+        /// </summary>
+        private static async Task<string> _WriteXlsxAsync<T>(params string[] rows) where T : BaseImportModel, new()
+        {
+            var xlsx = new MemoryStream();
+            await new ExcelTransporter().ExportAsync(xlsx, Read<T>(rows));
+            var path = AppContainer.WriteFile("import.xlsx", "");
+            File.WriteAllBytes(path, xlsx.ToArray());
+            using (var document = SpreadsheetDocument.Open(path, true))
+            {
+                document.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Cell>().Where(cell => cell.InnerText == "").ToList().ForEach(cell => cell.Remove());
+            }
+
+            return path;
         }
 
         private static void _Approve(IImportsHolder holder)
@@ -169,6 +196,33 @@ namespace Imports.Tests
         }
 
         [Fact]
+        public async Task Punch_FromXlsx_RowsWithoutALocationPass_AndEveryRowNamingAnInvalidNewLocationGetsItsError()
+        {
+            var app = new AppContainer();
+            await app.SelectAsync(10, 101);
+            await _AddProjectUserAsync(app, "pm@example.com", 5001);
+            await _CreateLocationAsync(app, "Site");
+
+            var holder = await _ValidateFileAsync<PunchImportsHolder>(app, ImportType.Punch, await _WriteXlsxAsync<ImportPunchModel>(
+                $"Item Name=Chip;Punch Item Number=1;{_STAFF}",
+                $"Item Name=Crack;Punch Item Number=2;{_STAFF};Location=Site>>Room",
+                $"Item Name=Dent;Punch Item Number=3;{_STAFF};Location=Site>>Room",
+                $"Item Name=Leak;Punch Item Number=4;{_STAFF};Location=Yard"));
+
+            Assert.Null(holder.Imports[0].Location);
+            Assert.Empty(Found(holder.Imports[0]));
+            Assert.Equal(new[] { "Location:ErrorMessagesMustBeFilledFullyFromLeft" }, Found(holder.Imports[1]));
+            Assert.Equal(new[] { "Location:ErrorMessagesMustBeFilledFullyFromLeft" }, Found(holder.Imports[2]));
+            _Approve(holder);
+            var rows = AppContainer.ValidRecords<ImportPunchModel>(holder);
+            var result = await app.Resolve<PunchUploadService>().UploadProjectImportAsync(rows, app.State.Project, new ProgressPayload(0, rows.Count));
+
+            Assert.Equal((2, 0), (result.SuccessfulRowCount, result.Errors.Count));
+            Assert.Equal(new[] { "Chip", "Leak" }, (await app.Client.PunchItems.ListAllAsync(101)).Select(item => item.Name).OrderBy(name => name));
+            Assert.Equal(new[] { "Site", "Yard" }, (await app.Client.Locations.ListAllAsync(101)).Select(location => location.Name).OrderBy(name => name));
+        }
+
+        [Fact]
         public async Task Contacts_CreatePeopleWithClassificationsAndEmployeeIds_RefuseDuplicates_AndNeedDirectoryAdmin()
         {
             var csv = Csv<ImportContactModel>("First Name=Ann;Last Name=Lee;Is Employee=yes;Employee Id=E1;Work Classification=electrician", "First Name=Bob;Last Name=Ray;Is Employee=no");
@@ -191,6 +245,21 @@ namespace Imports.Tests
             var denied = await app.Resolve<ContactUploadService>().UploadProjectImportAsync(rows, 10, app.State.Project, new ProgressPayload(0, rows.Count));
             Assert.Equal((0, 0), (denied.SuccessfulRowCount, denied.Errors.Count));
             Assert.Empty(await app.Client.People.ListAllProjectPeopleAsync(102));
+        }
+
+        [Fact]
+        public async Task Contacts_FromXlsx_ARowEndingAfterTheNamesIsCreatedAsNoEmployee()
+        {
+            var app = new AppContainer();
+            await app.SelectAsync(10, 101);
+
+            var holder = await _ValidateFileAsync<ContactImportsHolder>(app, ImportType.Contacts, await _WriteXlsxAsync<ImportContactModel>("First Name=Cal;Last Name=Day"));
+            var rows = AppContainer.ValidRecords<ImportContactModel>(holder);
+            var result = await app.Resolve<ContactUploadService>().UploadProjectImportAsync(rows, 10, app.State.Project, new ProgressPayload(0, rows.Count));
+
+            Assert.Null(rows.Single().IsEmployeeOf);
+            Assert.Equal((1, 0), (result.SuccessfulRowCount, result.Errors.Count));
+            Assert.Equal("Cal Day False", (await app.Client.People.ListAllProjectPeopleAsync(101)).Select(p => $"{p.FirstName} {p.LastName} {p.IsEmployee}").Single());
         }
     }
 }

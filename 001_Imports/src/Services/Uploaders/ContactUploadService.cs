@@ -75,11 +75,11 @@ namespace Imports.Services.Uploaders
                 // before upload.
                 Serilog.Log.Information($"{nameof(ContactUploadService)}.{nameof(UploadProjectImportAsync)}: Number of errors:{importModelsWithErrors.Count}, Number of valid import contact models:{importModels.Count}");
 
-                _ReportUploadAnalytics("ux.imports.contact.project.uploaded", importModels.Count, importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count());
+                _ReportUploadAnalytics("ux.imports.contact.project.uploaded", importModels.Count, listOfPeopleReadyToBeProcessed.Count - importModelsWithErrors.Count, importModelsWithErrors.Count());
 
-                // Success is the total of incoming models minus errors, so models skipped by the
-                // name or validity filter are counted as successes.
-                return new SyncResult<ImportContactModel>(importModels.Count - importModelsWithErrors.Count, importModelsWithErrors);
+                // Success is the models sent minus errors, so models skipped by the name or
+                // validity filter are not counted as successes.
+                return new SyncResult<ImportContactModel>(listOfPeopleReadyToBeProcessed.Count - importModelsWithErrors.Count, importModelsWithErrors);
             }
             catch (Exception ex)
             {
@@ -104,15 +104,14 @@ namespace Imports.Services.Uploaders
         {
             try
             {
-                // IsEmployeeOf is read without a null check; a null value throws here and is
-                // recorded by the general catch as an error for this person.
+                // IsEmployeeOf may be null, as for a blank cell at the end of an xlsx row.
                 var fullPerson = new Veldalin.Api.Models.FullPerson
                 {
                     FirstName = pModel.FirstName,
                     LastName = pModel.LastName,
                     WorkClassificationId = pModel.WorkClassificationId,
                     // If this isn't a 'yes' (despite how the dropdown shows), assume it's a 'no'.
-                    IsEmployee = pModel.IsEmployeeOf.Equals("yes", StringComparison.InvariantCultureIgnoreCase),
+                    IsEmployee = string.Equals(pModel.IsEmployeeOf, "yes", StringComparison.InvariantCultureIgnoreCase),
                     EmployeeId = pModel.EmployeeId,
                 };
 
@@ -125,7 +124,7 @@ namespace Imports.Services.Uploaders
                 {
                     pModel.IsSuccessfulResponse = false;
                     var UploadErrorMessage = new UploadErrorMessage("Person", Resources.UploadErrorMessageProblemCreatingPerson);
-                    _MarkAsError(pImportModelsWithErrors, UploadErrorMessage, pModel);
+                    lock (pImportModelsWithErrors) _MarkAsError(pImportModelsWithErrors, UploadErrorMessage, pModel);
                 }
             }
             catch (RestActions.RestException ex)
@@ -138,12 +137,12 @@ namespace Imports.Services.Uploaders
                 if (ex.Errors.Any())
                     errorString = string.Join(", ", ex.Errors.Select(e => e.Message));
 
-                _MarkAsError(pImportModelsWithErrors, new UploadErrorMessage(string.Empty, errorString), pModel);
+                lock (pImportModelsWithErrors) _MarkAsError(pImportModelsWithErrors, new UploadErrorMessage(string.Empty, errorString), pModel);
             }
             catch (Exception ex)
             {
                 BugsnagHelper.Error(ex);
-                _MarkAsError(pImportModelsWithErrors, new UploadErrorMessage(string.Empty, ex.Message), pModel);
+                lock (pImportModelsWithErrors) _MarkAsError(pImportModelsWithErrors, new UploadErrorMessage(string.Empty, ex.Message), pModel);
             }
 
             if (pProgressPayload != null)

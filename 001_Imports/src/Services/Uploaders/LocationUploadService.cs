@@ -65,7 +65,8 @@ namespace Imports.Services.Uploaders
                 var progressPayloadLock = new AsyncLock();
                 // The queue is seeded with the starting rows and grows as parents succeed.
                 // Consumers finish only after CompleteAdding, which is called once the progress
-                // payload reports Completed.
+                // payload reports Completed; without a caller's payload the upload keeps its own.
+                progressPayload ??= new ProgressPayload(0, importModels.Count);
                 var queue = new AsyncProducerConsumerQueue<ImportLocationModel>(locationModels);
 
                 // Eight consumers run at once, so rows on the same level upload in parallel. Both
@@ -79,14 +80,14 @@ namespace Imports.Services.Uploaders
 
                 if (includeAnalytics)
                 {
-                    // Counts use every row passed in, including those filtered out above. For
-                    // example, 10 rows with 2 errors report 10 total, 8 succeeded and 2 failed.
+                    // The total is every row passed in; only rows uploaded or reused count as
+                    // succeeded, so rows filtered out above are neither.
                     _ReportUploadAnalytics("ux.imports.location.project.location.uploaded", importModels.Count,
-                         importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
+                         importModels.Count(model => model.IsSuccessfulResponse), importModelsWithErrors.Count);
                 }
 
                 return new SyncResult<ImportLocationModel>(
-                    successfulRowCount: importModels.Count - importModelsWithErrors.Count,
+                    successfulRowCount: importModels.Count(model => model.IsSuccessfulResponse),
                     errors: importModelsWithErrors);
             }
             catch (Exception ex)
@@ -149,6 +150,8 @@ namespace Imports.Services.Uploaders
                     var errorMessage = new UploadErrorMessage("Location", Imports.Properties.Resources.UploadErrorMessageProblemCreatingLocation);
 
                     await _MarkErroredAndProgressAndChildren(model, importModelsWithErrors, errorMessage, queue, progressPayload, progressPayloadLock).ConfigureAwait(false);
+                    // That call already added this row's progress tick.
+                    return;
                 }
             }
             catch (Veldalin.Api.Exceptions.VeldalinException veldalinException)
@@ -157,9 +160,20 @@ namespace Imports.Services.Uploaders
                 // reused, so its children still get uploaded.
                 if (veldalinException.Message.ToLower().Contains("has already been taken"))
                 {
-                    var locations = await _veldalinClient.Locations.ListAllAsync(projectId).ConfigureAwait(false);
+                    IList<Location> locations;
+                    try
+                    {
+                        locations = await _veldalinClient.Locations.ListAllAsync(projectId).ConfigureAwait(false);
+                    }
+                    catch (Exception listException)
+                    {
+                        Imports.Helpers.BugsnagHelper.Error(listException);
+                        locations = new List<Location>();
+                    }
+
                     // The match is on the full path, ignoring case. If no existing location
-                    // matches, the clash falls through to the error path below.
+                    // matches, or the list could not be read, the clash falls through to the
+                    // error path below.
                     var location = locations.FirstOrDefault(item => string.Equals(item.Name, model.FullLocation, StringComparison.OrdinalIgnoreCase));
                     
                     if (location != null)
@@ -223,7 +237,7 @@ namespace Imports.Services.Uploaders
             AsyncProducerConsumerQueue<ImportLocationModel> queue, ProgressPayload progressPayload,
             AsyncLock progressPayloadLock, string errorMessage)
         {
-            _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, errorMessage), model);
+            lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, errorMessage), model);
 
             foreach (var child in model.Children)
             {
@@ -241,7 +255,7 @@ namespace Imports.Services.Uploaders
             UploadErrorMessage uploadErrorMessage, AsyncProducerConsumerQueue<ImportLocationModel> queue, ProgressPayload progressPayload,
             AsyncLock progressPayloadLock)
         {
-            _MarkAsError(importModelsWithErrors, uploadErrorMessage, model);
+            lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, uploadErrorMessage, model);
 
             // Progress
             if (progressPayload != null)

@@ -92,14 +92,14 @@ namespace Imports.Services.Uploaders
 					var response = await _veldalinClient.PunchItems.CreatePunchItemCommentAsync(projectId, model.Id.Value, punchItemCommentCreateBody).ConfigureAwait(false);
 					if (response.ResponseObject?.Id is null)
 					{
-						_MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch Item Comment", Properties.Resources.UploadErrorMessageProblemAttachingCommentsToPunch), model);
+						lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch Item Comment", Properties.Resources.UploadErrorMessageProblemAttachingCommentsToPunch), model);
 					}
 				}
 			}
 			catch (Exception ex)
 			{
 				BugsnagHelper.Error(ex);
-				_MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch", Properties.Resources.UploadErrorMessageExceptionAddingComments), model);
+				lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch", Properties.Resources.UploadErrorMessageExceptionAddingComments), model);
 			}
 		}
 
@@ -114,7 +114,7 @@ namespace Imports.Services.Uploaders
 				return;
 			}
 
-			var locations = await _veldalinClient.Locations.ListAllAsync(_applicationState.Project!.Id).ConfigureAwait(false);
+			var locations = await _veldalinClient.Locations.ListAllAsync(project.Id).ConfigureAwait(false);
 			var locationsHolder = new LocationImportsHolder(new List<ImportLocationModel>());
 			foreach (var model in modelsNeedingLocationId)
 			{
@@ -139,6 +139,21 @@ namespace Imports.Services.Uploaders
 			}
 
 			await _locationValidationService.ValidateAsync(locationsHolder);
+
+			// A punch item naming a location that fails validation takes its errors, as for a failed
+			// upload below, and is not uploaded without it.
+			foreach (var invalidLocationModel in locationsHolder.Imports.Where(i => i.ErrorMessages.Any()))
+			{
+				foreach (var punchModel in modelsNeedingLocationId.Where(punchModel => string.Equals(new ImportLocationModel(punchModel.Location.Trim()).FullLocation, invalidLocationModel.FullLocation, StringComparison.OrdinalIgnoreCase)))
+				{
+					foreach (var errorMessage in invalidLocationModel.ErrorMessages)
+					{
+						punchModel.ErrorMessages.Add(errorMessage);
+					}
+
+					importModelsWithErrors.Add(punchModel);
+				}
+			}
 
 			// Several punch items can name the same new location, so duplicates are collapsed with
 			// LocationEqualityComparer before upload to create each location only once.
@@ -187,7 +202,7 @@ namespace Imports.Services.Uploaders
 
 			// The list is fetched again because the locations just uploaded are absent from the
 			// first snapshot.
-			locations = await _veldalinClient.Locations.ListAllAsync(_applicationState.Project!.Id).ConfigureAwait(false);
+			locations = await _veldalinClient.Locations.ListAllAsync(project.Id).ConfigureAwait(false);
 			foreach (var model in modelsNeedingLocationId)
 			{
 				var location = locations.FirstOrDefault(i => string.Equals(new ImportLocationModel(i.Name!).FullLocation, new ImportLocationModel(model.Location.Trim()).FullLocation, StringComparison.OrdinalIgnoreCase));
@@ -250,7 +265,7 @@ namespace Imports.Services.Uploaders
 				var response = await _veldalinClient.PunchItems.CreateFromImportAsync(projectId, punchItemCreateBody).ConfigureAwait(false);
 				if (response.ResponseObject?.Id is null)
 				{
-					_MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch Item", Properties.Resources.UploadErrorMessageWebError), model);
+					lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch Item", Properties.Resources.UploadErrorMessageWebError), model);
 				}
 				else
 				{
@@ -263,7 +278,7 @@ namespace Imports.Services.Uploaders
 			catch (Exception ex)
 			{
 				BugsnagHelper.Error(ex);
-				_MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch", Properties.Resources.UploadErrorMessageExceptionError), model);
+				lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch", Properties.Resources.UploadErrorMessageExceptionError), model);
 			}
 
 			if (progressPayload is not null)

@@ -87,7 +87,7 @@ namespace Imports.Services.Uploaders
 
             // The whole package list is fetched once and reused for every row, instead of one
             // request per row.
-            var response = await _veldalinClient.SubmittalPackages.ListAsync(_applicationState.Project.Id).ConfigureAwait(false);
+            var response = await _veldalinClient.SubmittalPackages.ListAsync(projectId).ConfigureAwait(false);
             var existingPackages = response.ResponseObject;
             foreach (var model in modelsNeedingPackageId)
             {
@@ -189,7 +189,7 @@ namespace Imports.Services.Uploaders
                 else
                 {
                     model.IsSuccessfulResponse = false;
-                    _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, Imports.Properties.Resources.UploadErrorMessageProblemCreatingSubmittal), model);
+                    lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, Imports.Properties.Resources.UploadErrorMessageProblemCreatingSubmittal), model);
                 }
             }
             catch (Exception e)
@@ -203,7 +203,7 @@ namespace Imports.Services.Uploaders
                     errorMessage = string.Join(", ", restException.Errors.Select(error => error.Message));
                 }
 
-                _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, errorMessage), model);
+                lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, errorMessage), model);
             }
 
             if (progressPayload != null)

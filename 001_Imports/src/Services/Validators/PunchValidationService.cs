@@ -197,7 +197,7 @@ namespace Imports.Services.Validators {
 			LocationImportsHolder newLocationsHolder = new LocationImportsHolder(new List<ImportLocationModel>());
 
 			foreach (ImportPunchModel model in punchImportsHolder.Imports) {
-				(long id, string fullLocation, string name, long? parentId) tuple = existingProjectLocations.FirstOrDefault(i => string.Equals(new ImportLocationModel(i.fullLocation).FullLocation, new ImportLocationModel(model.Location.Trim()).FullLocation, System.StringComparison.OrdinalIgnoreCase));
+				(long id, string fullLocation, string name, long? parentId) tuple = existingProjectLocations.FirstOrDefault(i => !string.IsNullOrWhiteSpace(model.Location) && string.Equals(new ImportLocationModel(i.fullLocation).FullLocation, new ImportLocationModel(model.Location.Trim()).FullLocation, System.StringComparison.OrdinalIgnoreCase));
 
 				// A default tuple has a null name, which means no existing location matched.
 				if (!string.IsNullOrWhiteSpace(model.Location) && tuple.name == null) {
@@ -218,11 +218,11 @@ namespace Imports.Services.Validators {
 
 			if (newLocationsHolder.ImportsWithErrors.Any()) {
 				foreach (ImportLocationModel erroredLocationModel in newLocationsHolder.ImportsWithErrors) {
-					// Errors go only to the first row with that location. Rows that share it later
-					// get no copy.
-					ImportPunchModel matchingImport = punchImportsHolder.Imports.FirstOrDefault(punchModel => string.Equals(new ImportLocationModel(punchModel.Location.Trim()).FullLocation, erroredLocationModel.FullLocation.Trim(), System.StringComparison.OrdinalIgnoreCase));
-					foreach (ErrorMessage errorMessage in erroredLocationModel.ErrorMessages) {
-						matchingImport?.ErrorMessages.Add(errorMessage);
+					// Errors go to every row with that location.
+					foreach (ImportPunchModel matchingImport in punchImportsHolder.Imports.Where(punchModel => !string.IsNullOrWhiteSpace(punchModel.Location) && string.Equals(new ImportLocationModel(punchModel.Location.Trim()).FullLocation, erroredLocationModel.FullLocation.Trim(), System.StringComparison.OrdinalIgnoreCase))) {
+						foreach (ErrorMessage errorMessage in erroredLocationModel.ErrorMessages) {
+							matchingImport.ErrorMessages.Add(errorMessage);
+						}
 					}
 				}
 			}
@@ -230,9 +230,10 @@ namespace Imports.Services.Validators {
 			// Only new locations that passed validation raise warnings. A location with errors
 			// carries only those errors.
 			foreach (ImportLocationModel newLocation in newLocationsHolder.Imports.Where(i => !i.ErrorMessages.Any())) {
-				ImportPunchModel matchingImport = punchImportsHolder.Imports.FirstOrDefault(punchModel => string.Equals(new ImportLocationModel(punchModel.Location.Trim()).FullLocation, newLocation.FullLocation.Trim(), System.StringComparison.OrdinalIgnoreCase));
-
-				if (matchingImport != null) {
+				// Every row with that location is warned once, also when its name comes in several
+				// casings.
+				foreach (ImportPunchModel matchingImport in punchImportsHolder.Imports.Where(punchModel => !string.IsNullOrWhiteSpace(punchModel.Location) && string.Equals(new ImportLocationModel(punchModel.Location.Trim()).FullLocation, newLocation.FullLocation.Trim(), System.StringComparison.OrdinalIgnoreCase)
+					&& !punchModel.ErrorMessages.OfType<ResolvableWarning>().Any(em => string.Equals(em.Issue, newLocation.FullLocation, System.StringComparison.OrdinalIgnoreCase)))) {
 					matchingImport.ErrorMessages.Add(new NewLocationWarningMessage(newLocation.FullLocation));
 
 					foreach (ImportLocationModel ancestor in _CreateNewLocationAncestors(newLocation)) {
