@@ -46,9 +46,14 @@ namespace Imports.Services
         {
             _MarkAsError(uploadErrorMessage, model);
 
-            if (!(importModelsWithErrors.Contains(model)))
+            // The uploaders' consumers fail rows at the same time, so the list is checked and
+            // added to under a lock on it.
+            lock (importModelsWithErrors)
             {
-                importModelsWithErrors.Add(model);
+                if (!(importModelsWithErrors.Contains(model)))
+                {
+                    importModelsWithErrors.Add(model);
+                }
             }
         }
     }

@@ -124,7 +124,7 @@ namespace Imports.Services.Uploaders
                 {
                     pModel.IsSuccessfulResponse = false;
                     var UploadErrorMessage = new UploadErrorMessage("Person", Resources.UploadErrorMessageProblemCreatingPerson);
-                    lock (pImportModelsWithErrors) _MarkAsError(pImportModelsWithErrors, UploadErrorMessage, pModel);
+                    _MarkAsError(pImportModelsWithErrors, UploadErrorMessage, pModel);
                 }
             }
             catch (RestActions.RestException ex)
@@ -137,12 +137,12 @@ namespace Imports.Services.Uploaders
                 if (ex.Errors.Any())
                     errorString = string.Join(", ", ex.Errors.Select(e => e.Message));
 
-                lock (pImportModelsWithErrors) _MarkAsError(pImportModelsWithErrors, new UploadErrorMessage(string.Empty, errorString), pModel);
+                _MarkAsError(pImportModelsWithErrors, new UploadErrorMessage(string.Empty, errorString), pModel);
             }
             catch (Exception ex)
             {
                 BugsnagHelper.Error(ex);
-                lock (pImportModelsWithErrors) _MarkAsError(pImportModelsWithErrors, new UploadErrorMessage(string.Empty, ex.Message), pModel);
+                _MarkAsError(pImportModelsWithErrors, new UploadErrorMessage(string.Empty, ex.Message), pModel);
             }
 
             if (pProgressPayload != null)

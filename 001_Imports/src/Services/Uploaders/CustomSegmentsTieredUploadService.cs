@@ -534,11 +534,7 @@ namespace Imports.Services.Uploaders
             UploadErrorMessage uploadErrorMessage,
             IList<ImportSegmentItemTieredModel> importModelsWithErrors)
         {
-            // Eight consumers fail rows at once, so the shared error list is written under a lock.
-            lock (importModelsWithErrors)
-            {
-                _MarkAsError(importModelsWithErrors, uploadErrorMessage, importModel);
-            }
+            _MarkAsError(importModelsWithErrors, uploadErrorMessage, importModel);
 
             return 1 + importModel.Children
                 .Where(child => child.IsValid && !child.ParentId.HasValue)

@@ -237,7 +237,7 @@ namespace Imports.Services.Uploaders
             AsyncProducerConsumerQueue<ImportLocationModel> queue, ProgressPayload progressPayload,
             AsyncLock progressPayloadLock, string errorMessage)
         {
-            lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, errorMessage), model);
+            _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, errorMessage), model);
 
             foreach (var child in model.Children)
             {
@@ -255,7 +255,7 @@ namespace Imports.Services.Uploaders
             UploadErrorMessage uploadErrorMessage, AsyncProducerConsumerQueue<ImportLocationModel> queue, ProgressPayload progressPayload,
             AsyncLock progressPayloadLock)
         {
-            lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, uploadErrorMessage, model);
+            _MarkAsError(importModelsWithErrors, uploadErrorMessage, model);
 
             // Progress
             if (progressPayload != null)

@@ -92,14 +92,14 @@ namespace Imports.Services.Uploaders
 					var response = await _veldalinClient.PunchItems.CreatePunchItemCommentAsync(projectId, model.Id.Value, punchItemCommentCreateBody).ConfigureAwait(false);
 					if (response.ResponseObject?.Id is null)
 					{
-						lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch Item Comment", Properties.Resources.UploadErrorMessageProblemAttachingCommentsToPunch), model);
+						_MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch Item Comment", Properties.Resources.UploadErrorMessageProblemAttachingCommentsToPunch), model);
 					}
 				}
 			}
 			catch (Exception ex)
 			{
 				BugsnagHelper.Error(ex);
-				lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch", Properties.Resources.UploadErrorMessageExceptionAddingComments), model);
+				_MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch", Properties.Resources.UploadErrorMessageExceptionAddingComments), model);
 			}
 		}
 
@@ -265,7 +265,7 @@ namespace Imports.Services.Uploaders
 				var response = await _veldalinClient.PunchItems.CreateFromImportAsync(projectId, punchItemCreateBody).ConfigureAwait(false);
 				if (response.ResponseObject?.Id is null)
 				{
-					lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch Item", Properties.Resources.UploadErrorMessageWebError), model);
+					_MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch Item", Properties.Resources.UploadErrorMessageWebError), model);
 				}
 				else
 				{
@@ -278,7 +278,7 @@ namespace Imports.Services.Uploaders
 			catch (Exception ex)
 			{
 				BugsnagHelper.Error(ex);
-				lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch", Properties.Resources.UploadErrorMessageExceptionError), model);
+				_MarkAsError(importModelsWithErrors, new UploadErrorMessage("Punch", Properties.Resources.UploadErrorMessageExceptionError), model);
 			}
 
 			if (progressPayload is not null)

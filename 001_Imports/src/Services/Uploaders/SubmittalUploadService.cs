@@ -189,7 +189,7 @@ namespace Imports.Services.Uploaders
                 else
                 {
                     model.IsSuccessfulResponse = false;
-                    lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, Imports.Properties.Resources.UploadErrorMessageProblemCreatingSubmittal), model);
+                    _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, Imports.Properties.Resources.UploadErrorMessageProblemCreatingSubmittal), model);
                 }
             }
             catch (Exception e)
@@ -203,7 +203,7 @@ namespace Imports.Services.Uploaders
                     errorMessage = string.Join(", ", restException.Errors.Select(error => error.Message));
                 }
 
-                lock (importModelsWithErrors) _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, errorMessage), model);
+                _MarkAsError(importModelsWithErrors, new UploadErrorMessage(string.Empty, errorMessage), model);
             }
 
             if (progressPayload != null)

@@ -204,10 +204,7 @@ namespace Imports.Services.Uploaders
 				Error(ex);
 				if (numberOfRetries >= 2)
 				{
-					lock (importModelsWithErrors)
-					{
-						_MarkAsError(importModelsWithErrors, new UploadErrorMessage(nameof(ImportUserModel.Company), ResourceManager.GetString(nameof(UploadErrorMessageProblemAddingUserToProject))), model);
-					}
+					_MarkAsError(importModelsWithErrors, new UploadErrorMessage(nameof(ImportUserModel.Company), ResourceManager.GetString(nameof(UploadErrorMessageProblemAddingUserToProject))), model);
 				}
 				else
 				{
@@ -480,10 +477,7 @@ namespace Imports.Services.Uploaders
 				// First throws if a batch email has no matching import row, so every update sent
 				// must come from a row in importUserModels.
 				var modelToError = importUserModels.First(userModel => string.Equals(userModel.EmailAddress, batchModel.EmailAddress, StringComparison.OrdinalIgnoreCase));
-				lock (importModelsWithErrors)
-				{
-					_MarkAsError(importModelsWithErrors, uploadErrorMessage, modelToError);
-				}
+				_MarkAsError(importModelsWithErrors, uploadErrorMessage, modelToError);
 			}
 		}
 
@@ -666,10 +660,7 @@ namespace Imports.Services.Uploaders
 				Error(ex);
 				if (numberOfRetries >= 2)
 				{
-					lock (importModelsWithErrors)
-					{
-						_MarkAsError(importModelsWithErrors, new UploadErrorMessage(nameof(ImportUserModel.Company), ResourceManager.GetString(nameof(UploadErrorMessageProblemUpdatingUserInProject))), model);
-					}
+					_MarkAsError(importModelsWithErrors, new UploadErrorMessage(nameof(ImportUserModel.Company), ResourceManager.GetString(nameof(UploadErrorMessageProblemUpdatingUserInProject))), model);
 				}
 				else
 				{
