@@ -118,7 +118,10 @@ namespace Imports.Tests
             // Before the upload someone else creates Yard, and Dock's parent goes missing.
             var yard = (await _CreateLocationAsync(app, "Yard")).ResponseObject;
             rows.Single(row => row.Location == "Dock").ParentId = -1;
-            var result = await app.Resolve<LocationUploadService>().UploadProjectImportAsync(rows, app.State.Project, new ProgressPayload(0, rows.Count));
+            // Without a progress payload of the caller's the upload still ends.
+            var upload = app.Resolve<LocationUploadService>().UploadProjectImportAsync(rows, app.State.Project, null);
+            Assert.Same(upload, await Task.WhenAny(upload, Task.Delay(10000)));
+            var result = await upload;
 
             Assert.Equal(2, result.SuccessfulRowCount);
             Assert.Equal(new[] { "Bay", "Dock", "Slot" }, result.Errors.Select(row => row.Location).OrderBy(name => name));
