@@ -114,6 +114,25 @@ namespace Imports.Services.Uploaders
 				return;
 			}
 
+			void addLocationErrorsToPunchItems(IEnumerable<ImportLocationModel> erroredLocationModels)
+			{
+				foreach (var erroredLocationModel in erroredLocationModels)
+				{
+					// A failed location is matched back to every punch item naming it by comparing
+					// FullLocation case-insensitively, the same rule used for the lookup, so each
+					// of those items gets the location's errors.
+					foreach (var punchModel in modelsNeedingLocationId.Where(punchModel => string.Equals(new ImportLocationModel(punchModel.Location.Trim()).FullLocation, erroredLocationModel.FullLocation, StringComparison.OrdinalIgnoreCase)))
+					{
+						foreach (var errorMessage in erroredLocationModel.ErrorMessages)
+						{
+							punchModel?.ErrorMessages.Add(errorMessage);
+						}
+
+						importModelsWithErrors.Add(punchModel);
+					}
+				}
+			}
+
 			var locations = await _veldalinClient.Locations.ListAllAsync(project.Id).ConfigureAwait(false);
 			var locationsHolder = new LocationImportsHolder(new List<ImportLocationModel>());
 			foreach (var model in modelsNeedingLocationId)
@@ -142,18 +161,7 @@ namespace Imports.Services.Uploaders
 
 			// A punch item naming a location that fails validation takes its errors, as for a failed
 			// upload below, and is not uploaded without it.
-			foreach (var invalidLocationModel in locationsHolder.Imports.Where(i => i.ErrorMessages.Any()))
-			{
-				foreach (var punchModel in modelsNeedingLocationId.Where(punchModel => string.Equals(new ImportLocationModel(punchModel.Location.Trim()).FullLocation, invalidLocationModel.FullLocation, StringComparison.OrdinalIgnoreCase)))
-				{
-					foreach (var errorMessage in invalidLocationModel.ErrorMessages)
-					{
-						punchModel.ErrorMessages.Add(errorMessage);
-					}
-
-					importModelsWithErrors.Add(punchModel);
-				}
-			}
+			addLocationErrorsToPunchItems(locationsHolder.Imports.Where(i => i.ErrorMessages.Any()));
 
 			// Several punch items can name the same new location, so duplicates are collapsed with
 			// LocationEqualityComparer before upload to create each location only once.
@@ -169,24 +177,7 @@ namespace Imports.Services.Uploaders
 			}
 
 			var response = await _locationUploadService.UploadProjectImportAsync(distinctImports.ToList(), project, new ProgressPayload(0, distinctImports.Count), false);
-			if (response.Errors.Any())
-			{
-				foreach (var erroredLocationModel in response.Errors)
-				{
-					// A failed location is matched back to every punch item naming it by comparing
-					// FullLocation case-insensitively, the same rule used for the lookup, so each
-					// of those items gets the location's errors.
-					foreach (var punchModel in modelsNeedingLocationId.Where(punchModel => string.Equals(new ImportLocationModel(punchModel.Location.Trim()).FullLocation, erroredLocationModel.FullLocation, StringComparison.OrdinalIgnoreCase)))
-					{
-						foreach (var errorMessage in erroredLocationModel.ErrorMessages)
-						{
-							punchModel?.ErrorMessages.Add(errorMessage);
-						}
-
-						importModelsWithErrors.Add(punchModel);
-					}
-				}
-			}
+			addLocationErrorsToPunchItems(response.Errors);
 
 			// Recomputed after the location upload so that only items still lacking a LocationId
 			// are matched against the refreshed list; items resolved in the first pass are not
