@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Imports.Helpers;
@@ -14,7 +13,6 @@ using Veldalin.Imports;
 using Veldalin.Imports.Holders;
 using Veldalin.Imports.Models;
 using Veldalin.Imports.Models.ErrorMessages;
-using Veldalin.Imports.Transporters;
 using Veldalin.Utilities.Extensions;
 using Xunit;
 using static Imports.Tests.ImportRulesHelper;
@@ -85,12 +83,9 @@ namespace Imports.Tests
             await app.SelectAsync(10, 101);
             var bo = (await app.Client.Users.SyncAsync(10, new CompanyUserSyncBody { Updates = new[] { new CompanyUserSyncBodyUpdate { EmailAddress = "bo@x.com", LastName = "Old" } } })).ResponseObject.Entities[0];
             await app.Client.Users.AddCompanyUserToProject(bo.Id.Value, 101, new ProjectContactAddBody { User = new ProjectContactAddBodyUser { PermissionTemplateId = 5002 } });
-            var xlsx = new MemoryStream();
-            await new ExcelTransporter().ExportAsync(xlsx, Read<ImportUserModel>(
+            var path = await XlsxAsync<ImportUserModel>(
                 _ANN + ";Permission Template=Pier 9 Owner Rep;Company=Acme Glazing",
-                "First Name=Bo;Last Name=Li;Email Address=bo@x.com;Permission Template=Project Manager"));
-            var path = AppContainer.WriteFile("users.xlsx", "");
-            File.WriteAllBytes(path, xlsx.ToArray());
+                "First Name=Bo;Last Name=Li;Email Address=bo@x.com;Permission Template=Project Manager");
             var param = new NavigationParameter(true, ImportType.Users, ImportConstants.ImportAction.Update);
             var holder = await _ReadAsync(app, param, path);
             Assert.Equal(new[] { "W Email Address:WarningMessageOverwriteUsers" }, Found(holder.ImportsCollection[1]));

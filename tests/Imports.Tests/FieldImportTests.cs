@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using DocumentFormat.OpenXml.Packaging;
@@ -13,7 +12,6 @@ using Veldalin.Imports;
 using Veldalin.Imports.Holders;
 using Veldalin.Imports.Models;
 using Veldalin.Imports.Models.ErrorMessages;
-using Veldalin.Imports.Transporters;
 using Xunit;
 using static Imports.Tests.ImportRulesHelper;
 
@@ -53,10 +51,7 @@ namespace Imports.Tests
         /// </summary>
         private static async Task<string> _WriteXlsxAsync<T>(params string[] rows) where T : BaseImportModel, new()
         {
-            var xlsx = new MemoryStream();
-            await new ExcelTransporter().ExportAsync(xlsx, Read<T>(rows));
-            var path = AppContainer.WriteFile("import.xlsx", "");
-            File.WriteAllBytes(path, xlsx.ToArray());
+            var path = await XlsxAsync<T>(rows);
             using (var document = SpreadsheetDocument.Open(path, true))
             {
                 document.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Cell>().Where(cell => cell.InnerText == "").ToList().ForEach(cell => cell.Remove());

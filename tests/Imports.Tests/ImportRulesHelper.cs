@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Resources;
 using System.Text;
+using System.Threading.Tasks;
 using Veldalin.Imports;
 using Veldalin.Imports.Holders;
 using Veldalin.Imports.Models;
@@ -41,6 +42,18 @@ namespace Imports.Tests
         public static IList<T> Read<T>(params string[] rows) where T : BaseImportModel, new()
         {
             return ReadCsv<T>(Csv<T>(rows));
+        }
+
+        /// <summary>
+        /// The rows exported to an xlsx file by the ExcelTransporter; returns the file's path.
+        /// </summary>
+        public static async Task<string> XlsxAsync<T>(params string[] rows) where T : BaseImportModel, new()
+        {
+            var xlsx = new MemoryStream();
+            await new ExcelTransporter().ExportAsync(xlsx, Read<T>(rows));
+            var path = AppContainer.WriteFile("import.xlsx", "");
+            File.WriteAllBytes(path, xlsx.ToArray());
+            return path;
         }
 
         public static IList<T> ReadCsv<T>(string csv) where T : BaseImportModel, new()
