@@ -112,11 +112,7 @@ namespace Veldalin.Utilities.Analytics
             public const string PROJECT_VENDOR_TEMPLATE_DOWNLOAD_SKIPPED = _PROJECT_VENDOR_DIRECTORY_PREFIX + _TEMPLATE_DOWNLOAD_SKIPPED;
             public const string PROJECT_COST_CODE_TEMPLATE_DOWNLOAD_SKIPPED = _PROJECT_COST_CODE_PREFIX + _TEMPLATE_DOWNLOAD_SKIPPED;
             public const string PROJECT_LOCATION_TEMPLATE_DOWNLOAD_SKIPPED = _PROJECT_LOCATION_PREFIX + _TEMPLATE_DOWNLOAD_SKIPPED;
-            /// <summary>
-            /// The value is "ux.imports.contact.project.template_download_skipped". The extra
-            /// PROJECT in the constant's name does not appear in the string.
-            /// </summary>
-            public const string PROJECT_CONTACT_PROJECT_TEMPLATE_DOWNLOAD_SKIPPED = _PROJECT_CONTACT_PREFIX + _TEMPLATE_DOWNLOAD_SKIPPED;
+            public const string PROJECT_CONTACT_TEMPLATE_DOWNLOAD_SKIPPED = _PROJECT_CONTACT_PREFIX + _TEMPLATE_DOWNLOAD_SKIPPED;
             public const string PROJECT_PUNCH_TEMPLATE_DOWNLOAD_SKIPPED = _PROJECT_PUNCH_PREFIX + _TEMPLATE_DOWNLOAD_SKIPPED;
             public const string PROJECT_SCHEDULE_TEMPLATE_DOWNLOAD_SKIPPED = _PROJECT_SCHEDULE_PREFIX + _TEMPLATE_DOWNLOAD_SKIPPED;
             public const string PROJECT_TIERED_SEGMENT_TEMPLATE_DOWNLOAD_SKIPPED = _PROJECT_CUSTOM_SEGMENT_TIERED_PREFIX + _TEMPLATE_DOWNLOAD_SKIPPED;
@@ -207,12 +203,7 @@ namespace Veldalin.Utilities.Analytics
             public const string PROJECT_VENDOR_UPLOAD = _PROJECT_VENDOR_DIRECTORY_PREFIX + _UPLOADED;
             public const string PROJECT_LOCATION_UPLOAD = _PROJECT_LOCATION_PREFIX + _UPLOADED;
             public const string PROJECT_COST_CODE_UPLOAD = _PROJECT_COST_CODE_PREFIX + _UPLOADED;
-            /// <summary>
-            /// This is named PROJECT_, yet it uses the type-level submittal prefix:
-            /// "ux.imports.submittal.uploaded". The submittal retry event below does carry
-            /// "project.".
-            /// </summary>
-            public const string PROJECT_SUBMITTAL_UPLOAD = _SUBMITTAL_PREFIX + _UPLOADED;
+            public const string SUBMITTAL_UPLOAD = _SUBMITTAL_PREFIX + _UPLOADED;
             public const string PROJECT_PUNCH_ITEM_UPLOAD = _PROJECT_PUNCH_PREFIX + _UPLOADED;
             public const string PROJECT_CONTACT_ITEM_UPLOAD = _PROJECT_CONTACT_PREFIX + _UPLOADED;
             public const string PROJECT_SCHEDULE_UPLOAD = _PROJECT_SCHEDULE_PREFIX + _UPLOADED;

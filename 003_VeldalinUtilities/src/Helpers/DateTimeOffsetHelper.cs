@@ -47,9 +47,7 @@ namespace Veldalin.Utilities.Helpers
             }
 
             TimeSpan timezoneOffset = _GetTimezoneOffset(dateTimeOffset.Value, projectTimezone);
-            DateTimeOffset localDateTimeOffset = dateTimeOffset.Value;
-            localDateTimeOffset = localDateTimeOffset.ToOffset(timezoneOffset);
-            return localDateTimeOffset.ToString(_OUTPUT_DATE_FORMAT);
+            return dateTimeOffset.Value.ToOffset(timezoneOffset).ToString(_OUTPUT_DATE_FORMAT);
         }
 
         private static DateTimeOffset _ConvertToProjectOrUserDateTime(DateTime dateTime, string projectTimeZone)
@@ -69,7 +67,7 @@ namespace Veldalin.Utilities.Helpers
             }
 
             DateTime originalDateTime = dateTimeOffset.UtcDateTime;
-            bool isDaylightSavingsTime = _IsCurrentlyDaylightSavingsTime(timeZoneInfo, originalDateTime);
+            bool isDaylightSavingsTime = _IsDaylightSavingsTime(timeZoneInfo, originalDateTime);
 
             if (isDaylightSavingsTime)
             {
@@ -101,7 +99,7 @@ namespace Veldalin.Utilities.Helpers
             }
         }
 
-        internal static bool _IsCurrentlyDaylightSavingsTime(TimeZoneInfo timeZoneInfo, DateTimeOffset dateTimeOffset)
+        internal static bool _IsDaylightSavingsTime(TimeZoneInfo timeZoneInfo, DateTimeOffset dateTimeOffset)
         {
             return timeZoneInfo.SupportsDaylightSavingTime && timeZoneInfo.IsDaylightSavingTime(dateTimeOffset);
         }
