@@ -224,8 +224,7 @@ namespace Veldalin.Imports.Models
       {
         Division6, Division5, Division4, Division3, Division2, Division1
       };
-      var lastString = locations.FirstOrDefault(loc => !String.IsNullOrWhiteSpace(loc)) ?? String.Empty;
-      return lastString;
+      return locations.FirstOrDefault(loc => !String.IsNullOrWhiteSpace(loc)) ?? String.Empty;
     }
 
     /// <summary>

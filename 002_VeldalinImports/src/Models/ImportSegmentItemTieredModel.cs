@@ -170,8 +170,7 @@ namespace Veldalin.Imports.Models
 
             codes.Reverse();
             // Blank ancestor levels take the placeholder, as they do in FullCode.
-            var parentCode = string.Join("-", codes.Select(code => string.IsNullOrWhiteSpace(code) ? Resources.MissingCostCodeMessage : code));
-            return parentCode;
+            return string.Join("-", codes.Select(code => string.IsNullOrWhiteSpace(code) ? Resources.MissingCostCodeMessage : code));
         }
     }
 }
