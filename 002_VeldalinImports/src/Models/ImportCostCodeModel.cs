@@ -149,20 +149,20 @@ namespace Veldalin.Imports.Models
     {
       // Example: tiers "01", blank, "200", blank, blank give "01-" + MissingCostCodeMessage +
       // "-200". Inner gaps get the placeholder, and trailing blanks are dropped.
-      List<string> models = new List<string>
+      List<string> divisions = new List<string>
       {
         Division1, Division2, Division3, Division4, Division5
       };
       var code = new List<string>();
-      var lastString = models.LastOrDefault(loc => !String.IsNullOrWhiteSpace(loc));
-      var lastIndex = lastString == null ? -1 : models.LastIndexOf(lastString);
+      var lastString = divisions.LastOrDefault(division => !String.IsNullOrWhiteSpace(division));
+      var lastIndex = lastString == null ? -1 : divisions.LastIndexOf(lastString);
 
-      for (var i = 0; i < models.Count; i++)
+      for (var i = 0; i < divisions.Count; i++)
       {
-        var model = models[i];
-        if (!String.IsNullOrWhiteSpace(model))
+        var division = divisions[i];
+        if (!String.IsNullOrWhiteSpace(division))
         {
-          code.Add(model);
+          code.Add(division);
         }
         else if (i < lastIndex)
         {
@@ -212,20 +212,20 @@ namespace Veldalin.Imports.Models
       // Example: tiers "01", "02", "03" give the list [null, null, "03", "02", "01"]. The leaf
       // "03" is at index 2, so removing indexes 2 to 0 leaves ["02", "01"]. Reversing that and
       // joining gives "01-02".
-      var locations = new List<string>
+      var divisions = new List<string>
       {
         Division5, Division4, Division3, Division2, Division1
       };
-      var index = locations.IndexOf(Code);
+      var index = divisions.IndexOf(Code);
       for (var i = index; i >= 0; i--)
       {
-        locations.RemoveAt(i);
+        divisions.RemoveAt(i);
       }
       // The list was built deepest first, so it is reversed to restore tier order before joining.
-      locations.Reverse();
+      divisions.Reverse();
       // As in FullCode, inner blank tiers appear here as the missing placeholder. For a root, the
       // result is empty.
-      return String.Join("-", locations.Select(loc => String.IsNullOrWhiteSpace(loc) ? Properties.Resources.MissingCostCodeMessage : loc));
+      return String.Join("-", divisions.Select(division => String.IsNullOrWhiteSpace(division) ? Properties.Resources.MissingCostCodeMessage : division));
     }
   }
 }

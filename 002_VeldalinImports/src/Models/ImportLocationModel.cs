@@ -188,20 +188,20 @@ namespace Veldalin.Imports.Models
     {
       // Example: "Site", blank, "Room 1" gives "Site>" + MissingLocationMessage + ">Room 1".
       // Trailing blanks are dropped, and all blank gives an empty string.
-      List<string> models = new List<string>
+      List<string> divisions = new List<string>
       {
         Division1, Division2, Division3, Division4, Division5, Division6
       };
       var locations = new List<string>();
-      var lastString = models.LastOrDefault(loc => !String.IsNullOrWhiteSpace(loc));
-      var lastIndex = lastString == null ? -1 : models.LastIndexOf(lastString);
+      var lastString = divisions.LastOrDefault(loc => !String.IsNullOrWhiteSpace(loc));
+      var lastIndex = lastString == null ? -1 : divisions.LastIndexOf(lastString);
 
-      for (var i = 0; i < models.Count; i++)
+      for (var i = 0; i < divisions.Count; i++)
       {
-        var model = models[i];
-        if (!String.IsNullOrWhiteSpace(model))
+        var division = divisions[i];
+        if (!String.IsNullOrWhiteSpace(division))
         {
-          locations.Add(model);
+          locations.Add(division);
         }
         else if (i < lastIndex)
         {
