@@ -66,11 +66,11 @@ namespace Imports.Models.Converters
         {
             var tradeNames = vendor.Trades != null ? string.Join("|", vendor.Trades.Select(trade => trade.Name)) : null;
 
-            var startingBidderLogins = vendor.BiddingDistributionList != null
+            var defaultBidderLogins = vendor.BiddingDistributionList != null
                 ? string.Join("|", vendor.BiddingDistributionList.Select(bidder => bidder?.Login))
                 : null;
 
-            var companyCostCodeNames = vendor.StandardCostCodes != null ? string.Join("|", vendor.StandardCostCodes.Select(costCode => costCode.FullCode)) : null;
+            var companyCostCodes = vendor.StandardCostCodes != null ? string.Join("|", vendor.StandardCostCodes.Select(costCode => costCode.FullCode)) : null;
 
             return new ImportVendorModel
             {
@@ -85,7 +85,7 @@ namespace Imports.Models.Converters
                 BusinessPhone = vendor.BusinessPhone,
                 FaxNumber = vendor.FaxNumber,
                 CompanyEmailAddress = vendor.EmailAddress,
-                DefaultBidInviteeEmailAddress = startingBidderLogins,
+                DefaultBidInviteeEmailAddress = defaultBidderLogins,
                 PrimaryContactEmailAddress = vendor.PrimaryContact?.EmailAddress,
                 Trades = tradeNames,
                 DbaName = vendor.TradeName,
@@ -109,7 +109,7 @@ namespace Imports.Models.Converters
                 Prequalified = vendor.Prequalified.ToYesNoString(),
                 LicenseNumber = vendor.LicenseNumber,
                 TagsKeywords = vendor.Notes,
-                CostCodes = companyCostCodeNames,
+                CostCodes = companyCostCodes,
                 Id = vendor.Id.ToString()
             };
         }
