@@ -8,5 +8,5 @@ public static class ResourceStringHelper
     /// <summary>
     /// A null key gives an empty string. An unknown key gives null from ResourceManager.
     /// </summary>
-    public static string GetString(string resourceString) => resourceString == default ? string.Empty : Resources.ResourceManager.GetString(resourceString);
+    public static string GetString(string resourceKey) => resourceKey == default ? string.Empty : Resources.ResourceManager.GetString(resourceKey);
 }
