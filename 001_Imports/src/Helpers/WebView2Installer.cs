@@ -86,11 +86,11 @@ namespace Imports.Helpers
 
 		private static bool LocalMachineWebView2Exists()
 		{
-			using (var hkcu = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+			using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
 			{
 				// A 64-bit view combined with the WOW6432Node path reads the 32-bit machine-wide
 				// registration.
-				using (var subKey = hkcu.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\EdgeUpdate\Clients\{F3017226-FE2A-4295-8BDF-00C3A9A7E4C5}"))
+				using (var subKey = hklm.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\EdgeUpdate\Clients\{F3017226-FE2A-4295-8BDF-00C3A9A7E4C5}"))
 				{
 					var result = subKey?.GetValue("pv") as string;
 					return !string.IsNullOrEmpty(result);
