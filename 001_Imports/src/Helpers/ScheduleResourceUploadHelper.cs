@@ -210,7 +210,7 @@ namespace Imports.Helpers
         {
             try
             {
-                var response = new VeldalinResponse<ScheduleResource>
+                return new VeldalinResponse<ScheduleResource>
                 {
                     Error = new Error
                     {
@@ -219,7 +219,6 @@ namespace Imports.Helpers
                     StatusCode = ex.StatusCode,
                     Status = default(ResponseStatus)
                 };
-                return response;
             }
             catch (Exception ex2)
             {

@@ -24,16 +24,14 @@ namespace Imports.Helpers
 		public static void Install()
 		{
 			// Check registry for machine-wide WebView2 runtime
-			var machineWideWebViews2Exists = LocalMachineWebView2Exists();
-			if (machineWideWebViews2Exists)
+			if (LocalMachineWebView2Exists())
 			{
 				// Previously installed
 				return;
 			}
 
 			// Check registry for per-user WebView2 runtime
-			var currentUserWebView2Exists = CurrentUserWebView2Exists();
-			if (currentUserWebView2Exists)
+			if (CurrentUserWebView2Exists())
 			{
 				// Previously installed
 				return;
