@@ -41,7 +41,7 @@ public static class AppInfoHelper
             return version.ProductVersion;
         }
     }
-    public static string GetApplicationVersionForBugnsnag() => _applicationVersion.ToString(3);
+    public static string GetApplicationVersionForBugsnag() => _applicationVersion.ToString(3);
 
     // Usage: (major, minor, build, revision) = AppInfoHelper.GetApplicationVersionParts();
     public static (int major, int minor, int build, int revision) GetApplicationVersionParts() =>

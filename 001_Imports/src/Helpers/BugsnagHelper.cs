@@ -62,7 +62,7 @@ namespace Imports.Helpers
 				// is the app will restart immediately. If this version is
 				// not accurate it may need to be updated late in the software
 				// update process.
-				AppVersion = AppInfoHelper.GetApplicationVersionForBugnsnag()
+				AppVersion = AppInfoHelper.GetApplicationVersionForBugsnag()
 			};
 
 			_client = new Client(_config);

@@ -93,7 +93,7 @@ namespace Imports.Helpers
                     {
                         if (!child.ParentId.HasValue)
                         {
-                            _MarkErroredAndProgressAndChildren(parentError, child);
+                            _MarkErroredAndChildren(parentError, child);
                         }
                     }
 
@@ -192,13 +192,13 @@ namespace Imports.Helpers
             }
         }
 
-        private static void _MarkErroredAndProgressAndChildren(UploadErrorMessage uploadErrorMessage, ImportScheduleModel model)
+        private static void _MarkErroredAndChildren(UploadErrorMessage uploadErrorMessage, ImportScheduleModel model)
         {
             _MarkAsError(uploadErrorMessage, model);
 
             foreach (var child in model.Children)
             {
-                _MarkErroredAndProgressAndChildren(uploadErrorMessage, child);
+                _MarkErroredAndChildren(uploadErrorMessage, child);
             }
         }
 
