@@ -25,7 +25,7 @@ namespace Imports.Services.Validators
             Task<Veldalin.Api.Wrappers.IVeldalinResponse<IList<Veldalin.Api.Models.SubmittalType>>> listOfSubmittalTypesTask = null;
             Task<IList<Veldalin.Api.Models.Location>> listOfProjectLocationsTask = null; // ListAll returns Task<IList<Location>>
             Task<Veldalin.Api.Wrappers.IVeldalinResponse<IList<Veldalin.Api.Models.SubmittalPackage>>> submittalPackagesTask = null;
-            Task<Veldalin.Api.Wrappers.IVeldalinResponse<IList<Veldalin.Api.Models.SpecificationSection>>> listOfSpecificationSections = null;
+            Task<Veldalin.Api.Wrappers.IVeldalinResponse<IList<Veldalin.Api.Models.SpecificationSection>>> listOfSpecificationSectionsTask = null;
             Task<Veldalin.Api.Wrappers.IVeldalinResponse<IList<Veldalin.Api.Models.SpecificationSectionDivision>>> specSectionsWithDivisionsTask = null;
 
             bool hasSubmittalManager = false;
@@ -73,7 +73,7 @@ namespace Imports.Services.Validators
                 if ((!string.IsNullOrWhiteSpace(importModel.SubmittalSpecSectionNumber) || !string.IsNullOrWhiteSpace(importModel.PackageSpecSectionNumber)) && !hasSubmittalSpecSectionNumber)
                 {
                     hasSubmittalSpecSectionNumber = true;
-                    listOfSpecificationSections = _veldalinClient.SpecificationSections.ListAsync(_applicationState.Project.Id, null, null);
+                    listOfSpecificationSectionsTask = _veldalinClient.SpecificationSections.ListAsync(_applicationState.Project.Id, null, null);
                 }
                 // Unlike the other columns, this one has no flag, so the request is started again
                 // for every row with an area. Only the last task is kept and awaited.
@@ -92,10 +92,10 @@ namespace Imports.Services.Validators
             // Results are awaited only after the loop, so each wait overlaps the requests still
             // running.
             var specSections = new List<(string Number, long Id)>();
-            if (listOfSpecificationSections != null)
+            if (listOfSpecificationSectionsTask != null)
             {
-                var presic = (await listOfSpecificationSections.ConfigureAwait(false));
-                specSections = presic.ResponseObject.Select(specSection => (specSection.Number, specSection.Id)).ToList();
+                var specSectionsResponse = (await listOfSpecificationSectionsTask.ConfigureAwait(false));
+                specSections = specSectionsResponse.ResponseObject.Select(specSection => (specSection.Number, specSection.Id)).ToList();
             }
 
             var existingUsers = new List<(string Email, long Id)>();
@@ -149,18 +149,18 @@ namespace Imports.Services.Validators
             {
                 // A null response body is treated as an empty division list, so the area lists
                 // come out empty rather than throwing.
-                var presic = (await specSectionsWithDivisionsTask.ConfigureAwait(false))
+                var specSectionDivisions = (await specSectionsWithDivisionsTask.ConfigureAwait(false))
                              .ResponseObject ?? System.Array.Empty<Veldalin.Api.Models.SpecificationSectionDivision>();
                     // Areas are trimmed, and blank ones dropped. Duplicates are removed ignoring
                     // case, so "Level 1" and "level 1" give one entry.
-                    specificationAreas = presic.Select(d => d.SpecificationAreaName?.Trim())
+                    specificationAreas = specSectionDivisions.Select(d => d.SpecificationAreaName?.Trim())
                                             .Where(s => !string.IsNullOrWhiteSpace(s))
                                             .Distinct(System.StringComparer.OrdinalIgnoreCase)
                                             .ToList();
 
                     // Each pair keeps an area with one section label, and both must be non-blank.
                     // Duplicate pairs are kept.
-                    specAreaSectionByLabel = presic
+                    specAreaSectionByLabel = specSectionDivisions
                         .Where(d => !string.IsNullOrWhiteSpace(d.SpecificationAreaName) && !string.IsNullOrWhiteSpace(d.Label))
                         .Select(d => (d.SpecificationAreaName.Trim(), d.Label.Trim()))
                         .ToList();
