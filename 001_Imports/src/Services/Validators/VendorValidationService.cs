@@ -79,15 +79,15 @@ namespace Imports.Services.Validators
             List<(string, long)> existingCostCodes = new List<(string, long)>();
             if(costCodeTask != null)
             {
-                var costCodeList = await costCodeTask.ConfigureAwait(false);
+                var costCodeLists = await costCodeTask.ConfigureAwait(false);
                 // Cost codes live inside cost code lists, so each list with an id needs its own
                 // request; with N lists this makes N requests, one after another.
-                foreach (var costCode in costCodeList.ResponseObject.Where(x => x.Id.HasValue))
+                foreach (var costCodeList in costCodeLists.ResponseObject.Where(x => x.Id.HasValue))
                 {
-                    var costCodesTask = await _veldalinClient.CostCodes.ListAllCompanyCostCodesAsync(_applicationState.Company.Id, costCode.Id.Value).ConfigureAwait(false);
+                    var costCodes = await _veldalinClient.CostCodes.ListAllCompanyCostCodesAsync(_applicationState.Company.Id, costCodeList.Id.Value).ConfigureAwait(false);
                     // Codes without an id are skipped; each kept code is stored by its full code
                     // together with its id.
-                    existingCostCodes.AddRange(costCodesTask.Where(code => code.Id.HasValue).Select(code => (code.FullCode, code.Id.Value)));
+                    existingCostCodes.AddRange(costCodes.Where(code => code.Id.HasValue).Select(code => (code.FullCode, code.Id.Value)));
                 }
             }
 
