@@ -76,7 +76,7 @@ namespace Imports.Services.Validators
             // Countries are lowercased and deduplicated so "US" and "us" lead to one lookup; blank
             // and null countries are dropped after Distinct, so at most one empty entry reaches
             // that filter.
-            var countries = userImportHolder.Imports.Select(import => import?.Country?.ToLower()).Distinct().Where(import => !string.IsNullOrWhiteSpace(import)).ToList();
+            var countries = userImportHolder.Imports.Select(import => import?.Country?.ToLower()).Distinct().Where(country => !string.IsNullOrWhiteSpace(country)).ToList();
             if (countries.Any())
             {
                 // A region matches on either its name or its id, ignoring case, so a row may give

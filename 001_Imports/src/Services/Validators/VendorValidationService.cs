@@ -63,7 +63,7 @@ namespace Imports.Services.Validators
             List<Veldalin.Imports.Models.Region> regions = new List<Veldalin.Imports.Models.Region>();
             // Country handling is the same as in the user import: lowercase, deduplicate, then
             // drop blanks before matching regions by name or id.
-            var countries = vendorImportHolder.Imports.Select(import => import?.Country?.ToLower()).Distinct().Where(import => !string.IsNullOrWhiteSpace(import)).ToList();
+            var countries = vendorImportHolder.Imports.Select(import => import?.Country?.ToLower()).Distinct().Where(country => !string.IsNullOrWhiteSpace(country)).ToList();
             if (countries.Any())
             {
                 var existingRegions = (await _veldalinClient.Regions.ListRegionsAsync().ConfigureAwait(false)).ResponseObject.Where(r => countries.Contains(r.Name, StringComparer.OrdinalIgnoreCase) || countries.Contains(r.Id, StringComparer.OrdinalIgnoreCase));
