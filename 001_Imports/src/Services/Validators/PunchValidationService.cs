@@ -149,7 +149,7 @@ namespace Imports.Services.Validators {
 				// Project users are paired with picker options by Id. The email address becomes
 				// the name that imported values are checked against, and the picker-option Id
 				// becomes the id.
-				List<(PunchUserPickerOptions punchUserPickerOptions, ProjectUser projectUser)> userList = (await _veldalinClient.Users.ListAllProjectUsersAsync(_applicationState.Project.Id).ConfigureAwait(false)).Select(user => (user: punchUserPickerOptions.FirstOrDefault(options => options.Id == user.Id), user)).ToList();
+				List<(PunchUserPickerOptions punchUserPickerOptions, ProjectUser projectUser)> userList = (await _veldalinClient.Users.ListAllProjectUsersAsync(_applicationState.Project.Id).ConfigureAwait(false)).Select(user => (punchUserPickerOptions.FirstOrDefault(options => options.Id == user.Id), user)).ToList();
 
 				if (hasAssignees) {
 					potentialPunchItemAssignees = userList.Where(item => item.punchUserPickerOptions.PotentialAssignee).Select(item => (item.projectUser.EmailAddress, item.punchUserPickerOptions.Id)).ToList();
@@ -197,15 +197,15 @@ namespace Imports.Services.Validators {
 			LocationImportsHolder newLocationsHolder = new LocationImportsHolder(new List<ImportLocationModel>());
 
 			foreach (ImportPunchModel model in punchImportsHolder.Imports) {
-				(long id, string fullLocation, string name, long? parentId) tuple = existingProjectLocations.FirstOrDefault(i => !string.IsNullOrWhiteSpace(model.Location) && string.Equals(new ImportLocationModel(i.fullLocation).FullLocation, new ImportLocationModel(model.Location.Trim()).FullLocation, System.StringComparison.OrdinalIgnoreCase));
+				(long id, string fullLocation, string name, long? parentId) matchingLocation = existingProjectLocations.FirstOrDefault(i => !string.IsNullOrWhiteSpace(model.Location) && string.Equals(new ImportLocationModel(i.fullLocation).FullLocation, new ImportLocationModel(model.Location.Trim()).FullLocation, System.StringComparison.OrdinalIgnoreCase));
 
 				// A default tuple has a null name, which means no existing location matched.
-				if (!string.IsNullOrWhiteSpace(model.Location) && tuple.name == null) {
+				if (!string.IsNullOrWhiteSpace(model.Location) && matchingLocation.name == null) {
 					ImportLocationModel newLocation = new ImportLocationModel(model.Location);
 					
 					newLocationsHolder.Imports.Add(newLocation);
-				} else if (!string.IsNullOrWhiteSpace(model.Location) && tuple.name != null) {
-					model.LocationId = tuple.id;
+				} else if (!string.IsNullOrWhiteSpace(model.Location) && matchingLocation.name != null) {
+					model.LocationId = matchingLocation.id;
 				}
 			}
 
