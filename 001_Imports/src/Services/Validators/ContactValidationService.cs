@@ -17,26 +17,26 @@ namespace Imports.Services.Validators
         {
             // People are always fetched, even for an empty batch. The call is started first so it
             // runs while work classifications load.
-            var listProjectPeopleAsync = _veldalinClient.People.ListAllProjectPeopleAsync(_applicationState.Project.Id);
+            var listProjectPeopleTask = _veldalinClient.People.ListAllProjectPeopleAsync(_applicationState.Project.Id);
 
-            Task<Veldalin.Api.Wrappers.IVeldalinResponse<System.Collections.Generic.IList<WorkClassification>>> veldalinResponseTask = null;
+            Task<Veldalin.Api.Wrappers.IVeldalinResponse<System.Collections.Generic.IList<WorkClassification>>> workClassificationsTask = null;
             // Work classifications are fetched only when at least one row names one. Otherwise the
             // list passed on is empty.
             if (_HasWorkClassification(contactImportHolder))
             {
-                veldalinResponseTask = _veldalinClient.WorkClassifications.ListAsync(_applicationState.Company.Id);
+                workClassificationsTask = _veldalinClient.WorkClassifications.ListAsync(_applicationState.Company.Id);
             }
 
             var existingWorkClassifications = new List<(string Name, long Id)>();
-            if (veldalinResponseTask != null)
+            if (workClassificationsTask != null)
             {
-                var workClassificationsResponses = await veldalinResponseTask.ConfigureAwait(false);
+                var workClassificationsResponses = await workClassificationsTask.ConfigureAwait(false);
                 existingWorkClassifications = workClassificationsResponses.ResponseObject.Select(wc => (wc.Name, wc.Id)).ToList();
             }
 
             // Only first name, last name and employee id go to the validator. The tuple order must
             // match what the validator casts back to.
-            var listProjectPeople = (await listProjectPeopleAsync.ConfigureAwait(false)).Select(person => (person.FirstName, person.LastName, person.EmployeeId)).ToList<(string FirstName, string LastName, string EmployeeId)>();
+            var listProjectPeople = (await listProjectPeopleTask.ConfigureAwait(false)).Select(person => (person.FirstName, person.LastName, person.EmployeeId)).ToList<(string FirstName, string LastName, string EmployeeId)>();
 
             // Key names must match those the validator reads.
             var persistedDictionary = new Dictionary<string, IList<object>>
