@@ -63,7 +63,7 @@ namespace Imports.Services.Validators
             List<Veldalin.Imports.Models.Region> regions = new List<Veldalin.Imports.Models.Region>();
             // Country handling is the same as in the user import: lowercase, deduplicate, then
             // drop blanks before matching regions by name or id.
-            var countries = vendorImportHolder.Imports.Select(import => import?.Country?.ToLower()).Distinct().Where(import => !string.IsNullOrWhiteSpace(import)).ToList();
+            var countries = vendorImportHolder.Imports.Select(import => import?.Country?.ToLower()).Distinct().Where(country => !string.IsNullOrWhiteSpace(country)).ToList();
             if (countries.Any())
             {
                 var existingRegions = (await _veldalinClient.Regions.ListRegionsAsync().ConfigureAwait(false)).ResponseObject.Where(r => countries.Contains(r.Name, StringComparer.OrdinalIgnoreCase) || countries.Contains(r.Id, StringComparer.OrdinalIgnoreCase));
@@ -79,15 +79,15 @@ namespace Imports.Services.Validators
             List<(string, long)> existingCostCodes = new List<(string, long)>();
             if(costCodeTask != null)
             {
-                var costCodeList = await costCodeTask.ConfigureAwait(false);
+                var costCodeLists = await costCodeTask.ConfigureAwait(false);
                 // Cost codes live inside cost code lists, so each list with an id needs its own
                 // request; with N lists this makes N requests, one after another.
-                foreach (var costCode in costCodeList.ResponseObject.Where(x => x.Id.HasValue))
+                foreach (var costCodeList in costCodeLists.ResponseObject.Where(x => x.Id.HasValue))
                 {
-                    var costCodesTask = await _veldalinClient.CostCodes.ListAllCompanyCostCodesAsync(_applicationState.Company.Id, costCode.Id.Value).ConfigureAwait(false);
+                    var costCodes = await _veldalinClient.CostCodes.ListAllCompanyCostCodesAsync(_applicationState.Company.Id, costCodeList.Id.Value).ConfigureAwait(false);
                     // Codes without an id are skipped; each kept code is stored by its full code
                     // together with its id.
-                    existingCostCodes.AddRange(costCodesTask.Where(code => code.Id.HasValue).Select(code => (code.FullCode, code.Id.Value)));
+                    existingCostCodes.AddRange(costCodes.Where(code => code.Id.HasValue).Select(code => (code.FullCode, code.Id.Value)));
                 }
             }
 
