@@ -65,7 +65,7 @@ namespace Imports.Services.Uploaders
                 var queue = new Nito.AsyncEx.AsyncProducerConsumerQueue<ImportContactModel>(listOfPeopleReadyToBeProcessed);
                 // Eight consumers drain the queue at once, so the shared error list and the
                 // progress payload are touched from several workers.
-                var consumers = Helpers.AsyncProducerConsumerQueueHelper.CreateConsumers(queue, importPeopleModel => _UploadPersonAsync(importPeopleModel, importModelsWithErrors, project.Id, queue, progressPayload, progressLock), 8);
+                var consumers = Helpers.AsyncProducerConsumerQueueHelper.CreateConsumers(queue, importPeopleModel => _UploadPersonAsync(importPeopleModel, importModelsWithErrors, project.Id, queue, progressPayload, progressLock), _NUMBER_OF_CONSUMERS);
                 // All items are already in the queue, so adding is closed right away; the
                 // consumers finish once the queue is empty.
                 queue.CompleteAdding();

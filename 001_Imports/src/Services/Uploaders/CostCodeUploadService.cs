@@ -73,7 +73,7 @@ namespace Imports.Services.Uploaders
 
                 // Each chunk holds at most 25 updates. For example, 60 codes go up as batches of
                 // 25, 25 and 10.
-                foreach (var syncBodyUpdatesChunk in syncBodyUpdates.Chunk(25))
+                foreach (var syncBodyUpdatesChunk in syncBodyUpdates.Chunk(_BATCH_SIZE))
                 {
                     var syncBody = new CompanyCostCodeSyncBody
                     {
@@ -132,7 +132,7 @@ namespace Imports.Services.Uploaders
                 var queue = new AsyncProducerConsumerQueue<ProjectCostCodeSyncBody>();
                 var tasks = AsyncProducerConsumerQueueHelper.CreateConsumers(queue, (ProjectCostCodeSyncBody costCodeSyncBody) => _UploadProjectCostCodesAsync(costCodeSyncBody, importModels, importModelsWithErrors, project.Id, queue, progressPayload, progressLock), _NUMBER_OF_CONSUMERS_SINGLE);
 
-                foreach (var syncBodyUpdatesChunk in syncBodyUpdates.Chunk(25))
+                foreach (var syncBodyUpdatesChunk in syncBodyUpdates.Chunk(_BATCH_SIZE))
                 {
                     var syncBody = new ProjectCostCodeSyncBody
                     {
@@ -234,7 +234,7 @@ namespace Imports.Services.Uploaders
                     }
                 }
 
-                foreach (var parentCostCodeSyncBodyUpdatesChunk in parentCostCodeSyncBodyUpdates.Chunk(25))
+                foreach (var parentCostCodeSyncBodyUpdatesChunk in parentCostCodeSyncBodyUpdates.Chunk(_BATCH_SIZE))
                 {
                     var syncBodyWithParentIds = new CompanyCostCodeSyncBody
                     {
@@ -361,7 +361,7 @@ namespace Imports.Services.Uploaders
                     }
                 }
 
-                foreach (var parentCostCodeSyncBodyUpdatesChunk in parentCostCodeSyncBodyUpdates.Chunk(25))
+                foreach (var parentCostCodeSyncBodyUpdatesChunk in parentCostCodeSyncBodyUpdates.Chunk(_BATCH_SIZE))
                 {
                     var syncBodyWithParentIds = new ProjectCostCodeSyncBody
                     {

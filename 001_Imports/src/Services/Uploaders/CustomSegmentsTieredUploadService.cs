@@ -187,7 +187,7 @@ namespace Imports.Services.Uploaders
                         queue,
                         progressPayload,
                         progressLock),
-                    8);
+                    _NUMBER_OF_CONSUMERS);
 
             // Every filtered row is queued before the tasks are returned. The consumers are
             // already running, so work starts while later rows are still being queued.
@@ -225,7 +225,7 @@ namespace Imports.Services.Uploaders
                         queue,
                         progressPayload,
                         progressLock),
-                    8);
+                    _NUMBER_OF_CONSUMERS);
 
             foreach (var row in importModels)
             {

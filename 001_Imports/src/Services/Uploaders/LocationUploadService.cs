@@ -73,7 +73,7 @@ namespace Imports.Services.Uploaders
                 // the error list and the progress updates are shared between them.
                 await Task.WhenAll(
                     queue.CreateConsumers(
-                        (importLocationModel) => _UploadLocationsAsync(importLocationModel, importModelsWithErrors, project.Id, queue, progressPayload, progressPayloadLock), 8)
+                        (importLocationModel) => _UploadLocationsAsync(importLocationModel, importModelsWithErrors, project.Id, queue, progressPayload, progressPayloadLock), _NUMBER_OF_CONSUMERS)
                 ).ConfigureAwait(false);
 
                 Log.Information($"{nameof(LocationUploadService)}.{nameof(UploadProjectImportAsync)}: Number of errors:{importModelsWithErrors.Count}, Number of valid import location models:{importModels.Count}");

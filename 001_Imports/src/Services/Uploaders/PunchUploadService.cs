@@ -52,7 +52,7 @@ namespace Imports.Services.Uploaders
 				var consumers = AsyncProducerConsumerQueueHelper.CreateConsumers(
 					producerConsumerQueue,
 					async importPunchModel => await _UploadPunchItemAsync(importPunchModel, importModelsWithErrors, project.Id, progressPayload, progressLock).ConfigureAwait(false),
-					8);
+					_NUMBER_OF_CONSUMERS);
 				// Every valid item is already in the queue from its constructor, so adding is
 				// closed at once and the eight consumers end once the queue drains instead of
 				// waiting for more.

@@ -156,7 +156,7 @@ namespace Imports.Services.Uploaders
             IList<Task> tasks = AsyncProducerConsumerQueueHelper.CreateConsumers(queue, (scheduleTasks) => _UploadScheduleTasksAsync(scheduleTasks, importModels, projectId, queue, progressPayload, progressLock), _NUMBER_OF_CONSUMERS_SINGLE);
 
             // Example: 60 ready tasks are queued as batches of 25, 25 and 10.
-            foreach (var chunkedBatch in bodyArray.Chunk(25))
+            foreach (var chunkedBatch in bodyArray.Chunk(_BATCH_SIZE))
             {
                 var workItems = chunkedBatch.ToList();
                 await queue.EnqueueAsync(workItems).ConfigureAwait(false);
@@ -214,7 +214,7 @@ namespace Imports.Services.Uploaders
                     }
                 }
 
-                foreach (var chunkedBatch in redongBatch.Chunk(25))
+                foreach (var chunkedBatch in redongBatch.Chunk(_BATCH_SIZE))
                 {
                     var workItems = chunkedBatch.ToList();
                     await queue.EnqueueAsync(workItems).ConfigureAwait(false);

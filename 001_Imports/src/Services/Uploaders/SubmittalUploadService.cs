@@ -50,7 +50,7 @@ namespace Imports.Services.Uploaders
                 var queue = new AsyncProducerConsumerQueue<ImportSubmittalModel>(importModels.Where(model => model.IsValid));
 
                 var progressLock = new AsyncLock();
-                var consumers = AsyncProducerConsumerQueueHelper.CreateConsumers(queue, model => _UploadSubmittalsAsync(model, importModelsWithErrors, project.Id, progressPayload, progressLock), 8);
+                var consumers = AsyncProducerConsumerQueueHelper.CreateConsumers(queue, model => _UploadSubmittalsAsync(model, importModelsWithErrors, project.Id, progressPayload, progressLock), _NUMBER_OF_CONSUMERS);
 
                 // The queue is seeded in full up front, so it can be completed at once; this lets
                 // the workers exit once it is drained.

@@ -85,10 +85,10 @@ namespace Imports.Services.Uploaders
 				var queue = new AsyncProducerConsumerQueue<CompanyUserSyncBody>();
 				// Eight consumers upload in parallel. They share importModelsWithErrors, which is
 				// changed only under a lock on it; each changes only the rows of its own batch.
-				var tasks = queue.CreateConsumers(userSyncBody => _UploadCompanyUserAsync(userSyncBody, importModels, importModelsWithErrors, companyId, progressPayload, progressLock), 8);
+				var tasks = queue.CreateConsumers(userSyncBody => _UploadCompanyUserAsync(userSyncBody, importModels, importModelsWithErrors, companyId, progressPayload, progressLock), _NUMBER_OF_CONSUMERS);
 
 				// Chunk the Veldalin API Calls
-				foreach (var userSyncBodyUpdatesChunk in syncedBodies.Chunk(25))
+				foreach (var userSyncBodyUpdatesChunk in syncedBodies.Chunk(_BATCH_SIZE))
 				{
 					var userSyncBody = new CompanyUserSyncBody { Updates = userSyncBodyUpdatesChunk.ToArray() };
 					await queue.EnqueueAsync(userSyncBody).ConfigureAwait(false);
@@ -202,7 +202,7 @@ namespace Imports.Services.Uploaders
 			catch (Exception ex)
 			{
 				Error(ex);
-				if (numberOfRetries >= 2)
+				if (numberOfRetries >= _MAX_NUMBER_OF_RETRIES)
 				{
 					_MarkAsError(importModelsWithErrors, new UploadErrorMessage(nameof(ImportUserModel.Company), ResourceManager.GetString(nameof(UploadErrorMessageProblemAddingUserToProject))), model);
 				}
@@ -241,7 +241,7 @@ namespace Imports.Services.Uploaders
 			{
 				var progressLock = new AsyncLock();
 				var addToProjectQueue = new AsyncProducerConsumerQueue<(ProjectContactAddBody Body, long UserId, ImportUserModel ImportUserModel)>();
-				var addToProjectTasks = addToProjectQueue.CreateConsumers(userSyncBodyAndUserId => _AddProjectUserAsync(userSyncBodyAndUserId.Body, userSyncBodyAndUserId.UserId, userSyncBodyAndUserId.ImportUserModel, importModelsWithErrors, projectId, progressPayload, progressLock), 8);
+				var addToProjectTasks = addToProjectQueue.CreateConsumers(userSyncBodyAndUserId => _AddProjectUserAsync(userSyncBodyAndUserId.Body, userSyncBodyAndUserId.UserId, userSyncBodyAndUserId.ImportUserModel, importModelsWithErrors, projectId, progressPayload, progressLock), _NUMBER_OF_CONSUMERS);
 
 				foreach (var model in usersToAddToProject)
 				{
@@ -305,7 +305,7 @@ namespace Imports.Services.Uploaders
 			{
 				// Sends requests of at most 25 vendors. An exception stops the later chunks and
 				// returns only the errors gathered so far, so the caller may see no errors.
-				foreach (var vendorNamesChunk in vendorsNamesToCreate.Chunk(25))
+				foreach (var vendorNamesChunk in vendorsNamesToCreate.Chunk(_BATCH_SIZE))
 				{
 					var updatesArray = vendorNamesChunk.Select(ConvertToCompanyVendorSyncBodyUpdate).ToArray();
 					var body = new CompanyVendorSyncBody()
@@ -456,7 +456,7 @@ namespace Imports.Services.Uploaders
 					return;
 				}
 
-				if (numberOfRetries >= 2)
+				if (numberOfRetries >= _MAX_NUMBER_OF_RETRIES)
 				{
 					Error(new Exception($"Failed to create {errors.Count} vendors."));
 					return;
@@ -561,7 +561,7 @@ namespace Imports.Services.Uploaders
 				Error(ex);
 				// Only timeouts are retried, for up to three attempts in total (0, 1, 2); other
 				// failures mark every row in the batch as failed at once.
-				if (numberOfRetries >= 2)
+				if (numberOfRetries >= _MAX_NUMBER_OF_RETRIES)
 				{
 					_MarkAsError(syncBody, importUserModels, importModelsWithErrors, new UploadErrorMessage("Timeout", ResourceManager.GetString(nameof(UploadErrorMessageTimeout))));
 				}
@@ -620,7 +620,7 @@ namespace Imports.Services.Uploaders
 			{
 				var progressLock = new AsyncLock();
 				var updateProjectUserQueue = new AsyncProducerConsumerQueue<(PermissionTemplateAssignmentsBody Body, ImportUserModel ImportUserModel)>();
-				var updateTasks = updateProjectUserQueue.CreateConsumers(userSyncBodyAndUserId => _UpdateProjectUserAsync(userSyncBodyAndUserId.Body, userSyncBodyAndUserId.ImportUserModel, importModelsWithErrors, projectId, progressPayload, progressLock), 8);
+				var updateTasks = updateProjectUserQueue.CreateConsumers(userSyncBodyAndUserId => _UpdateProjectUserAsync(userSyncBodyAndUserId.Body, userSyncBodyAndUserId.ImportUserModel, importModelsWithErrors, projectId, progressPayload, progressLock), _NUMBER_OF_CONSUMERS);
 
 				foreach (var model in projectUsersToUpdate)
 				{
@@ -658,7 +658,7 @@ namespace Imports.Services.Uploaders
 			catch (Exception ex)
 			{
 				Error(ex);
-				if (numberOfRetries >= 2)
+				if (numberOfRetries >= _MAX_NUMBER_OF_RETRIES)
 				{
 					_MarkAsError(importModelsWithErrors, new UploadErrorMessage(nameof(ImportUserModel.Company), ResourceManager.GetString(nameof(UploadErrorMessageProblemUpdatingUserInProject))), model);
 				}

@@ -84,9 +84,9 @@ namespace Imports.Services.Uploaders
                             progressPayload,
                             progressLock);
                     },
-                    8);
+                    _NUMBER_OF_CONSUMERS);
 
-                var chunks = syncBodyUpdates.Chunk(25);
+                var chunks = syncBodyUpdates.Chunk(_BATCH_SIZE);
                 foreach (var chunk in chunks)
                 {
                     var body = new CompanyVendorSyncBody
@@ -201,7 +201,7 @@ namespace Imports.Services.Uploaders
                             progressPayload,
                             progressLock);
                     },
-                    8);
+                    _NUMBER_OF_CONSUMERS);
 
                 foreach (var model in vendorsNotInProject)
                 {
@@ -568,7 +568,7 @@ namespace Imports.Services.Uploaders
             catch (Exception error)
             {
                 BugsnagHelper.Error(error);
-                if (numberOfRetries >= 2)
+                if (numberOfRetries >= _MAX_NUMBER_OF_RETRIES)
                 {
                     const string companyFieldName = "Company";
                     var problemAddingVendorToProjectValue = Resources.UploadErrorMessageProblemAddingVendorToProject;
