@@ -24,12 +24,12 @@ namespace Imports.Services.Uploaders
 		
 		public PunchUploadService(
 			LocationUploadService locationUploadService,
-			LocationValidationService locationLocationValidationService,
+			LocationValidationService locationValidationService,
 			IApplicationState applicationState, IToolService toolService, IVeldalinClient veldalinClient, IDispatcher dispatcher)
 			: base(applicationState, toolService, veldalinClient, dispatcher)
 		{
 			_locationUploadService = locationUploadService;
-			_locationValidationService = locationLocationValidationService;
+			_locationValidationService = locationValidationService;
 		}
 
 		public async Task<SyncResult<ImportPunchModel>> UploadProjectImportAsync(IList<ImportPunchModel> importModels, Project project, ProgressPayload progressPayload = null)

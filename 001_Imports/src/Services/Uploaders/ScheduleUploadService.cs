@@ -194,27 +194,27 @@ namespace Imports.Services.Uploaders
 
                 // Collects the still-unparented, valid children of each task that succeeded, with
                 // ParentId set to the server Id, so they go out in later batches.
-                var redongBatch = new List<ScheduleTaskSyncBody>();
+                var childSyncBodies = new List<ScheduleTaskSyncBody>();
                 foreach (var scheduleSuccess in response.Tasks)
                 {
                     // Matching is by exact task name and parent, to the first such model not yet
                     // matched, so tasks sharing a name each get their own response. A missing
                     // name throws here and the whole batch is handled by the general catch.
-                    var worksSucess = importScheduleModels.First(scheduleModel => !scheduleModel.IsSuccessfulResponse && scheduleModel.ParentId == scheduleSuccess.ParentId && string.Equals(scheduleModel.TaskName, scheduleSuccess.TaskName, StringComparison.Ordinal));
+                    var successfulModel = importScheduleModels.First(scheduleModel => !scheduleModel.IsSuccessfulResponse && scheduleModel.ParentId == scheduleSuccess.ParentId && string.Equals(scheduleModel.TaskName, scheduleSuccess.TaskName, StringComparison.Ordinal));
 
 
-                    worksSucess.IsSuccessfulResponse = true;
-                    foreach (var child in worksSucess.Children)
+                    successfulModel.IsSuccessfulResponse = true;
+                    foreach (var child in successfulModel.Children)
                     {
                         if (child.IsValid && child.ParentId is null)
                         {
                             child.ParentId = scheduleSuccess.Id;
-                            redongBatch.Add(ScheduleConverter.ConvertToScheduleTask_Update(child, _applicationState.ProjectTzName));
+                            childSyncBodies.Add(ScheduleConverter.ConvertToScheduleTask_Update(child, _applicationState.ProjectTzName));
                         }
                     }
                 }
 
-                foreach (var chunkedBatch in redongBatch.Chunk(_BATCH_SIZE))
+                foreach (var chunkedBatch in childSyncBodies.Chunk(_BATCH_SIZE))
                 {
                     var workItems = chunkedBatch.ToList();
                     await queue.EnqueueAsync(workItems).ConfigureAwait(false);
@@ -227,9 +227,9 @@ namespace Imports.Services.Uploaders
                     {
                         // Error matching by name ignores case, unlike success matching, and skips
                         // the models that succeeded.
-                        var worksSucess = importScheduleModels.FirstOrDefault(scheduleModel => !scheduleModel.IsSuccessfulResponse && string.Equals(scheduleModel.TaskName, error.Name, StringComparison.OrdinalIgnoreCase));
+                        var failedModel = importScheduleModels.FirstOrDefault(scheduleModel => !scheduleModel.IsSuccessfulResponse && string.Equals(scheduleModel.TaskName, error.Name, StringComparison.OrdinalIgnoreCase));
 
-                        worksSucess.IsSuccessfulResponse = false;
+                        failedModel.IsSuccessfulResponse = false;
 
                         foreach (var item in error.Errors)
                         {
@@ -237,8 +237,8 @@ namespace Imports.Services.Uploaders
 
                             var parentInvalidErrorMessage = new UploadErrorMessage(string.Empty, Resources.ErrorMessageParentScheduleTaskInvalid);
 
-                            _MarkAsError(originalUploadErrorMessage, worksSucess);
-                            foreach (var child in worksSucess.Children)
+                            _MarkAsError(originalUploadErrorMessage, failedModel);
+                            foreach (var child in failedModel.Children)
                             {
                                 if (child.ParentId is null)
                                 {
@@ -271,9 +271,9 @@ namespace Imports.Services.Uploaders
             {
                 BugsnagHelper.Error(ex);
                 string message = ex.Message;
-                if (ex is RestException bufferEx && bufferEx.Errors.Any())
+                if (ex is RestException restException && restException.Errors.Any())
                 {
-                    message = string.Join(", ", bufferEx.Errors.Select(e => e.Message));
+                    message = string.Join(", ", restException.Errors.Select(e => e.Message));
                 }
 
                 _MarkAsError(syncBody, importScheduleModels, new UploadErrorMessage(string.Empty, message), queue, progressPayload, progressPayloadLock);

@@ -105,11 +105,11 @@ namespace Imports.Services.Uploaders
                             Title = model.PackageTitle
                         };
                         var newPackageResponse = await _veldalinClient.SubmittalPackages.CreateAsync(projectId, package).ConfigureAwait(false);
-                        var package1 = newPackageResponse.ResponseObject;
+                        var createdPackage = newPackageResponse.ResponseObject;
                         // The new package is added to the cached list so later rows with the same
                         // number and title reuse it rather than creating a duplicate.
-                        existingPackages.Add(package1);
-                        model.PackageId = package1.ServerId;
+                        existingPackages.Add(createdPackage);
+                        model.PackageId = createdPackage.ServerId;
                     }
                     catch (Exception e)
                     {

@@ -375,10 +375,10 @@ namespace Imports.Services.Uploaders
 				}
 
 				// A name that matches nothing also ends in null through the catch, and is logged.
-				var vendorResult = listOfWorkClassifications.FirstOrDefault(workClassification => string.Equals(workClassification.Name, workClassificationName, StringComparison.OrdinalIgnoreCase))
+				var workClassificationResult = listOfWorkClassifications.FirstOrDefault(workClassification => string.Equals(workClassification.Name, workClassificationName, StringComparison.OrdinalIgnoreCase))
 					?? throw new ArgumentException("Could not find a Work Classification ID by Name.");
 
-				return vendorResult.Id;
+				return workClassificationResult.Id;
 			}
 			catch (Exception ex)
 			{
@@ -620,7 +620,7 @@ namespace Imports.Services.Uploaders
 			{
 				var progressLock = new AsyncLock();
 				var updateProjectUserQueue = new AsyncProducerConsumerQueue<(PermissionTemplateAssignmentsBody Body, ImportUserModel ImportUserModel)>();
-				var updateTasks = updateProjectUserQueue.CreateConsumers(userSyncBodyAndUserId => _UpdateProjectUserAsync(userSyncBodyAndUserId.Body, userSyncBodyAndUserId.ImportUserModel, importModelsWithErrors, projectId, progressPayload, progressLock), _NUMBER_OF_CONSUMERS);
+				var updateTasks = updateProjectUserQueue.CreateConsumers(bodyAndUserModel => _UpdateProjectUserAsync(bodyAndUserModel.Body, bodyAndUserModel.ImportUserModel, importModelsWithErrors, projectId, progressPayload, progressLock), _NUMBER_OF_CONSUMERS);
 
 				foreach (var model in projectUsersToUpdate)
 				{

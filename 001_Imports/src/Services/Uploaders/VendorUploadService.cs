@@ -159,10 +159,10 @@ namespace Imports.Services.Uploaders
                 // The company-level sync runs first, because a vendor must exist in the company
                 // before it can be added to the project. Rows that failed there are carried into
                 // this result.
-                var companyUploadTask = await UploadCompanyImportAsync(importModels, companyId).ConfigureAwait(false);
-                if (companyUploadTask.Errors.Any())
+                var companyUploadResult = await UploadCompanyImportAsync(importModels, companyId).ConfigureAwait(false);
+                if (companyUploadResult.Errors.Any())
                 {
-                    importModelsWithErrors.AddRange(companyUploadTask.Errors);
+                    importModelsWithErrors.AddRange(companyUploadResult.Errors);
                 }
 
                 // The two listings start together and are awaited later. The company listing is
@@ -178,7 +178,7 @@ namespace Imports.Services.Uploaders
                 // Except relies on the models' equality, and only company-synced rows are
                 // candidates for adding to the project.
                 var syncedVendorsInCompany =
-                    new List<ImportVendorModel>(importModels.Except(companyUploadTask.Errors));
+                    new List<ImportVendorModel>(importModels.Except(companyUploadResult.Errors));
 
                 var listOfCompanyVendors = await listOfCompanyVendorsTask;
 
