@@ -467,7 +467,7 @@ namespace Imports.Services.Uploaders
                     // import are found by exact, case-sensitive Name instead.
                     var model =
                         importVendorModels.SingleOrDefault(vendorModel => vendorModel.Id == vendorSuccess.Id.ToString()) ??
-                        (BaseImportModel)importVendorModels.Single(vendorModel =>
+                        importVendorModels.Single(vendorModel =>
                             vendorModel.Name == vendorSuccess.Name);
 
                     model!.IsSuccessfulResponse = true;
