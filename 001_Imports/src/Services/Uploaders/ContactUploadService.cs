@@ -123,8 +123,7 @@ namespace Imports.Services.Uploaders
                 else
                 {
                     pModel.IsSuccessfulResponse = false;
-                    var UploadErrorMessage = new UploadErrorMessage("Person", Resources.UploadErrorMessageProblemCreatingPerson);
-                    _MarkAsError(pImportModelsWithErrors, UploadErrorMessage, pModel);
+                    _MarkAsError(pImportModelsWithErrors, new UploadErrorMessage("Person", Resources.UploadErrorMessageProblemCreatingPerson), pModel);
                 }
             }
             catch (RestActions.RestException ex)

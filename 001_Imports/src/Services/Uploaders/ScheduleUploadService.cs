@@ -158,8 +158,7 @@ namespace Imports.Services.Uploaders
             // Example: 60 ready tasks are queued as batches of 25, 25 and 10.
             foreach (var chunkedBatch in bodyArray.Chunk(_BATCH_SIZE))
             {
-                var workItems = chunkedBatch.ToList();
-                await queue.EnqueueAsync(workItems).ConfigureAwait(false);
+                await queue.EnqueueAsync(chunkedBatch.ToList()).ConfigureAwait(false);
             }
 
             return tasks;
@@ -216,8 +215,7 @@ namespace Imports.Services.Uploaders
 
                 foreach (var chunkedBatch in childSyncBodies.Chunk(_BATCH_SIZE))
                 {
-                    var workItems = chunkedBatch.ToList();
-                    await queue.EnqueueAsync(workItems).ConfigureAwait(false);
+                    await queue.EnqueueAsync(chunkedBatch.ToList()).ConfigureAwait(false);
                 }
 
                 if (response.Errors.Any())

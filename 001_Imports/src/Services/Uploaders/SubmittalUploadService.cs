@@ -223,8 +223,7 @@ namespace Imports.Services.Uploaders
         /// </summary>
         private bool TryParseDate(string s, out string result)
         {
-            var lastValidDate = DateTime.MinValue;
-            result = lastValidDate.ToShortDateString();
+            result = DateTime.MinValue.ToShortDateString();
             if (DateTime.TryParseExact(s, "d", CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out DateTime parsedResult))
             {
                 result = parsedResult.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);

@@ -307,10 +307,9 @@ namespace Imports.Services.Uploaders
 				// returns only the errors gathered so far, so the caller may see no errors.
 				foreach (var vendorNamesChunk in vendorsNamesToCreate.Chunk(_BATCH_SIZE))
 				{
-					var updatesArray = vendorNamesChunk.Select(ConvertToCompanyVendorSyncBodyUpdate).ToArray();
 					var body = new CompanyVendorSyncBody()
 					{
-						Updates = updatesArray,
+						Updates = vendorNamesChunk.Select(ConvertToCompanyVendorSyncBodyUpdate).ToArray(),
 						CompanyId = companyId
 					};
 

@@ -86,8 +86,7 @@ namespace Imports.Services.Uploaders
                     },
                     _NUMBER_OF_CONSUMERS);
 
-                var chunks = syncBodyUpdates.Chunk(_BATCH_SIZE);
-                foreach (var chunk in chunks)
+                foreach (var chunk in syncBodyUpdates.Chunk(_BATCH_SIZE))
                 {
                     var body = new CompanyVendorSyncBody
                     {
@@ -571,10 +570,9 @@ namespace Imports.Services.Uploaders
                 if (numberOfRetries >= _MAX_NUMBER_OF_RETRIES)
                 {
                     const string companyFieldName = "Company";
-                    var problemAddingVendorToProjectValue = Resources.UploadErrorMessageProblemAddingVendorToProject;
                     _MarkAsError(
                         importModelsWithErrors,
-                        new UploadErrorMessage(companyFieldName, problemAddingVendorToProjectValue),
+                        new UploadErrorMessage(companyFieldName, Resources.UploadErrorMessageProblemAddingVendorToProject),
                         model);
                 }
                 else
