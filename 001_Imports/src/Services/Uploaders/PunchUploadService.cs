@@ -24,12 +24,12 @@ namespace Imports.Services.Uploaders
 		
 		public PunchUploadService(
 			LocationUploadService locationUploadService,
-			LocationValidationService locationLocationValidationService,
+			LocationValidationService locationValidationService,
 			IApplicationState applicationState, IToolService toolService, IVeldalinClient veldalinClient, IDispatcher dispatcher)
 			: base(applicationState, toolService, veldalinClient, dispatcher)
 		{
 			_locationUploadService = locationUploadService;
-			_locationValidationService = locationLocationValidationService;
+			_locationValidationService = locationValidationService;
 		}
 
 		public async Task<SyncResult<ImportPunchModel>> UploadProjectImportAsync(IList<ImportPunchModel> importModels, Project project, ProgressPayload progressPayload = null)
@@ -52,7 +52,7 @@ namespace Imports.Services.Uploaders
 				var consumers = AsyncProducerConsumerQueueHelper.CreateConsumers(
 					producerConsumerQueue,
 					async importPunchModel => await _UploadPunchItemAsync(importPunchModel, importModelsWithErrors, project.Id, progressPayload, progressLock).ConfigureAwait(false),
-					8);
+					_NUMBER_OF_CONSUMERS);
 				// Every valid item is already in the queue from its constructor, so adding is
 				// closed at once and the eight consumers end once the queue drains instead of
 				// waiting for more.

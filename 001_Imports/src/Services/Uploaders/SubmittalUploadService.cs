@@ -50,7 +50,7 @@ namespace Imports.Services.Uploaders
                 var queue = new AsyncProducerConsumerQueue<ImportSubmittalModel>(importModels.Where(model => model.IsValid));
 
                 var progressLock = new AsyncLock();
-                var consumers = AsyncProducerConsumerQueueHelper.CreateConsumers(queue, model => _UploadSubmittalsAsync(model, importModelsWithErrors, project.Id, progressPayload, progressLock), 8);
+                var consumers = AsyncProducerConsumerQueueHelper.CreateConsumers(queue, model => _UploadSubmittalsAsync(model, importModelsWithErrors, project.Id, progressPayload, progressLock), _NUMBER_OF_CONSUMERS);
 
                 // The queue is seeded in full up front, so it can be completed at once; this lets
                 // the workers exit once it is drained.
@@ -105,11 +105,11 @@ namespace Imports.Services.Uploaders
                             Title = model.PackageTitle
                         };
                         var newPackageResponse = await _veldalinClient.SubmittalPackages.CreateAsync(projectId, package).ConfigureAwait(false);
-                        var package1 = newPackageResponse.ResponseObject;
+                        var createdPackage = newPackageResponse.ResponseObject;
                         // The new package is added to the cached list so later rows with the same
                         // number and title reuse it rather than creating a duplicate.
-                        existingPackages.Add(package1);
-                        model.PackageId = package1.ServerId;
+                        existingPackages.Add(createdPackage);
+                        model.PackageId = createdPackage.ServerId;
                     }
                     catch (Exception e)
                     {
@@ -223,8 +223,7 @@ namespace Imports.Services.Uploaders
         /// </summary>
         private bool TryParseDate(string s, out string result)
         {
-            var lastValidDate = DateTime.MinValue;
-            result = lastValidDate.ToShortDateString();
+            result = DateTime.MinValue.ToShortDateString();
             if (DateTime.TryParseExact(s, "d", CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out DateTime parsedResult))
             {
                 result = parsedResult.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);

@@ -84,10 +84,9 @@ namespace Imports.Services.Uploaders
                             progressPayload,
                             progressLock);
                     },
-                    8);
+                    _NUMBER_OF_CONSUMERS);
 
-                var chunks = syncBodyUpdates.Chunk(25);
-                foreach (var chunk in chunks)
+                foreach (var chunk in syncBodyUpdates.Chunk(_BATCH_SIZE))
                 {
                     var body = new CompanyVendorSyncBody
                     {
@@ -159,10 +158,10 @@ namespace Imports.Services.Uploaders
                 // The company-level sync runs first, because a vendor must exist in the company
                 // before it can be added to the project. Rows that failed there are carried into
                 // this result.
-                var companyUploadTask = await UploadCompanyImportAsync(importModels, companyId).ConfigureAwait(false);
-                if (companyUploadTask.Errors.Any())
+                var companyUploadResult = await UploadCompanyImportAsync(importModels, companyId).ConfigureAwait(false);
+                if (companyUploadResult.Errors.Any())
                 {
-                    importModelsWithErrors.AddRange(companyUploadTask.Errors);
+                    importModelsWithErrors.AddRange(companyUploadResult.Errors);
                 }
 
                 // The two listings start together and are awaited later. The company listing is
@@ -178,7 +177,7 @@ namespace Imports.Services.Uploaders
                 // Except relies on the models' equality, and only company-synced rows are
                 // candidates for adding to the project.
                 var syncedVendorsInCompany =
-                    new List<ImportVendorModel>(importModels.Except(companyUploadTask.Errors));
+                    new List<ImportVendorModel>(importModels.Except(companyUploadResult.Errors));
 
                 var listOfCompanyVendors = await listOfCompanyVendorsTask;
 
@@ -201,7 +200,7 @@ namespace Imports.Services.Uploaders
                             progressPayload,
                             progressLock);
                     },
-                    8);
+                    _NUMBER_OF_CONSUMERS);
 
                 foreach (var model in vendorsNotInProject)
                 {
@@ -467,7 +466,7 @@ namespace Imports.Services.Uploaders
                     // import are found by exact, case-sensitive Name instead.
                     var model =
                         importVendorModels.SingleOrDefault(vendorModel => vendorModel.Id == vendorSuccess.Id.ToString()) ??
-                        (BaseImportModel)importVendorModels.Single(vendorModel =>
+                        importVendorModels.Single(vendorModel =>
                             vendorModel.Name == vendorSuccess.Name);
 
                     model!.IsSuccessfulResponse = true;
@@ -568,13 +567,12 @@ namespace Imports.Services.Uploaders
             catch (Exception error)
             {
                 BugsnagHelper.Error(error);
-                if (numberOfRetries >= 2)
+                if (numberOfRetries >= _MAX_NUMBER_OF_RETRIES)
                 {
                     const string companyFieldName = "Company";
-                    var problemAddingVendorToProjectValue = Resources.UploadErrorMessageProblemAddingVendorToProject;
                     _MarkAsError(
                         importModelsWithErrors,
-                        new UploadErrorMessage(companyFieldName, problemAddingVendorToProjectValue),
+                        new UploadErrorMessage(companyFieldName, Resources.UploadErrorMessageProblemAddingVendorToProject),
                         model);
                 }
                 else
