@@ -91,9 +91,9 @@ namespace Imports.ViewModels
             set => SetProperty(ref _showInfoDialog, value);
         }
 
-        private void _ShowConfirmHomeNavDialog(bool arg)
+        private void _ShowConfirmHomeNavDialog(bool show)
         {
-            ShowConfirmHomeNavDialog = arg;
+            ShowConfirmHomeNavDialog = show;
         }
 
         private void _ToggleInfoDialog()
@@ -112,9 +112,9 @@ namespace Imports.ViewModels
             ShowInfoDialog = false;
         }
 
-        private void _ShowConfirmLogOutDialog(bool arg)
+        private void _ShowConfirmLogOutDialog(bool show)
         {
-            ShowConfirmLogOutDialog = arg;
+            ShowConfirmLogOutDialog = show;
         }
 
         /// <summary>
