@@ -34,7 +34,7 @@ namespace Imports.ViewModels
             PrivacyPolicyCommand = new DelegateCommand(_PrivacyPolicy);
             ReleaseNotesCommand = new DelegateCommand(_ReleaseNotes);
             TermsOfServiceCommand = new DelegateCommand(_TermsOfService);
-            _eventAggregator.GetEvent<ShowInfoPageEvent>().Subscribe(_ToggleInfoDialog, ThreadOption.UIThread);
+            _eventAggregator.GetEvent<ShowInfoPageEvent>().Subscribe(_OnInfoDialogToggled, ThreadOption.UIThread);
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace Imports.ViewModels
         /// <summary>
         /// Refreshes the internal user state when the <see cref="InfoPage"/> is toggled.
         /// </summary>
-        public void _ToggleInfoDialog()
+        public void _OnInfoDialogToggled()
         {
             // Signals a change for a property this class does not define, so bindings re-query it
             // from elsewhere.
