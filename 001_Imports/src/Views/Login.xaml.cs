@@ -40,7 +40,7 @@ namespace Imports.Views
             _applicationState = CommonServiceLocator.ServiceLocator.Current.GetInstance<IApplicationState>();
 
             // Runs after the services are resolved because it needs both of them.
-            IsFedrampEnabled();
+            ShowFedRampSettingsIfEnabled();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -239,7 +239,7 @@ namespace Imports.Views
             return new[] { new CustomPopupPlacement(new Point(horizontalOffset, verticalOffset), PopupPrimaryAxis.Vertical) };
         }
 
-        private void IsFedrampEnabled()
+        private void ShowFedRampSettingsIfEnabled()
         {
             _launchDarklyService.SetContext(
                 userEmail: _applicationState.CurrentUser?.Login, 
