@@ -247,7 +247,7 @@ namespace Imports.Views
                 companyId: _applicationState.Company?.Id, 
                 projectId: _applicationState.Project?.Id);
 
-            var isFedRampEnabledForUser = _launchDarklyService.BoolVariation("is-fedramp-enabled", false);
+            var isFedRampEnabledForUser = _launchDarklyService.BoolVariation(LaunchDarklyKeys.IsFedrampEnabled, false);
 
             if (isFedRampEnabledForUser)
             {
