@@ -223,8 +223,8 @@ namespace Imports.ViewModels
 
         private async void _SelectFile()
         {
-            // True means there is no connection; the message has already been shown.
-            if (await _CheckInternetAccess())
+            // The no-connection message has already been shown.
+            if (await _HasNoInternetAccess())
                 return;
 
             OpenFileDialog openFileDialog = new OpenFileDialog
@@ -260,7 +260,7 @@ namespace Imports.ViewModels
         {
             try
             {
-                if (await _CheckInternetAccess())
+                if (await _HasNoInternetAccess())
                     return;
 
                 // Company-level cost-code imports need a cost-code list before validating. If none
@@ -358,7 +358,7 @@ namespace Imports.ViewModels
         /// <summary>
         /// Returns true when offline, after telling the user. Callers treat true as "stop".
         /// </summary>
-        private async Task<bool> _CheckInternetAccess()
+        private async Task<bool> _HasNoInternetAccess()
         {
             if (!await _connectionService.HasInternetAccessAsync())
             {
@@ -522,7 +522,7 @@ namespace Imports.ViewModels
 
             // When offline, only the connection message is shown and the file is kept, so the user
             // can retry once back online.
-            if (await _CheckInternetAccess())
+            if (await _HasNoInternetAccess())
                 return;
 
             _RemoveFile();
@@ -582,7 +582,7 @@ namespace Imports.ViewModels
             if (ViewModelBase.IsInternalUser && !inputFile.Contains(matchId.ToString()))
             {
                 _RemoveFile();
-                _ShowWrongFileDialogAsync();
+                _ShowWrongFileDialog();
                 return;
             }
 
@@ -602,7 +602,7 @@ namespace Imports.ViewModels
             }
         }
 
-        private static void _ShowWrongFileDialogAsync()
+        private static void _ShowWrongFileDialog()
         {
             MessageBox.Show(Resources.FileNameCompanyMismatchMessage,
                              Resources.FileNameCompanyMismatchTitle);
