@@ -188,10 +188,10 @@ namespace Imports.ViewModels
 
             // Only a NavigationParameter passed under the key "NavigationParam" replaces the
             // current one. Without it the previous parameter is kept.
-            var modelType = (NavigationParameter)navigationContext.Parameters.FirstOrDefault(kvp => kvp.Key == nameof(NavigationParam)).Value;
-            if (modelType != null)
+            var param = (NavigationParameter)navigationContext.Parameters.FirstOrDefault(kvp => kvp.Key == nameof(NavigationParam)).Value;
+            if (param != null)
             {
-                NavigationParam = modelType;
+                NavigationParam = param;
             }
 
             // Each visit starts clean. The file, list choice and task status from an earlier visit
@@ -549,11 +549,11 @@ namespace Imports.ViewModels
             // Goes straight to upload only if every record is valid. Any invalid record sends the
             // user to correction first. An empty collection counts as all valid, but _ProcessFile
             // has already stopped empty sets.
-            var regionName = NavigationParam.ImportsHolder.ImportsCollection.All(model => model.IsValid)
+            var destination = NavigationParam.ImportsHolder.ImportsCollection.All(model => model.IsValid)
                                  ? "UploadPage"
                                  : "ValidationsPage";
 
-            _navigationService.Navigate(regionName, NavigationParam);
+            _navigationService.Navigate(destination, NavigationParam);
         }
 
         private void _Back()

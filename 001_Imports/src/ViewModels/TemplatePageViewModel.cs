@@ -44,10 +44,10 @@ namespace Imports.ViewModels
                 return templatesUrl.TrimEnd('/');
             }
 
-            var region = Assembly.GetExecutingAssembly()
+            var bucketName = Assembly.GetExecutingAssembly()
                 .GetCustomAttributes<AssemblyMetadataAttribute>()
                 .FirstOrDefault(a => a.Key == "TemplateBucketName")?.Value ?? "veldalin-imports-templates";
-            return $"https://{region}.s3.amazonaws.com";
+            return $"https://{bucketName}.s3.amazonaws.com";
         }
 
         /// <summary>
