@@ -238,8 +238,7 @@ namespace Imports.ViewModels
             openFileDialog.Filter = $"Templates ({extensions})|{extensions.Replace(",", ";")}";
             if (openFileDialog.ShowDialog() == true)
             {
-                string selectedFile = openFileDialog.FileName;
-                _ValidateFile(selectedFile);
+                _ValidateFile(openFileDialog.FileName);
             }
         }
 

@@ -379,9 +379,8 @@ namespace Imports.ViewModels
                 }
 
                 var saveFileDialog = new SaveFileDialog() {FileName = fileName};
-                var result = saveFileDialog.ShowDialog();
 
-                if (result == true)
+                if (saveFileDialog.ShowDialog() == true)
                 {
                     using (WebClient client = new WebClient())
                     {
@@ -391,8 +390,7 @@ namespace Imports.ViewModels
                         // tiered template. Every type that can reach this line must have an entry
                         // in TemplateLinks, or the indexer throws KeyNotFoundException and the
                         // generic catch below shows the download error.
-                        string downloadFile = TemplateLinks[NavigationParam.ImportType];
-                        client.DownloadFile(downloadFile, saveFileDialog.FileName);
+                        client.DownloadFile(TemplateLinks[NavigationParam.ImportType], saveFileDialog.FileName);
                         // The downloaded file is opened with its associated application straight
                         // after saving. A failure here is caught separately below, so it is not
                         // reported as a failed download.

@@ -351,9 +351,7 @@ namespace Imports.ViewModels
             {
                 // Detection is by message text, lowercased, so a change in the server's wording
                 // stops this banner from showing.
-                var exceptionString = ex.Message.ToLower();
-               
-                AppIsNotConnectedToTheCompany = exceptionString.Contains("app is not connected to this company.")
+                AppIsNotConnectedToTheCompany = ex.Message.ToLower().Contains("app is not connected to this company.")
                     ? Visibility.Visible
                     : Visibility.Collapsed;
             }
