@@ -224,8 +224,8 @@ namespace Imports.Views
             DataGridTextColumn errorTableColumn = new ()
             {
                 Binding = ((DataGridTextColumn)column).Binding,
-                Header = ((DataGridTextColumn)column).Header,
-                IsReadOnly = ((DataGridTextColumn)column).IsReadOnly
+                Header = column.Header,
+                IsReadOnly = column.IsReadOnly
             };
             
             ExportErrorPreviewGrid.Columns.Add(errorTableColumn);
