@@ -188,10 +188,10 @@ namespace Imports.ViewModels
 
             // Only a NavigationParameter passed under the key "NavigationParam" replaces the
             // current one. Without it the previous parameter is kept.
-            var modelType = (NavigationParameter)navigationContext.Parameters.FirstOrDefault(kvp => kvp.Key == nameof(NavigationParam)).Value;
-            if (modelType != null)
+            var param = (NavigationParameter)navigationContext.Parameters.FirstOrDefault(kvp => kvp.Key == nameof(NavigationParam)).Value;
+            if (param != null)
             {
-                NavigationParam = modelType;
+                NavigationParam = param;
             }
 
             // Each visit starts clean. The file, list choice and task status from an earlier visit
@@ -223,8 +223,8 @@ namespace Imports.ViewModels
 
         private async void _SelectFile()
         {
-            // True means there is no connection; the message has already been shown.
-            if (await _CheckInternetAccess())
+            // The no-connection message has already been shown.
+            if (await _HasNoInternetAccess())
                 return;
 
             OpenFileDialog openFileDialog = new OpenFileDialog
@@ -238,8 +238,7 @@ namespace Imports.ViewModels
             openFileDialog.Filter = $"Templates ({extensions})|{extensions.Replace(",", ";")}";
             if (openFileDialog.ShowDialog() == true)
             {
-                string selectedFile = openFileDialog.FileName;
-                _ValidateFile(selectedFile);
+                _ValidateFile(openFileDialog.FileName);
             }
         }
 
@@ -260,7 +259,7 @@ namespace Imports.ViewModels
         {
             try
             {
-                if (await _CheckInternetAccess())
+                if (await _HasNoInternetAccess())
                     return;
 
                 // Company-level cost-code imports need a cost-code list before validating. If none
@@ -358,7 +357,7 @@ namespace Imports.ViewModels
         /// <summary>
         /// Returns true when offline, after telling the user. Callers treat true as "stop".
         /// </summary>
-        private async Task<bool> _CheckInternetAccess()
+        private async Task<bool> _HasNoInternetAccess()
         {
             if (!await _connectionService.HasInternetAccessAsync())
             {
@@ -522,7 +521,7 @@ namespace Imports.ViewModels
 
             // When offline, only the connection message is shown and the file is kept, so the user
             // can retry once back online.
-            if (await _CheckInternetAccess())
+            if (await _HasNoInternetAccess())
                 return;
 
             _RemoveFile();
@@ -549,11 +548,11 @@ namespace Imports.ViewModels
             // Goes straight to upload only if every record is valid. Any invalid record sends the
             // user to correction first. An empty collection counts as all valid, but _ProcessFile
             // has already stopped empty sets.
-            var regionName = NavigationParam.ImportsHolder.ImportsCollection.All(model => model.IsValid)
+            var destination = NavigationParam.ImportsHolder.ImportsCollection.All(model => model.IsValid)
                                  ? "UploadPage"
                                  : "ValidationsPage";
 
-            _navigationService.Navigate(regionName, NavigationParam);
+            _navigationService.Navigate(destination, NavigationParam);
         }
 
         private void _Back()
@@ -582,7 +581,7 @@ namespace Imports.ViewModels
             if (ViewModelBase.IsInternalUser && !inputFile.Contains(matchId.ToString()))
             {
                 _RemoveFile();
-                _ShowWrongFileDialogAsync();
+                _ShowWrongFileDialog();
                 return;
             }
 
@@ -602,7 +601,7 @@ namespace Imports.ViewModels
             }
         }
 
-        private static void _ShowWrongFileDialogAsync()
+        private static void _ShowWrongFileDialog()
         {
             MessageBox.Show(Resources.FileNameCompanyMismatchMessage,
                              Resources.FileNameCompanyMismatchTitle);
