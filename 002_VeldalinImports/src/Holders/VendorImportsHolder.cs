@@ -156,7 +156,7 @@ namespace Veldalin.Imports.Holders
             var listOfExistingTrades = comparisonListsDictionary["listOfExistingTrades"].OfType<string>().ToList();
             // Each Cast requires the stored items to be exactly this tuple or type; any other
             // shape throws InvalidCastException. A missing key throws KeyNotFoundException.
-            var listOfExistingUsers = comparisonListsDictionary["listOfExistingUsers"].Cast<(string email, long vendorId, string vendorName, long? primaryContactIdAssociatedWithUser)>().ToList();
+            var listOfExistingUsers = comparisonListsDictionary["listOfExistingUsers"].Cast<(string email, long userId, string vendorName, long? vendorId)>().ToList();
             var listOfExistingVendors = comparisonListsDictionary["listOfExistingVendors"].Cast<(string name, long id)>().ToList();
             var listOfExistingCostCodes = comparisonListsDictionary["listOfExistingCostCodes"].Cast<(string code, long id)>().ToList();
             var listOfExistingRegionsAndSubregions = comparisonListsDictionary["listOfExistingRegionsAndSubregions"].Cast<Region>().ToList();
@@ -261,8 +261,6 @@ namespace Veldalin.Imports.Holders
                         }
                         else
                         {
-                            // The names here do not match the tuple's elements. "id" holds the
-                            // user's vendorId element and "vendorId" holds the primary contact id.
                             var (email, id, vendorName, vendorId) = listOfExistingUsers.FirstOrDefault(existingEmailAndVendor => string.Equals(user, existingEmailAndVendor.email, StringComparison.OrdinalIgnoreCase));
 
                             // Checked against the row's Id, which may have been filled in by the
@@ -290,8 +288,7 @@ namespace Veldalin.Imports.Holders
                         }
                         else
                         {
-                            // Same element mismatch as above. With several addresses, the last
-                            // valid one becomes PrimaryContactId.
+                            // With several addresses, the last valid one becomes PrimaryContactId.
                             var (email, id, vendorName, vendorId) = listOfExistingUsers.FirstOrDefault(emailAndVendor => string.Equals(user, emailAndVendor.email, StringComparison.OrdinalIgnoreCase));
 
                             if (_UserNotAssociatedWithVendor(importModel, vendorName, vendorId))
