@@ -104,16 +104,16 @@ namespace Veldalin.Imports.Holders
 
 			string parentFullLocation = currentLocation.ParentFullLocation;
 
-			var parentWasFoundInExistingLocations = listOfExistingLocations
+			var existingParentLocation = listOfExistingLocations
 				.FirstOrDefault(existingLocation => string.Equals(
 					existingLocation.FullLocation,
 					parentFullLocation,
 					StringComparison.OrdinalIgnoreCase));
 
-			bool locationParentWasFoundInExistingLocations = parentWasFoundInExistingLocations.FullLocation != null;
+			bool locationParentWasFoundInExistingLocations = existingParentLocation.FullLocation != null;
 			if (locationParentWasFoundInExistingLocations)
 			{
-				currentLocation.ParentId = parentWasFoundInExistingLocations.Id;
+				currentLocation.ParentId = existingParentLocation.Id;
 			}
 			
 			bool parentExistsInExistingLocations = listOfExistingLocations

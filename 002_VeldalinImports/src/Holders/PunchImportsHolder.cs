@@ -122,8 +122,8 @@ namespace Veldalin.Imports.Holders
                     model.PunchItemNumber = punchItemNumber.ToString(CultureInfo.CurrentCulture);
                     // Only a number that parses as a decimal within the int range is checked
                     // against existing items; anything else passes without a warning.
-                    var punchItemTuple = listOfPunchItems.Any(existingPunchItems => existingPunchItems.Item2 == punchItemNumber);
-                    if (punchItemTuple) 
+                    var punchItemExists = listOfPunchItems.Any(existingPunchItem => existingPunchItem.Item2 == punchItemNumber);
+                    if (punchItemExists) 
                     {
                         _TryAddExistingPunchItemNumberWarningMessage(model);
                     }

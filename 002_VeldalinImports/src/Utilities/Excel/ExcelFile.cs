@@ -30,9 +30,9 @@ namespace Veldalin.Imports.Utilities.Excel
                 var workbookPart = spreadsheetDocument.WorkbookPart;
                 // Falls back to the first sheet when no sheet is named "Add Data Here"; a workbook
                 // with no sheets throws.
-                var sheetName = (workbookPart.Workbook.Descendants<Sheet>().FirstOrDefault(s => s.Name.Value.Equals("Add Data Here"))
+                var sheetId = (workbookPart.Workbook.Descendants<Sheet>().FirstOrDefault(s => s.Name.Value.Equals("Add Data Here"))
                                     ?? workbookPart.Workbook.Descendants<Sheet>().First()).Id;
-                var worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheetName);
+                var worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheetId);
                 var sharedData = new Dictionary<int, string>();
                 // A workbook of numbers and dates alone may have no shared string part.
                 var sharedDataList = workbookPart.SharedStringTablePart?.SharedStringTable.Elements<SharedStringItem>().ToList() ?? new List<SharedStringItem>();
