@@ -25,14 +25,14 @@ namespace Veldalin.Imports.Holders
 
             char[] invalidChars = { 'á', 'é', 'í', 'ó', 'ú', 'ñ', 'ç', 'â', 'ê', 'ô', 'à', 'è', 'ì', 'ò', 'ù', 'ä', 'ë', 'ï', 'ö', 'ü', 'ã', 'õ', 'œ', 'æ', 'ß' };
 
-            foreach (ImportUserModel i in Imports)
+            foreach (ImportUserModel importModel in Imports)
             {
                 // The accent check lowercases first, so 'É' is caught through 'é'. Upper-case
                 // letters outside the list can still pass. The regex alone already rejects
                 // non-ASCII letters, so this list adds no cases beyond the pattern.
-                if (!string.IsNullOrEmpty(i.EmailAddress) && (!Regex.IsMatch(i.EmailAddress, regexPattern) || i.EmailAddress.ToLower().Any(c => invalidChars.Contains(c))))
+                if (!string.IsNullOrEmpty(importModel.EmailAddress) && (!Regex.IsMatch(importModel.EmailAddress, regexPattern) || importModel.EmailAddress.ToLower().Any(c => invalidChars.Contains(c))))
                 {
-                    i.ErrorMessages.Add(new Models.ErrorMessages.ErrorMessage("Email Address", Models.ErrorMessages.ErrorType.Error, Resources.ValidationAttributeMessageInvalidEmail));
+                    importModel.ErrorMessages.Add(new Models.ErrorMessages.ErrorMessage("Email Address", Models.ErrorMessages.ErrorType.Error, Resources.ValidationAttributeMessageInvalidEmail));
                 }
             }
         }

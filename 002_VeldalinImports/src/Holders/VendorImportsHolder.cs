@@ -317,12 +317,12 @@ namespace Veldalin.Imports.Holders
         private void _CheckForDuplicates()
         {
             // Check by vendor Name. Verify duplicate vendor names without Ids do not exist
-            var errorA = this.Imports.Where(importModel => !string.IsNullOrEmpty(importModel.Name))
+            var duplicateNameGroups = this.Imports.Where(importModel => !string.IsNullOrEmpty(importModel.Name))
                                          .GroupBy(i => i.Name.ToLower())
                                          .Where(g => g.Count() > 1);
             // Rows sharing a name (compared without case) are flagged only if they have no Id.
             // Rows with an Id are identified by that Id instead.
-            foreach (var import in errorA)
+            foreach (var import in duplicateNameGroups)
             {
                 foreach (var model in import)
                 {
@@ -334,10 +334,10 @@ namespace Veldalin.Imports.Holders
             }
 
             // Check by id. Verify a unique Id is being used for this import
-            var errorB = this.Imports.Where(importModel => !string.IsNullOrEmpty(importModel.Id))
+            var duplicateIdGroups = this.Imports.Where(importModel => !string.IsNullOrEmpty(importModel.Id))
                                          .GroupBy(i => i.Id)
                                          .Where(g => g.Count() > 1);
-            foreach (var import in errorB)
+            foreach (var import in duplicateIdGroups)
             {
                 foreach (var model in import)
                 {

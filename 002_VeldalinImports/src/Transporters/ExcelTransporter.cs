@@ -35,12 +35,12 @@ namespace Veldalin.Imports.Transporters
             
             var importModelPropertiesTuples = new List<(string header, PropertyInfo property)>();
 
-            foreach (var fi in downloadTemplate)
+            foreach (var prop in downloadTemplate)
             {
-                var customAttribute = fi.GetCustomAttribute<Attributes.HeaderNameAttribute>();
+                var customAttribute = prop.GetCustomAttribute<Attributes.HeaderNameAttribute>();
                 if (customAttribute != null)
                 {
-                    importModelPropertiesTuples.Add((customAttribute.Name, fi));
+                    importModelPropertiesTuples.Add((customAttribute.Name, prop));
                 }
             }
 
@@ -84,10 +84,10 @@ namespace Veldalin.Imports.Transporters
 
                     // A missing cell yields null, so the property is set to null rather than left
                     // unset.
-                    string exceelCellData = row[column]?.Data;
+                    string cellData = row[column]?.Data;
 
                     // The cell text is assigned as is, so every mapped property must be a string.
-                    propertyInfo.SetValue(record, exceelCellData);
+                    propertyInfo.SetValue(record, cellData);
                 }
 
                 records.Add(record);
@@ -126,7 +126,7 @@ namespace Veldalin.Imports.Transporters
                 sheet.AddHeader(_UPLOAD_ERROR_HEADER);
 
             // Add the rows (this is all blocking)
-            foreach (var ei in exportList)
+            foreach (var exportItem in exportList)
             {
                 ExcelRow row = new ExcelRow();
 
@@ -137,25 +137,25 @@ namespace Veldalin.Imports.Transporters
                     var propInfo = tuple.property;
 
                     // The cast assumes every mapped property is a string; other types throw here.
-                    row[column] = new ExcelCell((string)propInfo.GetValue(ei));
+                    row[column] = new ExcelCell((string)propInfo.GetValue(exportItem));
                 }
 
                 if (errorType?.HasFlag(ErrorType.Warning) ?? false)
                 {
                     // Messages are joined as "Column: Message" with " || ", e.g. "Cost: required
                     // || Qty: not a number"; no warnings gives an empty cell.
-                    string warningMessage = string.Join(_SEPARATOR, ei.ErrorMessages.Where(em => em.ErrorType == ErrorType.Warning).Select(em => $"{em.Column}: {em.Message}"));
+                    string warningMessage = string.Join(_SEPARATOR, exportItem.ErrorMessages.Where(em => em.ErrorType == ErrorType.Warning).Select(em => $"{em.Column}: {em.Message}"));
                     row[_WARNING_HEADER] = new ExcelCell(warningMessage);
                 }
 
                 if (errorType?.HasFlag(ErrorType.Error) ?? false)
                 {
-                    string errorMessage = string.Join(_SEPARATOR, ei.ErrorMessages.Where(em => em.ErrorType == ErrorType.Error).Select(em => $"{em.Column}: {em.Message}"));
+                    string errorMessage = string.Join(_SEPARATOR, exportItem.ErrorMessages.Where(em => em.ErrorType == ErrorType.Error).Select(em => $"{em.Column}: {em.Message}"));
                     row[_ERROR_HEADER] = new ExcelCell(errorMessage);
                 }
 
                 if (errorType?.HasFlag(ErrorType.UploadError) ?? false)
-                    row[_UPLOAD_ERROR_HEADER] = new ExcelCell(ei.UploadErrorsString);
+                    row[_UPLOAD_ERROR_HEADER] = new ExcelCell(exportItem.UploadErrorsString);
 
                 sheet.AddRow(row);
             }
