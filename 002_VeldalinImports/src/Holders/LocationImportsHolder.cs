@@ -188,8 +188,7 @@ namespace Veldalin.Imports.Holders
 					continue;
 				}
 
-				bool topLevelLocationSetButCurrentLocationWasNull = topLevelLocationWasSet;
-				if (!topLevelLocationSetButCurrentLocationWasNull)
+				if (!topLevelLocationWasSet)
 				{
 					continue;
 				}

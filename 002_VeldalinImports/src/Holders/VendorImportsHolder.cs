@@ -208,9 +208,7 @@ namespace Veldalin.Imports.Holders
                             // Safe because the name was just found to belong to exactly one
                             // vendor. The row's blank Id is replaced with that vendor's id, which
                             // later steps then treat as an Update by Id.
-                            var idFoundByName = listOfExistingVendors.FirstOrDefault(vendor => string.Equals(vendor.name, importModel.Name, StringComparison.OrdinalIgnoreCase)).id;
-
-                            importModel.Id = idFoundByName.ToString();
+                            importModel.Id = listOfExistingVendors.FirstOrDefault(vendor => string.Equals(vendor.name, importModel.Name, StringComparison.OrdinalIgnoreCase)).id.ToString();
                         }
                     }
                     else if (_VendorIdExistsInList(importModel, listOfExistingVendors)) // Verify there is a company with the Id supplied.

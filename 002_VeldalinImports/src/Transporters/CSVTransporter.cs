@@ -70,9 +70,7 @@ namespace Veldalin.Imports.Transporters
                 }
 
                 // 2. Parse the CSV
-                var records = csv.GetRecords<T>().ToList();
-                
-                return records;
+                return csv.GetRecords<T>().ToList();
             }
         }
 
