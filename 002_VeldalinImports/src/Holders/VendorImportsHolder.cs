@@ -156,7 +156,7 @@ namespace Veldalin.Imports.Holders
             var listOfExistingTrades = comparisonListsDictionary["listOfExistingTrades"].OfType<string>().ToList();
             // Each Cast requires the stored items to be exactly this tuple or type; any other
             // shape throws InvalidCastException. A missing key throws KeyNotFoundException.
-            var listOfExistingUsers = comparisonListsDictionary["listOfExistingUsers"].Cast<(string email, long vendorId, string vendorName, long? primaryContactIdAssociatedWithUser)>().ToList();
+            var listOfExistingUsers = comparisonListsDictionary["listOfExistingUsers"].Cast<(string email, long userId, string vendorName, long? vendorId)>().ToList();
             var listOfExistingVendors = comparisonListsDictionary["listOfExistingVendors"].Cast<(string name, long id)>().ToList();
             var listOfExistingCostCodes = comparisonListsDictionary["listOfExistingCostCodes"].Cast<(string code, long id)>().ToList();
             var listOfExistingRegionsAndSubregions = comparisonListsDictionary["listOfExistingRegionsAndSubregions"].Cast<Region>().ToList();
@@ -208,9 +208,7 @@ namespace Veldalin.Imports.Holders
                             // Safe because the name was just found to belong to exactly one
                             // vendor. The row's blank Id is replaced with that vendor's id, which
                             // later steps then treat as an Update by Id.
-                            var idFoundByName = listOfExistingVendors.FirstOrDefault(vendor => string.Equals(vendor.name, importModel.Name, StringComparison.OrdinalIgnoreCase)).id;
-
-                            importModel.Id = idFoundByName.ToString();
+                            importModel.Id = listOfExistingVendors.FirstOrDefault(vendor => string.Equals(vendor.name, importModel.Name, StringComparison.OrdinalIgnoreCase)).id.ToString();
                         }
                     }
                     else if (_VendorIdExistsInList(importModel, listOfExistingVendors)) // Verify there is a company with the Id supplied.
@@ -261,8 +259,6 @@ namespace Veldalin.Imports.Holders
                         }
                         else
                         {
-                            // The names here do not match the tuple's elements. "id" holds the
-                            // user's vendorId element and "vendorId" holds the primary contact id.
                             var (email, id, vendorName, vendorId) = listOfExistingUsers.FirstOrDefault(existingEmailAndVendor => string.Equals(user, existingEmailAndVendor.email, StringComparison.OrdinalIgnoreCase));
 
                             // Checked against the row's Id, which may have been filled in by the
@@ -290,8 +286,7 @@ namespace Veldalin.Imports.Holders
                         }
                         else
                         {
-                            // Same element mismatch as above. With several addresses, the last
-                            // valid one becomes PrimaryContactId.
+                            // With several addresses, the last valid one becomes PrimaryContactId.
                             var (email, id, vendorName, vendorId) = listOfExistingUsers.FirstOrDefault(emailAndVendor => string.Equals(user, emailAndVendor.email, StringComparison.OrdinalIgnoreCase));
 
                             if (_UserNotAssociatedWithVendor(importModel, vendorName, vendorId))
@@ -320,12 +315,12 @@ namespace Veldalin.Imports.Holders
         private void _CheckForDuplicates()
         {
             // Check by vendor Name. Verify duplicate vendor names without Ids do not exist
-            var errorA = this.Imports.Where(importModel => !string.IsNullOrEmpty(importModel.Name))
+            var duplicateNameGroups = this.Imports.Where(importModel => !string.IsNullOrEmpty(importModel.Name))
                                          .GroupBy(i => i.Name.ToLower())
                                          .Where(g => g.Count() > 1);
             // Rows sharing a name (compared without case) are flagged only if they have no Id.
             // Rows with an Id are identified by that Id instead.
-            foreach (var import in errorA)
+            foreach (var import in duplicateNameGroups)
             {
                 foreach (var model in import)
                 {
@@ -337,10 +332,10 @@ namespace Veldalin.Imports.Holders
             }
 
             // Check by id. Verify a unique Id is being used for this import
-            var errorB = this.Imports.Where(importModel => !string.IsNullOrEmpty(importModel.Id))
+            var duplicateIdGroups = this.Imports.Where(importModel => !string.IsNullOrEmpty(importModel.Id))
                                          .GroupBy(i => i.Id)
                                          .Where(g => g.Count() > 1);
-            foreach (var import in errorB)
+            foreach (var import in duplicateIdGroups)
             {
                 foreach (var model in import)
                 {
