@@ -435,7 +435,7 @@ namespace Imports.ViewModels
         private void _EnableExcelExportsIfAllowed()
         {
             // The flag defaults to false, so Excel exports stay off when the flag cannot be read.
-            Transporters.ToggleExcelTransporter(_launchDarklyService.BoolVariation("enable-excel-exports",  false));
+            Transporters.ToggleExcelTransporter(_launchDarklyService.BoolVariation(LaunchDarklyKeys.ENABLE_EXCEL_EXPORTS,  false));
         }
 
         

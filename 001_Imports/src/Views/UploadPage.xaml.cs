@@ -40,9 +40,9 @@ namespace Imports.Views
         /// </summary>
         protected void OnNavigatedTo()
         {
-            if(_ViewModel?.NavigationParam is not null) _CreateRadGridColumns();
-            _ViewModel.ObservePropertyChanged(vm => vm.NavigationParam, _CreateRadGridColumns);
-            _ViewModel.ObservePropertyChanged(vm => vm.ImportErrors, _CreateRadGridColumns);
+            if(_ViewModel?.NavigationParam is not null) _CreateGridColumns();
+            _ViewModel.ObservePropertyChanged(vm => vm.NavigationParam, _CreateGridColumns);
+            _ViewModel.ObservePropertyChanged(vm => vm.ImportErrors, _CreateGridColumns);
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace Imports.Views
         /// navigation parameter it returns before clearing, which leaves the earlier columns in
         /// place.
         /// </summary>
-        private void _CreateRadGridColumns()
+        private void _CreateGridColumns()
         {
             if (_ViewModel?.NavigationParam == null) return;
 

@@ -28,10 +28,10 @@ namespace Imports.Views
 
         protected void OnNavigatedTo()
         {
-            if (_ViewModel?.NavigationParam is not null) _CreateRadGridColumns();
+            if (_ViewModel?.NavigationParam is not null) _CreateGridColumns();
             // Columns are built now if a parameter exists and rebuilt whenever NavigationParam
             // changes. Unlike the upload page, no rebuild follows other view model changes.
-            _ViewModel.ObservePropertyChanged(vm => vm.NavigationParam, _CreateRadGridColumns);
+            _ViewModel.ObservePropertyChanged(vm => vm.NavigationParam, _CreateGridColumns);
         }
         
         /// <summary>
@@ -39,7 +39,7 @@ namespace Imports.Views
         /// grid then gets its own message column at the end: WarningString for warnings,
         /// ErrorString for errors.
         /// </summary>
-        private void _CreateRadGridColumns()
+        private void _CreateGridColumns()
         {
             if (_ViewModel?.NavigationParam == null) return;
             

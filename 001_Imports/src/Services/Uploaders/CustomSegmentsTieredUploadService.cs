@@ -24,8 +24,8 @@ namespace Imports.Services.Uploaders
             IApplicationState applicationState,
             IToolService toolService,
             Veldalin.Api.IVeldalinClient veldalinClient,
-            Utilities.IDispatcher dispacher)
-            : base(applicationState, toolService, veldalinClient, dispacher)
+            Utilities.IDispatcher dispatcher)
+            : base(applicationState, toolService, veldalinClient, dispatcher)
         {
         }
 
