@@ -358,52 +358,52 @@ namespace Imports.Helpers
 			{
 				case ImportType.CostCodes:
 					analyticsEventName = isProjectLevel
-						? "ux.imports.cost_code.project.imported"
-						: "ux.imports.cost_code.company.imported";
+						? AnalyticsEvents.ImportsEvents.PROJECT_COST_CODE_FILE_IMPORTED
+						: AnalyticsEvents.ImportsEvents.COMPANY_COST_CODE_FILE_IMPORTED;
 					break;
 
 				case ImportType.CustomSegmentsFlat:
 					analyticsEventName = isProjectLevel
-						? "ux.imports.custom_segment_flat.project.imported"
-						: "ux.imports.custom_segment_flat.company.imported";
+						? AnalyticsEvents.ImportsEvents.PROJECT_CUSTOM_SEGMENT_FLAT_IMPORTED
+						: AnalyticsEvents.ImportsEvents.COMPANY_CUSTOM_SEGMENT_FLAT_IMPORTED;
 					break;
 
 				case ImportType.CustomSegmentsTiered:
 					analyticsEventName = isProjectLevel
-						? "ux.imports.custom_segment_tiered.project.imported"
-						: "ux.imports.custom_segment_tiered.company.imported";
+						? AnalyticsEvents.ImportsEvents.PROJECT_CUSTOM_SEGMENT_TIERED_IMPORTED
+						: AnalyticsEvents.ImportsEvents.COMPANY_CUSTOM_SEGMENT_TIERED_IMPORTED;
 					break;
 
 				case ImportType.Locations:
-					analyticsEventName = "ux.imports.location.project.location.imported";
+					analyticsEventName = AnalyticsEvents.ImportsEvents.PROJECT_LOCATION_FILE_IMPORTED;
 					break;
 
 				case ImportType.Contacts:
-					analyticsEventName = "ux.imports.contact.project.imported";
+					analyticsEventName = AnalyticsEvents.ImportsEvents.CONTACT_FILE_IMPORTED;
 					break;
 
 				case ImportType.Punch:
-					analyticsEventName = "ux.imports.punch.project.imported";
+					analyticsEventName = AnalyticsEvents.ImportsEvents.PUNCH_FILE_IMPORTED;
 					break;
 
 				case ImportType.Schedule:
-					analyticsEventName = "ux.imports.schedule.imported";
+					analyticsEventName = AnalyticsEvents.ImportsEvents.SCHEDULE_FILE_IMPORTED;
 					break;
 
 				case ImportType.Submittals:
-					analyticsEventName = "ux.imports.submittal.imported";
+					analyticsEventName = AnalyticsEvents.ImportsEvents.SUBMITTAL_FILE_IMPORTED;
 					break;
 
 				case ImportType.Users:
 					analyticsEventName = isProjectLevel
-						? "ux.imports.directory.project.user.imported"
-						: "ux.imports.directory.company.user.imported";
+						? AnalyticsEvents.ImportsEvents.PROJECT_USER_FILE_IMPORTED
+						: AnalyticsEvents.ImportsEvents.COMPANY_USER_FILE_IMPORTED;
 					break;
 
 				case ImportType.Vendors:
 					analyticsEventName = isProjectLevel
-						? "ux.imports.directory.project.vendor.imported"
-						: "ux.imports.directory.company.vendor.imported";
+						? AnalyticsEvents.ImportsEvents.PROJECT_VENDOR_FILE_IMPORTED
+						: AnalyticsEvents.ImportsEvents.COMPANY_VENDOR_FILE_IMPORTED;
 					break;
 
 				default:

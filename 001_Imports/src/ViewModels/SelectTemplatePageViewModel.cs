@@ -627,28 +627,28 @@ namespace Imports.ViewModels
             switch (importType)
             {
                 case Models.ImportType.CostCodes:
-                    analytics = isProjectLevel ? "ux.imports.cost_code.project.header_mismatch" : "ux.imports.cost_code.company.header_mismatch";
+                    analytics = isProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_COST_CODE_HEADER_MISMATCH : AnalyticsEvents.ImportsEvents.COMPANY_COST_CODE_HEADER_MISMATCH;
                     break;
                 case Models.ImportType.Locations:
-                    analytics = "ux.imports.location.project.location.header_mismatch";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_LOCATION_HEADER_MISMATCH;
                     break;
                 case Models.ImportType.Contacts:
-                    analytics = "ux.imports.contact.project.header_mismatch";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_CONTACT_HEADER_MISMATCH;
                     break;
                 case Models.ImportType.Punch:
-                    analytics = "ux.imports.punch.project.header_mismatch";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_PUNCH_HEADER_MISMATCH;
                     break;
                 case Models.ImportType.Schedule:
-                    analytics = "ux.imports.schedule.project.header_mismatch";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_SCHEDULE_HEADER_MISMATCH;
                     break;
                 case Models.ImportType.Submittals:
-                    analytics = "ux.imports.submittal.project.header_mismatch";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_SUBMITTAL_HEADER_MISMATCH;
                     break;
                 case Models.ImportType.Vendors:
-                    analytics = isProjectLevel ? "ux.imports.directory.project.vendor.header_mismatch" : "ux.imports.directory.company.vendor.header_mismatch";
+                    analytics = isProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_VENDOR_HEADER_MISMATCH : AnalyticsEvents.ImportsEvents.COMPANY_VENDOR_HEADER_MISMATCH;
                     break;
                 case Models.ImportType.Users:
-                    analytics = isProjectLevel ? "ux.imports.directory.project.user.header_mismatch" : "ux.imports.directory.company.user.header_mismatch";
+                    analytics = isProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_USER_HEADER_MISMATCH : AnalyticsEvents.ImportsEvents.COMPANY_USER_HEADER_MISMATCH;
                     break;
                 default:
                     break;
@@ -668,28 +668,28 @@ namespace Imports.ViewModels
             switch (importType)
             {
                 case Models.ImportType.CostCodes:
-                    analytics = isProjectLevel ? "ux.imports.cost_code.project.header_missing" : "ux.imports.cost_code.company.header_missing";
+                    analytics = isProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_COST_CODE_HEADER_MISSING : AnalyticsEvents.ImportsEvents.COMPANY_COST_CODE_HEADER_MISSING;
                     break;
                 case Models.ImportType.Locations:
-                    analytics = "ux.imports.location.project.location.header_missing";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_LOCATION_HEADER_MISSING;
                     break;
                 case Models.ImportType.Contacts:
-                    analytics = "ux.imports.contact.project.header_missing";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_CONTACT_HEADER_MISSING;
                     break;
                 case Models.ImportType.Punch:
-                    analytics = "ux.imports.punch.project.header_missing";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_PUNCH_HEADER_MISSING;
                     break;
                 case Models.ImportType.Schedule:
-                    analytics = "ux.imports.schedule.project.header_missing";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_SCHEDULE_HEADER_MISSING;
                     break;
                 case Models.ImportType.Submittals:
-                    analytics = "ux.imports.submittal.project.header_missing";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_SUBMITTAL_HEADER_MISSING;
                     break;
                 case Models.ImportType.Vendors:
-                    analytics = isProjectLevel ? "ux.imports.directory.project.vendor.header_missing" : "ux.imports.directory.company.vendor.header_missing";
+                    analytics = isProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_VENDOR_HEADER_MISSING : AnalyticsEvents.ImportsEvents.COMPANY_VENDOR_HEADER_MISSING;
                     break;
                 case Models.ImportType.Users:
-                    analytics = isProjectLevel ? "ux.imports.directory.project.user.header_missing" : "ux.imports.directory.company.user.header_missing";
+                    analytics = isProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_USER_HEADER_MISSING : AnalyticsEvents.ImportsEvents.COMPANY_USER_HEADER_MISSING;
                     break;
                 default:
                     break;
@@ -709,28 +709,28 @@ namespace Imports.ViewModels
             switch (importType)
             {
                 case Models.ImportType.CostCodes:
-                    analytics = isProjectLevel ? "ux.imports.cost_code.project.no_import_data" : "ux.imports.cost_code.company.no_import_data";
+                    analytics = isProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_COST_CODE_NO_IMPORT_DATA : AnalyticsEvents.ImportsEvents.COMPANY_COST_CODE_NO_IMPORT_DATA;
                     break;
                 case Models.ImportType.Locations:
-                    analytics = "ux.imports.location.project.location.no_import_data";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_LOCATION_NO_IMPORT_DATA;
                     break;
                 case Models.ImportType.Contacts:
-                    analytics = "ux.imports.contact.project.no_import_data";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_CONTACT_NO_IMPORT_DATA;
                     break;
                 case Models.ImportType.Punch:
-                    analytics = "ux.imports.punch.project.no_import_data";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_PUNCH_NO_IMPORT_DATA;
                     break;
                 case Models.ImportType.Schedule:
-                    analytics = "ux.imports.schedule.project.no_import_data";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_SCHEDULE_NO_IMPORT_DATA;
                     break;
                 case Models.ImportType.Submittals:
-                    analytics = "ux.imports.submittal.project.no_import_data";
+                    analytics = AnalyticsEvents.ImportsEvents.PROJECT_SUBMITTAL_NO_IMPORT_DATA;
                     break;
                 case Models.ImportType.Vendors:
-                    analytics = isProjectLevel ? "ux.imports.directory.project.vendor.no_import_data" : "ux.imports.directory.company.vendor.no_import_data";
+                    analytics = isProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_VENDOR_NO_IMPORT_DATA : AnalyticsEvents.ImportsEvents.COMPANY_VENDOR_NO_IMPORT_DATA;
                     break;
                 case Models.ImportType.Users:
-                    analytics = isProjectLevel ? "ux.imports.directory.project.user.no_import_data" : "ux.imports.directory.company.user.no_import_data";
+                    analytics = isProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_USER_NO_IMPORT_DATA : AnalyticsEvents.ImportsEvents.COMPANY_USER_NO_IMPORT_DATA;
                     break;
                 default:
                     break;

@@ -471,51 +471,51 @@ namespace Imports.ViewModels
                 {
                     case Models.ImportType.Users:
                         analyticsEvent = NavigationParam.IsProjectLevel
-                            ? "ux.imports.directory.project.user.template_download_skipped"
-                            : "ux.imports.directory.company.user.template_download_skipped";
+                            ? AnalyticsEvents.ImportsEvents.PROJECT_USER_TEMPLATE_DOWNLOAD_SKIPPED
+                            : AnalyticsEvents.ImportsEvents.COMPANY_USER_TEMPLATE_DOWNLOAD_SKIPPED;
                         AnalyticsClient.Current.TrackEventAsync(analyticsEvent);
                         break;
                     case Models.ImportType.Vendors:
                         analyticsEvent = NavigationParam.IsProjectLevel
-                            ? "ux.imports.directory.project.vendor.template_download_skipped"
-                            : "ux.imports.directory.company.vendor.template_download_skipped";
+                            ? AnalyticsEvents.ImportsEvents.PROJECT_VENDOR_TEMPLATE_DOWNLOAD_SKIPPED
+                            : AnalyticsEvents.ImportsEvents.COMPANY_VENDOR_TEMPLATE_DOWNLOAD_SKIPPED;
                         AnalyticsClient.Current.TrackEventAsync(analyticsEvent);
                         break;
                     case Models.ImportType.CustomSegmentsFlat:
                         importType = Models.ImportType.CustomSegmentsFlat;
                         analyticsEvent = NavigationParam.IsProjectLevel
-                            ? "ux.imports.custom_segment_flat.project.template_download_skipped"
-                            : "ux.imports.custom_segment_flat.company.template_download_skipped";
+                            ? AnalyticsEvents.ImportsEvents.PROJECT_FLAT_SEGMENT_TEMPLATE_DOWNLOAD_SKIPPED
+                            : AnalyticsEvents.ImportsEvents.COMPANY_FLAT_SEGMENT_TEMPLATE_DOWNLOAD_SKIPPED;
                         AnalyticsClient.Current.TrackEventAsync(analyticsEvent);
                         break;
                     case Models.ImportType.CustomSegmentsTiered:
                         importType = Models.ImportType.CustomSegmentsTiered;
                         analyticsEvent = NavigationParam.IsProjectLevel
-                            ? "ux.imports.custom_segment_tiered.project.template_download_skipped"
-                            : "ux.imports.custom_segment_tiered.company.template_download_skipped";
+                            ? AnalyticsEvents.ImportsEvents.PROJECT_TIERED_SEGMENT_TEMPLATE_DOWNLOAD_SKIPPED
+                            : AnalyticsEvents.ImportsEvents.COMPANY_TIERED_SEGMENT_TEMPLATE_DOWNLOAD_SKIPPED;
                         AnalyticsClient.Current.TrackEventAsync(analyticsEvent);
                         break;
                     case Models.ImportType.CostCodes:
                         analyticsEvent = NavigationParam.IsProjectLevel
-                            ? "ux.imports.cost_code.project.template_download_skipped"
-                            : "ux.imports.cost_code.company.template_download_skipped";
+                            ? AnalyticsEvents.ImportsEvents.PROJECT_COST_CODE_TEMPLATE_DOWNLOAD_SKIPPED
+                            : AnalyticsEvents.ImportsEvents.COMPANY_COST_CODE_TEMPLATE_DOWNLOAD_SKIPPED;
                         AnalyticsClient.Current.TrackEventAsync(analyticsEvent);
                         break;
                     case Models.ImportType.Locations:
                         AnalyticsClient.Current.TrackEventAsync(
-                            "ux.imports.location.project.location.template_download_skipped");
+                            AnalyticsEvents.ImportsEvents.PROJECT_LOCATION_TEMPLATE_DOWNLOAD_SKIPPED);
                         break;
                     case Models.ImportType.Contacts:
                         AnalyticsClient.Current.TrackEventAsync(
-                            "ux.imports.contact.project.template_download_skipped");
+                            AnalyticsEvents.ImportsEvents.PROJECT_CONTACT_TEMPLATE_DOWNLOAD_SKIPPED);
                         break;
                     case Models.ImportType.Punch:
                         AnalyticsClient.Current.TrackEventAsync(
-                            "ux.imports.punch.project.template_download_skipped");
+                            AnalyticsEvents.ImportsEvents.PROJECT_PUNCH_TEMPLATE_DOWNLOAD_SKIPPED);
                         break;
                     case Models.ImportType.Schedule:
                         AnalyticsClient.Current.TrackEventAsync(
-                            "ux.imports.schedule.project.template_download_skipped");
+                            AnalyticsEvents.ImportsEvents.PROJECT_SCHEDULE_TEMPLATE_DOWNLOAD_SKIPPED);
                         break;
                     case Models.ImportType.Submittals:
                         AnalyticsClient.Current.TrackEventAsync(
@@ -550,50 +550,50 @@ namespace Imports.ViewModels
         private static void _ReportSaveUserTemplateAnalytics(bool isProjectLevel)
         {
             string analyticsEvent = isProjectLevel
-                ? "ux.imports.directory.project.user.template_downloaded"
-                : "ux.imports.directory.company.user.template_downloaded";
+                ? AnalyticsEvents.ImportsEvents.PROJECT_USER_TEMPLATE_DOWNLOADED
+                : AnalyticsEvents.ImportsEvents.COMPANY_USER_TEMPLATE_DOWNLOADED;
             AnalyticsClient.Current.TrackEventAsync(analyticsEvent);
         }
 
         private static void _ReportSaveVendorTemplateAnalytics(bool isProjectLevel)
         {
             string analyticsEvent = isProjectLevel
-                ? "ux.imports.directory.project.vendor.template_downloaded"
-                : "ux.imports.directory.company.vendor.template_downloaded";
+                ? AnalyticsEvents.ImportsEvents.PROJECT_VENDOR_TEMPLATE_DOWNLOADED
+                : AnalyticsEvents.ImportsEvents.COMPANY_VENDOR_TEMPLATE_DOWNLOADED;
             AnalyticsClient.Current.TrackEventAsync(analyticsEvent);
         }
 
         private static void _ReportSaveCostCodeTemplateAnalytics(bool isProjectLevel)
         {
             string analyticsEvent = isProjectLevel
-                ? "ux.imports.cost_code.project.template_downloaded"
-                : "ux.imports.cost_code.company.template_downloaded";
+                ? AnalyticsEvents.ImportsEvents.PROJECT_COST_CODE_TEMPLATE_DOWNLOADED
+                : AnalyticsEvents.ImportsEvents.COMPANY_COST_CODE_TEMPLATE_DOWNLOADED;
             AnalyticsClient.Current.TrackEventAsync(analyticsEvent);
         }
 
         private static void _ReportSaveLocationTemplateAnalytics()
         {
-            AnalyticsClient.Current.TrackEventAsync("ux.imports.location.project.location.template_downloaded");
+            AnalyticsClient.Current.TrackEventAsync(AnalyticsEvents.ImportsEvents.PROJECT_LOCATION_TEMPLATE_DOWNLOADED);
         }
 
         private static void _ReportSaveContactListTemplateAnalytics()
         {
-            AnalyticsClient.Current.TrackEventAsync("ux.imports.contact.template_downloaded");
+            AnalyticsClient.Current.TrackEventAsync(AnalyticsEvents.ImportsEvents.CONTACT_TEMPLATE_DOWNLOADED);
         }
 
         private static void _ReportSavePunchListTemplateAnalytics()
         {
-            AnalyticsClient.Current.TrackEventAsync("ux.imports.punch.template_downloaded");
+            AnalyticsClient.Current.TrackEventAsync(AnalyticsEvents.ImportsEvents.PUNCH_LIST_TEMPLATE_DOWNLOADED);
         }
 
         private static void _ReportSaveScheduleTemplateAnalytics()
         {
-            AnalyticsClient.Current.TrackEventAsync("ux.imports.schedule.template_downloaded");
+            AnalyticsClient.Current.TrackEventAsync(AnalyticsEvents.ImportsEvents.SCHEDULE_TEMPLATE_DOWNLOADED);
         }
 
         private static void _ReportSaveSubmittalsTemplateAnalytics()
         {
-            AnalyticsClient.Current.TrackEventAsync("ux.imports.submittal.template_downloaded");
+            AnalyticsClient.Current.TrackEventAsync(AnalyticsEvents.ImportsEvents.SUBMITTALS_TEMPLATE_DOWNLOADED);
         }
         
         /// <summary>

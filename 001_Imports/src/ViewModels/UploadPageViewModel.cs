@@ -353,52 +353,52 @@ namespace Imports.ViewModels
             {
                 case Models.ImportType.Users:
                     suggestedFilename = _SuggestedFileName(Resources.Users, exportType);
-                    ReportAnalytic(NavigationParam.IsProjectLevel ? "ux.imports.directory.project.user.valids_exported" : "ux.imports.directory.company.user.valids_exported", recordsToExport.Count);
+                    ReportAnalytic(NavigationParam.IsProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_USER_VALIDS_EXPORT : AnalyticsEvents.ImportsEvents.COMPANY_USER_VALIDS_EXPORT, recordsToExport.Count);
                     await ExportHelper.ExportAsync(recordsToExport.Cast<ImportUserModel>().ToList(), suggestedFilename, errorType);
                     break;
                 case Models.ImportType.Vendors:
                     suggestedFilename = _SuggestedFileName(Resources.Vendors, exportType);
-                    ReportAnalytic(NavigationParam.IsProjectLevel ? "ux.imports.directory.project.vendor.valids_exported" : "ux.imports.directory.company.vendor.valids_exported", recordsToExport.Count);
+                    ReportAnalytic(NavigationParam.IsProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_VENDOR_VALIDS_EXPORT : AnalyticsEvents.ImportsEvents.COMPANY_VENDOR_VALIDS_EXPORT, recordsToExport.Count);
                     await ExportHelper.ExportAsync(recordsToExport.Cast<ImportVendorModel>().ToList(), suggestedFilename, errorType);
                     break;
                 case Models.ImportType.CostCodes:
                     suggestedFilename = _SuggestedFileName(Resources.CostCodes, exportType);
-                    ReportAnalytic(NavigationParam.IsProjectLevel ? "ux.imports.cost_code.project.valids_exported" : "ux.imports.cost_code.company.valids_exported", recordsToExport.Count);
+                    ReportAnalytic(NavigationParam.IsProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_COST_CODE_VALIDS_EXPORT : AnalyticsEvents.ImportsEvents.COMPANY_COST_CODE_VALIDS_EXPORT, recordsToExport.Count);
                     await ExportHelper.ExportAsync(recordsToExport.Cast<ImportCostCodeModel>().ToList(), suggestedFilename, errorType);
                     break;
                 case Models.ImportType.CustomSegmentsFlat:
                     suggestedFilename = _SuggestedFileName(Resources.CustomSegmentsFlat, exportType);
-                    ReportAnalytic(NavigationParam.IsProjectLevel ? "ux.imports.custom_segment_flat.project.valids_exported" : "ux.imports.custom_segment_flat.company.valids_exported", recordsToExport.Count);
+                    ReportAnalytic(NavigationParam.IsProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_CUSTOM_FLAT_SEGMENT_EXPORT : AnalyticsEvents.ImportsEvents.COMPANY_CUSTOM_FLAT_SEGMENT_EXPORT, recordsToExport.Count);
                     await ExportHelper.ExportAsync(recordsToExport.Cast<ImportSegmentItemFlatModel>().ToList(), suggestedFilename, errorType);
                     break;
                 case Models.ImportType.CustomSegmentsTiered:
                     suggestedFilename = _SuggestedFileName(Resources.CustomSegmentsTiered, exportType);
-                    ReportAnalytic(NavigationParam.IsProjectLevel ? "ux.imports.custom_segment_tiered.project.valids_exported" : "ux.imports.custom_segment_tiered.company.valids_exported", recordsToExport.Count);
+                    ReportAnalytic(NavigationParam.IsProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_CUSTOM_TIERED_SEGMENT_EXPORT : AnalyticsEvents.ImportsEvents.COMPANY_CUSTOM_TIERED_SEGMENT_EXPORT, recordsToExport.Count);
                     await ExportHelper.ExportAsync(recordsToExport.Cast<ImportSegmentItemTieredModel>().ToList(), suggestedFilename, errorType);
                     break;
                 case Models.ImportType.Locations:
                     suggestedFilename = _SuggestedFileName(Resources.Locations, exportType);
-                    ReportAnalytic("ux.imports.location.project.location.valids_exported", recordsToExport.Count);
+                    ReportAnalytic(AnalyticsEvents.ImportsEvents.PROJECT_LOCATION_VALIDS_EXPORT, recordsToExport.Count);
                     await ExportHelper.ExportAsync(recordsToExport.Cast<ImportLocationModel>().ToList(), suggestedFilename, errorType);
                     break;
                 case Models.ImportType.Schedule:
                     suggestedFilename = _SuggestedFileName(Resources.Schedule, exportType);
-                    ReportAnalytic("ux.imports.schedule.valids_exported", recordsToExport.Count);
+                    ReportAnalytic(AnalyticsEvents.ImportsEvents.SCHEDULE_VALIDS_EXPORT, recordsToExport.Count);
                     await ExportHelper.ExportAsync(recordsToExport.Cast<ImportScheduleModel>().ToList(), suggestedFilename, errorType);
                     break;
                 case Models.ImportType.Submittals:
                     suggestedFilename = _SuggestedFileName(Resources.Submittals, exportType);
-                    ReportAnalytic("ux.imports.submittal.valids_exported", recordsToExport.Count);
+                    ReportAnalytic(AnalyticsEvents.ImportsEvents.SUBMITTAL_VALIDS_EXPORT, recordsToExport.Count);
                     await ExportHelper.ExportAsync(recordsToExport.Cast<ImportSubmittalModel>().ToList(), suggestedFilename, errorType);
                     break;
                 case Models.ImportType.Contacts:
                     suggestedFilename = _SuggestedFileName(Resources.Contacts, exportType);
-                    ReportAnalytic("ux.imports.contact.project.valids_exported", recordsToExport.Count);
+                    ReportAnalytic(AnalyticsEvents.ImportsEvents.PROJECT_CONTACT_VALIDS_EXPORT, recordsToExport.Count);
                     await ExportHelper.ExportAsync(recordsToExport.Cast<ImportContactModel>().ToList(), suggestedFilename, errorType);
                     break;
                 case Models.ImportType.Punch:
                     suggestedFilename = _SuggestedFileName(Resources.Punch, exportType);
-                    ReportAnalytic("ux.imports.punch.project.valids_exported", recordsToExport.Count);
+                    ReportAnalytic(AnalyticsEvents.ImportsEvents.PROJECT_PUNCH_VALIDS_EXPORT, recordsToExport.Count);
                     await ExportHelper.ExportAsync(recordsToExport.Cast<ImportPunchModel>().ToList(), suggestedFilename, errorType);
                     break;
             }
@@ -436,35 +436,35 @@ namespace Imports.ViewModels
                 switch (NavigationParam.ImportType)
                 {
                     case Models.ImportType.Users:
-                        await AnalyticsClient.Current.TrackEventAsync(NavigationParam.IsProjectLevel ? "ux.imports.directory.project.user.retried_upload" : "ux.imports.directory.company.user.retried_upload");
+                        await AnalyticsClient.Current.TrackEventAsync(NavigationParam.IsProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_USER_RETRY_UPLOAD : AnalyticsEvents.ImportsEvents.COMPANY_USER_RETRY_UPLOAD);
                         break;
 
                     case Models.ImportType.Vendors:
-                        await AnalyticsClient.Current.TrackEventAsync(NavigationParam.IsProjectLevel ? "ux.imports.directory.project.vendor.retried_upload" : "ux.imports.directory.company.vendor.retried_upload");
+                        await AnalyticsClient.Current.TrackEventAsync(NavigationParam.IsProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_VENDOR_RETRY_UPLOAD : AnalyticsEvents.ImportsEvents.COMPANY_VENDOR_RETRY_UPLOAD);
                         break;
 
                     case Models.ImportType.CostCodes:
-                        await AnalyticsClient.Current.TrackEventAsync(NavigationParam.IsProjectLevel ? "ux.imports.cost_code.project.retried_upload" : "ux.imports.cost_code.company.retried_upload");
+                        await AnalyticsClient.Current.TrackEventAsync(NavigationParam.IsProjectLevel ? AnalyticsEvents.ImportsEvents.PROJECT_COST_CODE_RETRY_UPLOAD : AnalyticsEvents.ImportsEvents.COMPANY_COST_CODE_RETRY_UPLOAD);
                         break;
 
                     case Models.ImportType.Locations:
-                        await AnalyticsClient.Current.TrackEventAsync("ux.imports.location.project.location.retried_upload");
+                        await AnalyticsClient.Current.TrackEventAsync(AnalyticsEvents.ImportsEvents.PROJECT_LOCATION_RETRY_UPLOAD);
                         break;
 
                     case Models.ImportType.Contacts:
-                        await AnalyticsClient.Current.TrackEventAsync("ux.imports.contact.project.retried_upload");
+                        await AnalyticsClient.Current.TrackEventAsync(AnalyticsEvents.ImportsEvents.PROJECT_CONTACT_RETRY_UPLOAD);
                         break;
 
                     case Models.ImportType.Schedule:
-                        await AnalyticsClient.Current.TrackEventAsync("ux.imports.schedule.project.retried_upload");
+                        await AnalyticsClient.Current.TrackEventAsync(AnalyticsEvents.ImportsEvents.PROJECT_SCHEDULE_RETRY_UPLOAD);
                         break;
 
                     case Models.ImportType.Submittals:
-                        await AnalyticsClient.Current.TrackEventAsync("ux.imports.submittal.project.retried_upload");
+                        await AnalyticsClient.Current.TrackEventAsync(AnalyticsEvents.ImportsEvents.PROJECT_SUBMITTAL_RETRY_UPLOAD);
                         break;
 
                     case Models.ImportType.Punch:
-                        await AnalyticsClient.Current.TrackEventAsync("ux.imports.punch.project.retried_upload");
+                        await AnalyticsClient.Current.TrackEventAsync(AnalyticsEvents.ImportsEvents.PROJECT_PUNCH_RETRY_UPLOAD);
                         break;
 
                     default:

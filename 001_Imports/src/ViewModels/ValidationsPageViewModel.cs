@@ -393,61 +393,61 @@ namespace Imports.ViewModels
             {
                 case Models.ImportType.Users:
                     _ReportAnalytic(NavigationParam.IsProjectLevel
-                        ? "ux.imports.directory.project.user.warnings_exported"
-                        : "ux.imports.directory.company.user.warnings_exported",
+                        ? AnalyticsEvents.ImportsEvents.PROJECT_USER_WARNINGS_EXPORT
+                        : AnalyticsEvents.ImportsEvents.COMPANY_USER_WARNINGS_EXPORT,
                         importsWithWarnings.Count);
                     await ExportHelper.ExportAsync(importsWithWarnings.Cast<ImportUserModel>().ToList(), _SuggestedFileName(Resources.Users, exportType), ErrorType.Warning);
                     break;
                 case Models.ImportType.Vendors:
                     _ReportAnalytic(NavigationParam.IsProjectLevel
-                        ? "ux.imports.directory.project.vendor.warnings_exported"
-                        : "ux.imports.directory.company.vendor.warnings_exported",
+                        ? AnalyticsEvents.ImportsEvents.PROJECT_VENDOR_WARNINGS_EXPORT
+                        : AnalyticsEvents.ImportsEvents.COMPANY_VENDOR_WARNINGS_EXPORT,
                         importsWithWarnings.Count);
                     await ExportHelper.ExportAsync(importsWithWarnings.Cast<ImportVendorModel>().ToList(), _SuggestedFileName(Resources.Vendors, exportType), ErrorType.Warning);
                     break;
                 case Models.ImportType.CostCodes:
                     _ReportAnalytic(NavigationParam.IsProjectLevel
-                        ? "ux.imports.cost_code.project.warnings_exported"
-                        : "ux.imports.cost_code.company.warnings_exported",
+                        ? AnalyticsEvents.ImportsEvents.PROJECT_COST_CODE_WARNINGS_EXPORT
+                        : AnalyticsEvents.ImportsEvents.COMPANY_COST_CODE_WARNINGS_EXPORT,
                         importsWithWarnings.Count);
                     await ExportHelper.ExportAsync(importsWithWarnings.Cast<ImportCostCodeModel>().ToList(), _SuggestedFileName(Resources.CostCodes, exportType), ErrorType.Warning);
                     break;
                 case Models.ImportType.CustomSegmentsFlat:
                     _ReportAnalytic(NavigationParam.IsProjectLevel
-                        ? "ux.imports.custom_segment_flat.project.warnings_exported"
-                        : "ux.imports.custom_segment_flat.company.warnings_exported",
+                        ? AnalyticsEvents.ImportsEvents.PROJECT_FLAT_SEGMENT_WARNING_EXPORT
+                        : AnalyticsEvents.ImportsEvents.COMPANY_FLAT_SEGMENT_WARNING_EXPORT,
                         importsWithWarnings.Count);
                     await ExportHelper.ExportAsync(importsWithWarnings.Cast<ImportSegmentItemFlatModel>().ToList(), _SuggestedFileName(Resources.FlatSegments, exportType), ErrorType.Warning);
                     break;
                 case Models.ImportType.CustomSegmentsTiered:
                     _ReportAnalytic(NavigationParam.IsProjectLevel
-                        ? "ux.imports.custom_segment_tiered.project.warnings_exported"
-                        : "ux.imports.custom_segment_tiered.company.warnings_exported",
+                        ? AnalyticsEvents.ImportsEvents.PROJECT_TIERED_SEGMENT_WARNING_EXPORT
+                        : AnalyticsEvents.ImportsEvents.COMPANY_TIERED_SEGMENT_WARNING_EXPORT,
                         importsWithWarnings.Count);
                     await ExportHelper.ExportAsync(importsWithWarnings.Cast<ImportSegmentItemTieredModel>().ToList(), _SuggestedFileName(Resources.TieredSegments, exportType), ErrorType.Warning);
                     break;
                 case Models.ImportType.Locations:
-                    _ReportAnalytic("ux.imports.location.project.location.warnings_exported",
+                    _ReportAnalytic(AnalyticsEvents.ImportsEvents.PROJECT_LOCATION_WARNINGS_EXPORT,
                         importsWithWarnings.Count);
                     await ExportHelper.ExportAsync(importsWithWarnings.Cast<ImportLocationModel>().ToList(), _SuggestedFileName(Resources.Locations, exportType), ErrorType.Warning);
                     break;
                 case Models.ImportType.Schedule:
-                    _ReportAnalytic("ux.imports.schedule.warnings_exported",
+                    _ReportAnalytic(AnalyticsEvents.ImportsEvents.SCHEDULE_WARNINGS_EXPORT,
                         importsWithWarnings.Count);
                     await ExportHelper.ExportAsync(importsWithWarnings.Cast<ImportScheduleModel>().ToList(), _SuggestedFileName(Resources.Schedule, exportType), ErrorType.Warning);
                     break;
                 case Models.ImportType.Submittals:
-                    _ReportAnalytic("ux.imports.submittal.warnings_exported",
+                    _ReportAnalytic(AnalyticsEvents.ImportsEvents.SUBMITTALS_WARNINGS_EXPORT,
                         importsWithWarnings.Count);
                     await ExportHelper.ExportAsync(importsWithWarnings.Cast<ImportSubmittalModel>().ToList(), _SuggestedFileName(Resources.Submittals, exportType), ErrorType.Warning);
                     break;
                 case Models.ImportType.Contacts:
-                    _ReportAnalytic("ux.imports.contact.warnings_exported",
+                    _ReportAnalytic(AnalyticsEvents.ImportsEvents.CONTACT_WARNINGS_EXPORT,
                         importsWithWarnings.Count);
                     await ExportHelper.ExportAsync(importsWithWarnings.Cast<ImportContactModel>().ToList(), _SuggestedFileName(Resources.Contacts, exportType), ErrorType.Warning);
                     break;
                 case Models.ImportType.Punch:
-                    _ReportAnalytic("ux.imports.punch.warnings_exported",
+                    _ReportAnalytic(AnalyticsEvents.ImportsEvents.PUNCH_WARNINGS_EXPORT,
                         importsWithWarnings.Count);
                     await ExportHelper.ExportAsync(importsWithWarnings.Cast<ImportPunchModel>().ToList(), _SuggestedFileName(Resources.Punch, exportType), ErrorType.Warning);
                     break;
@@ -470,61 +470,61 @@ namespace Imports.ViewModels
             {
                 case Models.ImportType.Users:
                     _ReportAnalytic(NavigationParam.IsProjectLevel
-                        ? "ux.imports.directory.project.user.errors_exported"
-                        : "ux.imports.directory.company.user.errors_exported",
+                        ? AnalyticsEvents.ImportsEvents.PROJECT_USER_ERRORS_EXPORT
+                        : AnalyticsEvents.ImportsEvents.COMPANY_USER_ERRORS_EXPORT,
                         importsWithErrors.Count);
                     await ExportHelper.ExportAsync(importsWithErrors.Cast<ImportUserModel>().ToList(), _SuggestedFileName(Resources.Users, exportType), ErrorType.Error | ErrorType.Warning);
                     break;
                 case Models.ImportType.Vendors:
                     _ReportAnalytic(NavigationParam.IsProjectLevel
-                        ? "ux.imports.directory.project.vendor.errors_exported"
-                        : "ux.imports.directory.company.vendor.errors_exported",
+                        ? AnalyticsEvents.ImportsEvents.PROJECT_VENDOR_ERRORS_EXPORT
+                        : AnalyticsEvents.ImportsEvents.COMPANY_VENDOR_ERRORS_EXPORT,
                         importsWithErrors.Count);
                     await ExportHelper.ExportAsync(importsWithErrors.Cast<ImportVendorModel>().ToList(), _SuggestedFileName(Resources.Vendors, exportType), ErrorType.Error | ErrorType.Warning);
                     break;
                 case Models.ImportType.CostCodes:
                     _ReportAnalytic(NavigationParam.IsProjectLevel
-                        ? "ux.imports.cost_code.project.errors_exported"
-                        : "ux.imports.cost_code.company.errors_exported",
+                        ? AnalyticsEvents.ImportsEvents.PROJECT_COST_CODE_ERRORS_EXPORT
+                        : AnalyticsEvents.ImportsEvents.COMPANY_COST_CODE_ERRORS_EXPORT,
                         importsWithErrors.Count);
                     await ExportHelper.ExportAsync(importsWithErrors.Cast<ImportCostCodeModel>().ToList(), _SuggestedFileName(Resources.CostCodes, exportType), ErrorType.Error | ErrorType.Warning);
                     break;
                 case Models.ImportType.Locations:
-                    _ReportAnalytic("ux.imports.location.project.location.errors_exported",
+                    _ReportAnalytic(AnalyticsEvents.ImportsEvents.PROJECT_LOCATION_ERRORS_EXPORT,
                         importsWithErrors.Count);
                     await ExportHelper.ExportAsync(importsWithErrors.Cast<ImportLocationModel>().ToList(), _SuggestedFileName(Resources.Locations, exportType), ErrorType.Error | ErrorType.Warning);
                     break;
                 case Models.ImportType.Schedule:
-                    _ReportAnalytic("ux.imports.schedule.errors_exported",
+                    _ReportAnalytic(AnalyticsEvents.ImportsEvents.SCHEDULE_ERRORS_EXPORT,
                         importsWithErrors.Count);
                     await ExportHelper.ExportAsync(importsWithErrors.Cast<ImportScheduleModel>().ToList(), _SuggestedFileName(Resources.Schedule, exportType), ErrorType.Error | ErrorType.Warning);
                     break;
                 case Models.ImportType.Submittals:
-                    _ReportAnalytic("ux.imports.submittal.errors_exported",
+                    _ReportAnalytic(AnalyticsEvents.ImportsEvents.SUBMITTALS_ERRORS_EXPORT,
                         importsWithErrors.Count);
                     await ExportHelper.ExportAsync(importsWithErrors.Cast<ImportSubmittalModel>().ToList(), _SuggestedFileName(Resources.Submittals, exportType), ErrorType.Error | ErrorType.Warning);
                     break;
                 case Models.ImportType.Contacts:
-                    _ReportAnalytic("ux.imports.contact.errors_exported",
+                    _ReportAnalytic(AnalyticsEvents.ImportsEvents.CONTACT_ERRORS_EXPORT,
                         importsWithErrors.Count);
                     await ExportHelper.ExportAsync(importsWithErrors.Cast<ImportContactModel>().ToList(), _SuggestedFileName(Resources.Contacts, exportType), ErrorType.Error | ErrorType.Warning);
                     break;
                 case Models.ImportType.Punch:
-                    _ReportAnalytic("ux.imports.punch.errors_exported",
+                    _ReportAnalytic(AnalyticsEvents.ImportsEvents.PUNCH_ERRORS_EXPORT,
                         importsWithErrors.Count);
                     await ExportHelper.ExportAsync(importsWithErrors.Cast<ImportPunchModel>().ToList(), _SuggestedFileName(Resources.Punch, exportType), ErrorType.Error | ErrorType.Warning);
                     break;
                 case Models.ImportType.CustomSegmentsFlat:
                     _ReportAnalytic(NavigationParam.IsProjectLevel
-                        ? "ux.imports.custom_segment_flat.project.errors_exported"
-                        : "ux.imports.custom_segment_flat.company.errors_exported",
+                        ? AnalyticsEvents.ImportsEvents.PROJECT_CUSTOM_SEGMENTS_FLAT_ERROR_EXPORT
+                        : AnalyticsEvents.ImportsEvents.COMPANY_CUSTOM_SEGMENTS_FLAT_ERROR_EXPORT,
                         importsWithErrors.Count);
                     await ExportHelper.ExportAsync(importsWithErrors.Cast<ImportSegmentItemFlatModel>().ToList(), _SuggestedFileName(Resources.CustomSegmentsFlat, exportType), ErrorType.Error | ErrorType.Warning);
                     break;
                 case Models.ImportType.CustomSegmentsTiered:
                     _ReportAnalytic(NavigationParam.IsProjectLevel
-                        ? "ux.imports.custom_segment_tiered.project.errors_exported"
-                        : "ux.imports.custom_segment_tiered.company.errors_exported",
+                        ? AnalyticsEvents.ImportsEvents.PROJECT_CUSTOM_SEGMENTS_TIERED_ERROR_EXPORT
+                        : AnalyticsEvents.ImportsEvents.COMPANY_CUSTOM_SEGMENTS_TIERED_ERROR_EXPORT,
                         importsWithErrors.Count);
                     await ExportHelper.ExportAsync(importsWithErrors.Cast<ImportSegmentItemTieredModel>().ToList(), _SuggestedFileName(Resources.CustomSegmentsTiered, exportType), ErrorType.Error | ErrorType.Warning);
                     break;

@@ -8,6 +8,7 @@ using Imports.Properties;
 using Veldalin.Api;
 using Veldalin.Imports.Models;
 using Veldalin.Imports.Models.ErrorMessages;
+using Veldalin.Utilities.Analytics;
 
 namespace Imports.Services.Uploaders
 {
@@ -75,7 +76,7 @@ namespace Imports.Services.Uploaders
                 // before upload.
                 Serilog.Log.Information($"{nameof(ContactUploadService)}.{nameof(UploadProjectImportAsync)}: Number of errors:{importModelsWithErrors.Count}, Number of valid import contact models:{importModels.Count}");
 
-                _ReportUploadAnalytics("ux.imports.contact.project.uploaded", importModels.Count, listOfPeopleReadyToBeProcessed.Count - importModelsWithErrors.Count, importModelsWithErrors.Count());
+                _ReportUploadAnalytics(AnalyticsEvents.ImportsEvents.PROJECT_CONTACT_ITEM_UPLOAD, importModels.Count, listOfPeopleReadyToBeProcessed.Count - importModelsWithErrors.Count, importModelsWithErrors.Count());
 
                 // Success is the models sent minus errors, so models skipped by the name or
                 // validity filter are not counted as successes.

@@ -17,6 +17,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
+using Veldalin.Utilities.Analytics;
 
 namespace Imports.Services.Uploaders
 {
@@ -92,7 +93,7 @@ namespace Imports.Services.Uploaders
 
                 // The succeeded count is the total input minus the models marked as errors. Models
                 // that were filtered out still count as succeeded.
-                _ReportUploadAnalytics("ux.imports.cost_code.company.uploaded", importModels.Count,
+                _ReportUploadAnalytics(AnalyticsEvents.ImportsEvents.COMPANY_COST_CODE_UPLOAD, importModels.Count,
                     importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
 
                 return new SyncResult<ImportCostCodeModel>(importModels.Count - importModelsWithErrors.Count, importModelsWithErrors);
@@ -145,7 +146,7 @@ namespace Imports.Services.Uploaders
 
                 Log.Information($"{nameof(CostCodeUploadService)}.{nameof(UploadProjectImportAsync)}: Number of errors:{importModelsWithErrors.Count}, Number of valid import cost code models:{importModels.Count}");
 
-                _ReportUploadAnalytics("ux.imports.cost_code.project.uploaded", importModels.Count,
+                _ReportUploadAnalytics(AnalyticsEvents.ImportsEvents.PROJECT_COST_CODE_UPLOAD, importModels.Count,
                     importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
 
                 return new SyncResult<ImportCostCodeModel>(importModels.Count - importModelsWithErrors.Count, importModelsWithErrors);

@@ -14,6 +14,7 @@ using Veldalin.Api.Models.Segments;
 using Veldalin.Imports.Models;
 using Veldalin.Imports.Models.ErrorMessages;
 using Serilog;
+using Veldalin.Utilities.Analytics;
 
 namespace Imports.Services.Uploaders
 {
@@ -69,7 +70,7 @@ namespace Imports.Services.Uploaders
 
         Log.Information(
           $"{nameof(CustomSegmentsFlatUploadService)}.{nameof(UploadCompanyImportAsync)}: Number of errors:{importModelsWithErrors.Count}, Number of valid import flat segments models:{importModels.Count}");
-        _ReportUploadAnalytics("ux.imports.custom_segment_flat.company.uploaded", importModels.Count,
+        _ReportUploadAnalytics(AnalyticsEvents.ImportsEvents.COMPANY_FLAT_SEGMENT_UPLOAD, importModels.Count,
           importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
         // Success is counted against all input rows, filtered ones included. For example, 10 rows
         // with 2 blank and 1 failed give 9.
@@ -120,7 +121,7 @@ namespace Imports.Services.Uploaders
 
         Log.Information(
           $"{nameof(CustomSegmentsFlatUploadService)}.{nameof(UploadProjectImportAsync)}: Number of errors:{importModelsWithErrors.Count}, Number of valid import flat segments models:{importModels.Count}");
-        _ReportUploadAnalytics("ux.imports.custom_segment_flat.project.uploaded", importModels.Count,
+        _ReportUploadAnalytics(AnalyticsEvents.ImportsEvents.PROJECT_FLAT_SEGMENT_UPLOAD, importModels.Count,
           importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
         // The count is taken from every input row, so rows filtered out as blank are counted as
         // uploaded.

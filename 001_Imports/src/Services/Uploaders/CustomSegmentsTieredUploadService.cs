@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
+using Veldalin.Utilities.Analytics;
 
 namespace Imports.Services.Uploaders
 {
@@ -79,7 +80,7 @@ namespace Imports.Services.Uploaders
                 // Analytics report the total number of rows, the success count derived above and
                 // the number of failed rows.
                 _ReportUploadAnalytics(
-                    "ux.imports.custom_segment_tiered.company.uploaded",
+                    AnalyticsEvents.ImportsEvents.COMPANY_TIERED_SEGMENT_UPLOAD,
                     importModels.Count,
                     importModels.Count - importModelsWithErrors.Count,
                     importModelsWithErrors.Count);
@@ -142,7 +143,7 @@ namespace Imports.Services.Uploaders
                 // The project event is reported with the same total, success and error counts as
                 // the company path.
                 _ReportUploadAnalytics(
-                    "ux.imports.custom_segment_tiered.project.uploaded",
+                    AnalyticsEvents.ImportsEvents.PROJECT_TIERED_SEGMENT_UPLOAD,
                     importModels.Count,
                     importModels.Count - importModelsWithErrors.Count,
                     importModelsWithErrors.Count);

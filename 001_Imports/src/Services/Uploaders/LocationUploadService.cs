@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Imports.Utilities;
+using Veldalin.Utilities.Analytics;
 
 namespace Imports.Services.Uploaders
 {
@@ -82,7 +83,7 @@ namespace Imports.Services.Uploaders
                 {
                     // The total is every row passed in; only rows uploaded or reused count as
                     // succeeded, so rows filtered out above are neither.
-                    _ReportUploadAnalytics("ux.imports.location.project.location.uploaded", importModels.Count,
+                    _ReportUploadAnalytics(AnalyticsEvents.ImportsEvents.PROJECT_LOCATION_UPLOAD, importModels.Count,
                          importModels.Count(model => model.IsSuccessfulResponse), importModelsWithErrors.Count);
                 }
 

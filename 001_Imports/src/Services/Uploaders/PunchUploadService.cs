@@ -14,6 +14,7 @@ using Veldalin.Imports.Holders;
 using Veldalin.Imports.Models;
 using Veldalin.Imports.Models.ErrorMessages;
 using Serilog;
+using Veldalin.Utilities.Analytics;
 
 namespace Imports.Services.Uploaders
 {
@@ -61,7 +62,7 @@ namespace Imports.Services.Uploaders
 				Log.Information($"{nameof(PunchUploadService)}.{nameof(UploadProjectImportAsync)}: Number of errors:{importModelsWithErrors.Count}, Number of valid import location models:{importModels.Count}");
 				// Success count is total minus items with errors, e.g. 20 items with 3 errors
 				// reports 17 uploaded.
-				_ReportUploadAnalytics("ux.imports.punch.project.uploaded", importModels.Count, importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
+				_ReportUploadAnalytics(AnalyticsEvents.ImportsEvents.PROJECT_PUNCH_ITEM_UPLOAD, importModels.Count, importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
 
 				return new SyncResult<ImportPunchModel>(importModels.Count - importModelsWithErrors.Count, importModelsWithErrors);
 			}

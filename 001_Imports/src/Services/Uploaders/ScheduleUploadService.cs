@@ -17,6 +17,7 @@ using Veldalin.Imports.Models.ErrorMessages;
 using Imports.Properties;
 using Serilog;
 using System.Windows;
+using Veldalin.Utilities.Analytics;
 
 namespace Imports.Services.Uploaders
 {
@@ -111,7 +112,7 @@ namespace Imports.Services.Uploaders
                     }
                 }
 
-                _ReportUploadAnalytics("ux.imports.schedule.project.uploaded", importModels.Count, importModels.Count - errors.Count, errors.Count);
+                _ReportUploadAnalytics(AnalyticsEvents.ImportsEvents.PROJECT_SCHEDULE_UPLOAD, importModels.Count, importModels.Count - errors.Count, errors.Count);
 
                 return new SyncResult<ImportScheduleModel>(importModels.Count - errors.Count, errors);
             }

@@ -14,6 +14,7 @@ using Veldalin.Api.Models;
 using Veldalin.Imports.Models;
 using Veldalin.Imports.Models.ErrorMessages;
 using Serilog;
+using Veldalin.Utilities.Analytics;
 
 using Resources = Imports.Properties.Resources;
 
@@ -62,7 +63,7 @@ namespace Imports.Services.Uploaders
 
                 // The success count is total rows minus errored rows. Example: 10 rows with 2
                 // errors gives 8.
-                _ReportUploadAnalytics("ux.imports.submittal.uploaded", importModels.Count, importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
+                _ReportUploadAnalytics(AnalyticsEvents.ImportsEvents.SUBMITTAL_UPLOAD, importModels.Count, importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
 
                 return new SyncResult<ImportSubmittalModel>(importModels.Count - importModelsWithErrors.Count, importModelsWithErrors);
             }

@@ -18,6 +18,7 @@ using Nito.AsyncEx;
 using Imports.RestActions;
 using Veldalin.Api.Wrappers;
 using Imports.Models;
+using Veldalin.Utilities.Analytics;
 
 namespace Imports.Services.Uploaders
 {
@@ -99,7 +100,7 @@ namespace Imports.Services.Uploaders
 				queue.CompleteAdding();
 				await Task.WhenAll(tasks).ConfigureAwait(false);
 				Log.Information($"{nameof(UserUploadService)}.{nameof(UploadCompanyImportAsync)}: Number of errors:{importModelsWithErrors.Count}, Number of valid import vendor models:{importModels.Count}");
-				_ReportUploadAnalytics("ux.imports.directory.company.user.uploaded", importModels.Count, importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
+				_ReportUploadAnalytics(AnalyticsEvents.ImportsEvents.COMPANY_USER_UPLOAD, importModels.Count, importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
 
 				return new SyncResult<ImportUserModel>(importModels.Count - importModelsWithErrors.Count, importModelsWithErrors);
 			}
@@ -164,7 +165,7 @@ namespace Imports.Services.Uploaders
 				await _AddUsersToProject(progressPayload, project.Id, importModelsWithErrors, syncedUsersInCompany, companyUsers, projectUsers).ConfigureAwait(false);
 				await _UpdateProjectUsers(progressPayload, project.Id, importModelsWithErrors, syncedUsersInCompany, companyUsers, projectUsers).ConfigureAwait(false);
 				Log.Information($"{nameof(UserUploadService)}.{nameof(UploadProjectImportAsync)}: Number of errors:{importModelsWithErrors.Count}, Number of valid import vendor models:{importModels.Count}");
-				_ReportUploadAnalytics("ux.imports.directory.project.user.uploaded", importModels.Count, importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
+				_ReportUploadAnalytics(AnalyticsEvents.ImportsEvents.PROJECT_USER_UPLOAD, importModels.Count, importModels.Count - importModelsWithErrors.Count, importModelsWithErrors.Count);
 
 				return new SyncResult<ImportUserModel>(importModels.Count - importModelsWithErrors.Count, importModelsWithErrors);
 			}

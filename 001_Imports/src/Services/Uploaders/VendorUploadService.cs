@@ -21,6 +21,7 @@ using Nito.AsyncEx;
 using Imports.RestActions;
 using Imports.Properties;
 using Imports.Models.Converters;
+using Veldalin.Utilities.Analytics;
 
 namespace Imports.Services.Uploaders
 {
@@ -108,7 +109,7 @@ namespace Imports.Services.Uploaders
                     $"{nameof(VendorUploadService)}.{nameof(UploadCompanyImportAsync)}: Number of errors:{importModelsWithErrors.Count}, Number of valid import vendor models:{importModels.Count}");
 
                 _ReportUploadAnalytics(
-                    "ux.imports.directory.company.vendor.uploaded",
+                    AnalyticsEvents.ImportsEvents.COMPANY_VENDOR_UPLOAD,
                     importModels.Count,
                     importModels.Count - importModelsWithErrors.Count,
                     importModelsWithErrors.Count);
@@ -225,7 +226,7 @@ namespace Imports.Services.Uploaders
                     $"{nameof(VendorUploadService)}.{nameof(UploadProjectImportAsync)}: Number of errors:{importModelsWithErrors.Count}, Number of valid import vendor models:{importModels.Count}");
 
                 _ReportUploadAnalytics(
-                    "ux.imports.directory.project.vendor.uploaded",
+                    AnalyticsEvents.ImportsEvents.PROJECT_VENDOR_UPLOAD,
                     importModels.Count,
                     importModels.Count - importModelsWithErrors.Count,
                     importModelsWithErrors.Count);
