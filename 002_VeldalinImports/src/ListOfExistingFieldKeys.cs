@@ -10,7 +10,7 @@ namespace Veldalin.Imports
     {
         public const string PERMISSIONS = "listOfExistingPermissions";
         public const string USERS_EMAIL_ADDRESSES = "listOfExistingUsersEmailAddresses";
-        public const string EXISTING_USERS = "listOfExistingUsers";
+        public const string EXISTING_USERS_AND_THEIR_VENDOR = "listOfExistingUsers";
         public const string VENDORS = "listOfExistingVendors";
         public const string TRADES = "listOfExistingTrades";
         public const string COST_CODES = "listOfExistingCostCodes";

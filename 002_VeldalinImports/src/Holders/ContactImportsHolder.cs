@@ -30,8 +30,8 @@ namespace Veldalin.Imports.Holders
         {
             // Both keys must exist in the dictionary, otherwise the indexer throws
             // KeyNotFoundException.
-            var listOfPeople = comparisonListsDictionary["listOfPeople"].Cast<(string firstName, string lastName, string employeeId)>().ToList();
-            var listOfWorkClassifications = comparisonListsDictionary["listOfWorkClassifications"].Cast<(string name, long id)>().ToList();
+            var listOfPeople = comparisonListsDictionary[ListOfExistingFieldKeys.PEOPLE].Cast<(string firstName, string lastName, string employeeId)>().ToList();
+            var listOfWorkClassifications = comparisonListsDictionary[ListOfExistingFieldKeys.WORK_CLASSIFICATIONS].Cast<(string name, long id)>().ToList();
 
             foreach (var importModel in Imports)
             {

@@ -38,7 +38,7 @@ namespace Veldalin.Imports.Holders
 
         public override void ValidateAgainstExisting(Dictionary<string, IList<object>> comparisonListsDictionary)
         {
-            TieredImportsHolderHelper.ValidateAgainstExisting(Imports, comparisonListsDictionary["listOfExistingCostCodes"], importModel => new OverwriteCostCodeWarningMessage("Cost Code", importModel.FullCode));
+            TieredImportsHolderHelper.ValidateAgainstExisting(Imports, comparisonListsDictionary[ListOfExistingFieldKeys.COST_CODES], importModel => new OverwriteCostCodeWarningMessage("Cost Code", importModel.FullCode));
         }
 
         public override void FinalValidations()

@@ -25,7 +25,7 @@ namespace Veldalin.Imports.Holders
 
         public override void ValidateAgainstExisting(Dictionary<string, IList<object>> comparisonListsDictionary)
         {
-            var listOfCustomFlatSegments = comparisonListsDictionary["listOfCustomFlatSegments"].Cast<(string Id, string Name)>().ToList();
+            var listOfCustomFlatSegments = comparisonListsDictionary[ListOfExistingFieldKeys.CUSTOM_FLAT_SEGMENT].Cast<(string Id, string Name)>().ToList();
 
             // The description becomes the item's name on upload, so it is what an existing item
             // is matched on, ignoring case.

@@ -30,7 +30,7 @@ namespace Veldalin.Imports.Holders
 
         public override void ValidateAgainstExisting(Dictionary<string, IList<object>> comparisonListsDictionary)
         {
-            TieredImportsHolderHelper.ValidateAgainstExisting(Imports, comparisonListsDictionary["listOfCustomTieredSegments"], importModel => new OverwriteCustomSegmentWarningMessage("Code", importModel.FullCode));
+            TieredImportsHolderHelper.ValidateAgainstExisting(Imports, comparisonListsDictionary[ListOfExistingFieldKeys.CUSTOM_TIERED_SEGMENT], importModel => new OverwriteCustomSegmentWarningMessage("Code", importModel.FullCode));
         }
 
         public override void FinalValidations()

@@ -50,7 +50,7 @@ namespace Veldalin.Imports.Holders
 		public override void ValidateAgainstExisting(
 			Dictionary<string, IList<object>> comparisonListsDictionary)
 		{
-			var listOfExistingLocations = comparisonListsDictionary["listOfExistingProjectLocations"]
+			var listOfExistingLocations = comparisonListsDictionary[ListOfExistingFieldKeys.PROJECT_LOCATIONS]
 				.Cast<(long Id, string FullLocation, string Name, long? ParentId)>()
 				.ToList();
 

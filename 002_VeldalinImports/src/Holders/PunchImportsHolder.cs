@@ -35,15 +35,15 @@ namespace Veldalin.Imports.Holders
         {
             // Each key must be present or the indexer throws. Every entry must be the tuple shape
             // used in its cast, or Cast throws when ToList runs.
-            var listOfPunchItemTypes = comparisonListsDictionary["listOfPunchItemTypes"].Cast<(string, long)>().ToList();
-            var listOfExistingTrades = comparisonListsDictionary["listOfExistingTrades"].Cast<(string, long)>().ToList();
-            var listOfPotentialPunchItemAssignees = comparisonListsDictionary["listOfPotentialPunchItemAssigness"].Cast<(string, long)>().ToList();
-            var listOfPotentialPunchItemManagers = comparisonListsDictionary["listOfPotentialPunchItemManagers"].Cast<(string, long)>().ToList();
-            var listOfExistingProjectCostCodes = comparisonListsDictionary["listOfExistingProjectCostCodes"].Cast<(string, string, long)>().ToList();
-            var listOfPotentialCreators = comparisonListsDictionary["listOfPotentialCreators"].Cast<(string, long)>().ToList();
-            var listOfPotentialFinalApprovers = comparisonListsDictionary["listOfPotentialFinalApprovers"].Cast<(string, long)>().ToList();
+            var listOfPunchItemTypes = comparisonListsDictionary[ListOfExistingFieldKeys.PUNCH_ITEM_TYPES].Cast<(string, long)>().ToList();
+            var listOfExistingTrades = comparisonListsDictionary[ListOfExistingFieldKeys.TRADES].Cast<(string, long)>().ToList();
+            var listOfPotentialPunchItemAssignees = comparisonListsDictionary[ListOfExistingFieldKeys.POTENTIAL_PUNCH_ITEM_ASSIGNEES].Cast<(string, long)>().ToList();
+            var listOfPotentialPunchItemManagers = comparisonListsDictionary[ListOfExistingFieldKeys.POTENTIAL_PUNCH_ITEM_MANAGERS].Cast<(string, long)>().ToList();
+            var listOfExistingProjectCostCodes = comparisonListsDictionary[ListOfExistingFieldKeys.PROJECT_COST_CODES].Cast<(string, string, long)>().ToList();
+            var listOfPotentialCreators = comparisonListsDictionary[ListOfExistingFieldKeys.POTENTIAL_PUNCH_ITEM_CREATORS].Cast<(string, long)>().ToList();
+            var listOfPotentialFinalApprovers = comparisonListsDictionary[ListOfExistingFieldKeys.POTENTIAL_PUNCH_ITEM_FINAL_APPROVERS].Cast<(string, long)>().ToList();
 
-            var listOfPunchItems = comparisonListsDictionary["listOfPunchItems"].Cast<(string, int)>().ToList();
+            var listOfPunchItems = comparisonListsDictionary[ListOfExistingFieldKeys.PUNCH_ITEMS].Cast<(string, int)>().ToList();
 
             // The lookups are linear scans per row and per field, and the first case-insensitive
             // match wins when names repeat.

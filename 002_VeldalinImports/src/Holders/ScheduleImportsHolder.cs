@@ -32,8 +32,8 @@ namespace Veldalin.Imports.Holders
 
         public override void ValidateAgainstExisting(Dictionary<string, IList<object>> comparisonListsDictionary)
         {
-            var listOfScheduleTasks = comparisonListsDictionary["listOfScheduleTasks"].Cast<(long Id, string Name)>().ToList();
-            var listOfScheduleResources = comparisonListsDictionary["listOfScheduleResources"].Cast<(long Id, string Name, string SourceUid)>().ToList();
+            var listOfScheduleTasks = comparisonListsDictionary[ListOfExistingFieldKeys.SCHEDULE_TASKS].Cast<(long Id, string Name)>().ToList();
+            var listOfScheduleResources = comparisonListsDictionary[ListOfExistingFieldKeys.SCHEDULE_RESOURCES].Cast<(long Id, string Name, string SourceUid)>().ToList();
 
             foreach (var importModel in Imports)
             {

@@ -50,23 +50,23 @@ namespace Veldalin.Imports.Holders
         public override void ValidateAgainstExisting(Dictionary<string, IList<object>> comparisonListsDictionary)
         {
             // Existing Users
-            List<(string userEmailAddress, long id)> listOfExistingUsersEmailAddresses = comparisonListsDictionary["listOfExistingUsersEmailAddresses"].Cast<(string EmailAddress, long Id)>().ToList();
+            List<(string userEmailAddress, long id)> listOfExistingUsersEmailAddresses = comparisonListsDictionary[ListOfExistingFieldKeys.USERS_EMAIL_ADDRESSES].Cast<(string EmailAddress, long Id)>().ToList();
             // Existing Spec Sections
-            List<(string number, long id)> listOfExistingSpecificationSections = comparisonListsDictionary["listOfExistingSpecificationSections"].Cast<(string number, long id)>().ToList();
+            List<(string number, long id)> listOfExistingSpecificationSections = comparisonListsDictionary[ListOfExistingFieldKeys.SPECIFICATION_SECTIONS].Cast<(string number, long id)>().ToList();
             // Existing Packages
             List<(string number, string title, long? specSectionId, long id)> listofExistingSubmittalPackages = comparisonListsDictionary["listofExistingSubmittalPackages"].Cast<(string number, string title, long? specSectionId, long id)>().ToList();
             // Existing Locations
-            List<(long id, string name)> listOfExistingProjectLocations = comparisonListsDictionary["listOfExistingProjectLocations"].Cast<(long id, string name)>().ToList();
+            List<(long id, string name)> listOfExistingProjectLocations = comparisonListsDictionary[ListOfExistingFieldKeys.PROJECT_LOCATIONS].Cast<(long id, string name)>().ToList();
             // Existing Potential Responsible Contractors
-            List<(string name, long id)> listOfPotentialResponsibleContractors = comparisonListsDictionary["listOfPotentialResponsibleContractors"].Cast<(string name, long id)>().ToList();
+            List<(string name, long id)> listOfPotentialResponsibleContractors = comparisonListsDictionary[ListOfExistingFieldKeys.RESPONSIBLE_CONTRACTORS].Cast<(string name, long id)>().ToList();
             // Existing Submittal Statuses
-            List<(long id, string name)> listOfExistingSubmittalStatuses = comparisonListsDictionary["listOfExistingSubmittalStatuses"].Cast<(long id, string name)>().ToList();
+            List<(long id, string name)> listOfExistingSubmittalStatuses = comparisonListsDictionary[ListOfExistingFieldKeys.SUBMITTAL_STATUSES].Cast<(long id, string name)>().ToList();
             // Existing Submittal Types
-            List<(string name, string value)> listOfExistingSubmittalTypes = comparisonListsDictionary["listOfExistingSubmittalTypes"].Cast<(string name, string value)>().ToList();
+            List<(string name, string value)> listOfExistingSubmittalTypes = comparisonListsDictionary[ListOfExistingFieldKeys.SUBMITTAL_TYPES].Cast<(string name, string value)>().ToList();
             // Existing Area Titles
-            List<string> listOfSpecificationAreas = comparisonListsDictionary["listOfSpecificationAreas"].Cast<string>().ToList();
+            List<string> listOfSpecificationAreas = comparisonListsDictionary[ListOfExistingFieldKeys.SPECIFICATION_AREAS].Cast<string>().ToList();
             // Existing Spec Area + Section combinations
-            List<(string, string)> listOfSpecAreaSectionByLabel = comparisonListsDictionary["listOfSpecAreaSectionByLabel"].Cast<(string area, string specSectionNumber)>().ToList();
+            List<(string, string)> listOfSpecAreaSectionByLabel = comparisonListsDictionary[ListOfExistingFieldKeys.SPEC_AREA_SECTION_BY_LABEL].Cast<(string area, string specSectionNumber)>().ToList();
 
             // Every row runs through every check below, and errors pile up on the row rather than
             // stopping at the first one. The dictionary must hold every key read above, and each

@@ -57,15 +57,15 @@ namespace Veldalin.Imports.Holders
         {
             // The key lookups throw KeyNotFoundException if a key is missing. Cast throws if the
             // stored items have a different tuple shape.
-            List<(string Name, long Id, bool? IsDefault)> listOfExistingPermissions = comparisonListsDictionary["listOfExistingPermissions"].Cast<(string, long, bool?)>().ToList();
-            List<string> listOfExistingEmails = comparisonListsDictionary["listOfExistingUsersEmailAddresses"].Cast<string>().ToList();
+            List<(string Name, long Id, bool? IsDefault)> listOfExistingPermissions = comparisonListsDictionary[ListOfExistingFieldKeys.PERMISSIONS].Cast<(string, long, bool?)>().ToList();
+            List<string> listOfExistingEmails = comparisonListsDictionary[ListOfExistingFieldKeys.USERS_EMAIL_ADDRESSES].Cast<string>().ToList();
             // Vendor names are trimmed here, and the import value is trimmed at comparison. The
             // comparison is exact and case-sensitive, so "acme" and "Acme" are treated as
             // different companies.
-            List<(string Name, long Id)> listOfExistingVendors = comparisonListsDictionary["listOfExistingVendors"].Cast<(string Name, long Id)>().Select(v => (v.Name.Trim(), v.Id)).ToList();
-            List<Region> listOfExistingRegions = comparisonListsDictionary["listOfExistingRegionsAndSubregions"].Cast<Region>().ToList();
-            List<(string Name, long Id)> listOfCompanyExistingPermissions = comparisonListsDictionary["listOfCompanyExistingPermissions"].Cast<(string, long)>().ToList();
-            List<(string Name, long Id)> listOfWorkClassifications = comparisonListsDictionary["listOfWorkClassifications"].Cast<(string, long)>().ToList();
+            List<(string Name, long Id)> listOfExistingVendors = comparisonListsDictionary[ListOfExistingFieldKeys.VENDORS].Cast<(string Name, long Id)>().Select(v => (v.Name.Trim(), v.Id)).ToList();
+            List<Region> listOfExistingRegions = comparisonListsDictionary[ListOfExistingFieldKeys.REGIONS_AND_SUBREGIONS].Cast<Region>().ToList();
+            List<(string Name, long Id)> listOfCompanyExistingPermissions = comparisonListsDictionary[ListOfExistingFieldKeys.COMPANY_PERMISSIONS].Cast<(string, long)>().ToList();
+            List<(string Name, long Id)> listOfWorkClassifications = comparisonListsDictionary[ListOfExistingFieldKeys.WORK_CLASSIFICATIONS].Cast<(string, long)>().ToList();
 
             //update Import objects with required properties from existing data, where they exist
             foreach (var importModel in Imports)

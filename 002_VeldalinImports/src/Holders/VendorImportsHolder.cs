@@ -153,13 +153,13 @@ namespace Veldalin.Imports.Holders
         /// <param name="comparisonListsDictionary">A dictionary which contains the list of data to be compared to the imports</param>
         public override void ValidateAgainstExisting(Dictionary<string, IList<object>> comparisonListsDictionary)
         {
-            var listOfExistingTrades = comparisonListsDictionary["listOfExistingTrades"].OfType<string>().ToList();
+            var listOfExistingTrades = comparisonListsDictionary[ListOfExistingFieldKeys.TRADES].OfType<string>().ToList();
             // Each Cast requires the stored items to be exactly this tuple or type; any other
             // shape throws InvalidCastException. A missing key throws KeyNotFoundException.
-            var listOfExistingUsers = comparisonListsDictionary["listOfExistingUsers"].Cast<(string email, long userId, string vendorName, long? vendorId)>().ToList();
-            var listOfExistingVendors = comparisonListsDictionary["listOfExistingVendors"].Cast<(string name, long id)>().ToList();
-            var listOfExistingCostCodes = comparisonListsDictionary["listOfExistingCostCodes"].Cast<(string code, long id)>().ToList();
-            var listOfExistingRegionsAndSubregions = comparisonListsDictionary["listOfExistingRegionsAndSubregions"].Cast<Region>().ToList();
+            var listOfExistingUsers = comparisonListsDictionary[ListOfExistingFieldKeys.EXISTING_USERS_AND_THEIR_VENDOR].Cast<(string email, long userId, string vendorName, long? vendorId)>().ToList();
+            var listOfExistingVendors = comparisonListsDictionary[ListOfExistingFieldKeys.VENDORS].Cast<(string name, long id)>().ToList();
+            var listOfExistingCostCodes = comparisonListsDictionary[ListOfExistingFieldKeys.COST_CODES].Cast<(string code, long id)>().ToList();
+            var listOfExistingRegionsAndSubregions = comparisonListsDictionary[ListOfExistingFieldKeys.REGIONS_AND_SUBREGIONS].Cast<Region>().ToList();
 
             foreach (var importModel in Imports)
             {

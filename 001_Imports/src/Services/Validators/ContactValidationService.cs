@@ -41,8 +41,8 @@ namespace Imports.Services.Validators
             // Key names must match those the validator reads.
             var persistedDictionary = new Dictionary<string, IList<object>>
                 {
-                    { "listOfPeople", listProjectPeople.Cast<object>().ToList() },
-                    { "listOfWorkClassifications", existingWorkClassifications.Cast<object>().ToList() },
+                    { ListOfExistingFieldKeys.PEOPLE, listProjectPeople.Cast<object>().ToList() },
+                    { ListOfExistingFieldKeys.WORK_CLASSIFICATIONS, existingWorkClassifications.Cast<object>().ToList() },
                 };
 
             Validator.Validate(contactImportHolder, persistedDictionary);

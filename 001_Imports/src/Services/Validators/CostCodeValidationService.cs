@@ -39,7 +39,7 @@ namespace Imports.Services.Validators
 
             var validationInputs = new Dictionary<string, IList<object>>
             {
-                { "listOfExistingCostCodes", listOfExistingCostCodes.Cast<object>().ToList() }
+                { ListOfExistingFieldKeys.COST_CODES, listOfExistingCostCodes.Cast<object>().ToList() }
             };
 
             Validator.Validate<ImportCostCodeModel>(costCodeImportsHolder, validationInputs);

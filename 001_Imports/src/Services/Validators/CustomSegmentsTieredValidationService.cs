@@ -31,7 +31,7 @@ namespace Imports.Services.Validators
 
             var validationInputs = new Dictionary<string, IList<object>>
             {
-                { "listOfCustomTieredSegments", listOfCustomTieredSegments.Cast<object>().ToList() }
+                { ListOfExistingFieldKeys.CUSTOM_TIERED_SEGMENT, listOfCustomTieredSegments.Cast<object>().ToList() }
             };
 
             Validator.Validate<ImportSegmentItemTieredModel>(importsHolder, validationInputs);

@@ -31,7 +31,7 @@ namespace Imports.Services.Validators
 
             var validationInputs = new Dictionary<string, IList<object>>
             {
-                { "listOfCustomFlatSegments", listOfCustomFlatSegments.Cast<object>().ToList() }
+                { ListOfExistingFieldKeys.CUSTOM_FLAT_SEGMENT, listOfCustomFlatSegments.Cast<object>().ToList() }
             };
 
             Validator.Validate<ImportSegmentItemFlatModel>(importsHolder, validationInputs);

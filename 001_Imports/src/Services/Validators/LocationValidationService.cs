@@ -21,7 +21,7 @@ namespace Imports.Services.Validators
             var listOfLocationsInProject = locations.Select(location => (location.Id, location.Name.Trim(), location.NodeName.Trim(), location.ParentId)).ToList();
             var validationInputs = new Dictionary<string, IList<object>>
             {
-                { "listOfExistingProjectLocations", listOfLocationsInProject.Cast<object>().ToList() }
+                { ListOfExistingFieldKeys.PROJECT_LOCATIONS, listOfLocationsInProject.Cast<object>().ToList() }
             };
 
             Validator.Validate<ImportLocationModel>(locationImportsHolder, validationInputs);

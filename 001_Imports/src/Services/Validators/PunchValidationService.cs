@@ -175,15 +175,15 @@ namespace Imports.Services.Validators {
 			// The shared rules look these lists up by key, so each key must stay exactly as
 			// spelled here.
 			Dictionary<string, IList<object>> validatorKwargs = new Dictionary<string, IList<object>> {
-				{ "listOfPunchItemTypes", punchItemTypes.Cast<dynamic>().ToList() },
-				{ "listOfExistingTrades", existingTrades.Cast<dynamic>().ToList() },
-				{ "listOfPotentialPunchItemAssigness", potentialPunchItemAssignees.Cast<dynamic>().ToList() },
-				{ "listOfPotentialPunchItemManagers", potentialPunchItemManagers.Cast<dynamic>().ToList() },
-				{ "listOfPotentialFinalApprovers", potentialFinalApprovers.Cast<dynamic>().ToList() },
-				{ "listOfPotentialCreators", potentialCreators.Cast<dynamic>().ToList() },
-				{ "listOfExistingProjectLocations", existingProjectLocations.Cast<dynamic>().ToList() },
-				{ "listOfExistingProjectCostCodes", existingProjectCostCodes.Cast<dynamic>().ToList() },
-				{ "listOfPunchItems", punchItems.Cast<dynamic>().ToList() },
+				{ ListOfExistingFieldKeys.PUNCH_ITEM_TYPES, punchItemTypes.Cast<dynamic>().ToList() },
+				{ ListOfExistingFieldKeys.TRADES, existingTrades.Cast<dynamic>().ToList() },
+				{ ListOfExistingFieldKeys.POTENTIAL_PUNCH_ITEM_ASSIGNEES, potentialPunchItemAssignees.Cast<dynamic>().ToList() },
+				{ ListOfExistingFieldKeys.POTENTIAL_PUNCH_ITEM_MANAGERS, potentialPunchItemManagers.Cast<dynamic>().ToList() },
+				{ ListOfExistingFieldKeys.POTENTIAL_PUNCH_ITEM_FINAL_APPROVERS, potentialFinalApprovers.Cast<dynamic>().ToList() },
+				{ ListOfExistingFieldKeys.POTENTIAL_PUNCH_ITEM_CREATORS, potentialCreators.Cast<dynamic>().ToList() },
+				{ ListOfExistingFieldKeys.PROJECT_LOCATIONS, existingProjectLocations.Cast<dynamic>().ToList() },
+				{ ListOfExistingFieldKeys.PROJECT_COST_CODES, existingProjectCostCodes.Cast<dynamic>().ToList() },
+				{ ListOfExistingFieldKeys.PUNCH_ITEMS, punchItems.Cast<dynamic>().ToList() },
 			};
 			
 			Validator.Validate(punchImportsHolder, validatorKwargs);

@@ -42,8 +42,8 @@ namespace Imports.Services.Validators
 
             var validationInputs = new Dictionary<string, IList<object>>
             {
-                { "listOfScheduleTasks", listOfScheduleTasksInProject.Cast<object>().ToList() },
-                { "listOfScheduleResources", existingResources.Cast<object>().ToList() }
+                { ListOfExistingFieldKeys.SCHEDULE_TASKS, listOfScheduleTasksInProject.Cast<object>().ToList() },
+                { ListOfExistingFieldKeys.SCHEDULE_RESOURCES, existingResources.Cast<object>().ToList() }
             };
 
             Validator.Validate<ImportScheduleModel>(scheduleImportsHolder, validationInputs);

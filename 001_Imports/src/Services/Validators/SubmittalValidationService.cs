@@ -172,15 +172,15 @@ namespace Imports.Services.Validators
             // order.
             var persistedDictionary = new Dictionary<string, IList<object>>
                 {
-                    { "listOfExistingUsersEmailAddresses", existingUsers.Cast<object>().ToList() },
-                    { "listOfExistingSpecificationSections", specSections.Cast<object>().ToList() },
+                    { ListOfExistingFieldKeys.USERS_EMAIL_ADDRESSES, existingUsers.Cast<object>().ToList() },
+                    { ListOfExistingFieldKeys.SPECIFICATION_SECTIONS, specSections.Cast<object>().ToList() },
                     { "listofExistingSubmittalPackages", submittalPackages.Cast<object>().ToList() },
-                    { "listOfPotentialResponsibleContractors", existingContractors.Cast<object>().ToList() },
-                    { "listOfExistingSubmittalStatuses", existingSubmittalStatuses.Cast<object>().ToList() },
-                    { "listOfExistingSubmittalTypes", existingSubmittalTypes.Cast<object>().ToList() },
-                    { "listOfExistingProjectLocations", existingProjectLocations.Cast<object>().ToList() },
-                    { "listOfSpecificationAreas", specificationAreas.Cast<object>().ToList() },
-                    { "listOfSpecAreaSectionByLabel", specAreaSectionByLabel.Cast<object>().ToList() },
+                    { ListOfExistingFieldKeys.RESPONSIBLE_CONTRACTORS, existingContractors.Cast<object>().ToList() },
+                    { ListOfExistingFieldKeys.SUBMITTAL_STATUSES, existingSubmittalStatuses.Cast<object>().ToList() },
+                    { ListOfExistingFieldKeys.SUBMITTAL_TYPES, existingSubmittalTypes.Cast<object>().ToList() },
+                    { ListOfExistingFieldKeys.PROJECT_LOCATIONS, existingProjectLocations.Cast<object>().ToList() },
+                    { ListOfExistingFieldKeys.SPECIFICATION_AREAS, specificationAreas.Cast<object>().ToList() },
+                    { ListOfExistingFieldKeys.SPEC_AREA_SECTION_BY_LABEL, specAreaSectionByLabel.Cast<object>().ToList() },
                 };
 
             Validator.Validate(submittalImportsHolder, persistedDictionary);

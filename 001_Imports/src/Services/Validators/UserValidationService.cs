@@ -131,12 +131,12 @@ namespace Imports.Services.Validators
             // tuple's shape or order, changes what the validator receives.
             Dictionary<string, IList<object>> validations = new Dictionary<string, IList<object>>
             {
-                { "listOfExistingPermissions", existingPermissionTemplates.Cast<object>().ToList() },
-                { "listOfExistingUsersEmailAddresses", listOfExistingUsersEmailAddresses.Cast<object>().ToList() },
-                { "listOfExistingVendors", existingVendors.Cast<object>().ToList() },
-                { "listOfExistingRegionsAndSubregions", regions.Cast<object>().ToList() },
-                { "listOfCompanyExistingPermissions", existingCompanyPermissionTemplates.Cast<object>().ToList() },
-                { "listOfWorkClassifications", existingWorkClassifications.Cast<object>().ToList() },
+                { ListOfExistingFieldKeys.PERMISSIONS, existingPermissionTemplates.Cast<object>().ToList() },
+                { ListOfExistingFieldKeys.USERS_EMAIL_ADDRESSES, listOfExistingUsersEmailAddresses.Cast<object>().ToList() },
+                { ListOfExistingFieldKeys.VENDORS, existingVendors.Cast<object>().ToList() },
+                { ListOfExistingFieldKeys.REGIONS_AND_SUBREGIONS, regions.Cast<object>().ToList() },
+                { ListOfExistingFieldKeys.COMPANY_PERMISSIONS, existingCompanyPermissionTemplates.Cast<object>().ToList() },
+                { ListOfExistingFieldKeys.WORK_CLASSIFICATIONS, existingWorkClassifications.Cast<object>().ToList() },
             };
 
             Validator.Validate(userImportHolder, validations);

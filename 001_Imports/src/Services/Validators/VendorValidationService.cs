@@ -116,11 +116,11 @@ namespace Imports.Services.Validators
             // expects.
             Dictionary<string, IList<object>> validations = new Dictionary<string, IList<object>>
             {
-                { "listOfExistingTrades", existingTrades.Cast<object>().ToList() },
-                { "listOfExistingCostCodes", existingCostCodes.Cast<object>().ToList() },
-                { "listOfExistingUsers", existingUsersEmailAndVendor.Cast<object>().ToList() },
-                { "listOfExistingRegionsAndSubregions", regions.Cast<object>().ToList() },
-                { "listOfExistingVendors", existingVendors.Cast<object>().ToList() }
+                { ListOfExistingFieldKeys.TRADES, existingTrades.Cast<object>().ToList() },
+                { ListOfExistingFieldKeys.COST_CODES, existingCostCodes.Cast<object>().ToList() },
+                { ListOfExistingFieldKeys.EXISTING_USERS_AND_THEIR_VENDOR, existingUsersEmailAndVendor.Cast<object>().ToList() },
+                { ListOfExistingFieldKeys.REGIONS_AND_SUBREGIONS, regions.Cast<object>().ToList() },
+                { ListOfExistingFieldKeys.VENDORS, existingVendors.Cast<object>().ToList() }
             };
 
             Validator.Validate(vendorImportHolder, validations);
