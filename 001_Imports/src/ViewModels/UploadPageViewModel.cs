@@ -68,7 +68,6 @@ namespace Imports.ViewModels
             _applicationState = applicationState;
             _navigationService = navigationService;
             _connectionService = connectionService;
-            _costCodeUploadService = costCodeUploadService;
 
             _dispatcher = Dispatcher.CurrentDispatcher;
 
