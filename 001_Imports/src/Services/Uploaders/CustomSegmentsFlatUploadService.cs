@@ -24,11 +24,6 @@ namespace Imports.Services.Uploaders
   /// </summary>
   public class CustomSegmentsFlatUploadService : UploadService<ImportSegmentItemFlatModel>
   {
-    /// <summary>
-    /// Upper bound on concurrent create requests; each consumer handles one queued body at a time.
-    /// </summary>
-    private const int MaxConsumers = 8;
-
     public CustomSegmentsFlatUploadService(IApplicationState applicationState, IToolService toolService,
       IVeldalinClient veldalinClient, IDispatcher dispatcher) : base(applicationState, toolService, veldalinClient,
       dispatcher)
@@ -220,7 +215,7 @@ namespace Imports.Services.Uploaders
       // are still being added.
       var tasks = AsyncProducerConsumerQueueHelper.CreateConsumers(queue,
         segmentBody => _UploadProjectFlatSegmentsAsync(segmentId, segmentBody, importModels, importModelsWithErrors,
-          projectId, queue, progressPayload, progressLock), MaxConsumers);
+          projectId, queue, progressPayload, progressLock), _NUMBER_OF_CONSUMERS);
 
       foreach (var segmentBody in bodyArray)
       {
@@ -243,7 +238,7 @@ namespace Imports.Services.Uploaders
       var queue = new AsyncProducerConsumerQueue<SegmentItemBody>();
       var tasks = AsyncProducerConsumerQueueHelper.CreateConsumers(queue,
         segmentBody => _UploadCompanyFlatSegmentsAsync(segmentId, segmentBody, importModels, importModelsWithErrors,
-          companyId, queue, progressPayload, progressLock), MaxConsumers);
+          companyId, queue, progressPayload, progressLock), _NUMBER_OF_CONSUMERS);
 
       foreach (var segmentBody in bodyArray)
       {
